@@ -1,0 +1,11 @@
+using Timber_and_Stone.Blocks;
+
+namespace Timber_and_Stone.API.Event
+{
+    public class EventBlockGrow : EventBlock
+    {
+        public EventBlockGrow()
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace LibNoise.Unity {
+    public enum QualityMode {
+        Low,
+        Medium,
+        High
+    }
+}

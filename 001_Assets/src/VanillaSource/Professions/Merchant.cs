@@ -1,0 +1,50 @@
+using System.Collections.Generic;
+using ProtoBuf;
+using UnityEngine;
+using Timber_and_Stone;
+using Timber_and_Stone.API.Event;
+using Timber_and_Stone.Tasks;
+using Timber_and_Stone.API;
+using Timber_and_Stone.Tasks.WorkPools;
+using Timber_and_Stone.Utility;
+using Pathfinding;
+using Timber_and_Stone.UI;
+using Timber_and_Stone.Entities;
+using Timber_and_Stone.Blocks;
+using Timber_and_Stone.API.Event.Block;
+using Timber_and_Stone.Translation;
+using Timber_and_Stone.API.Reflection;
+using TimberApi.ProfessionSystem;
+
+namespace Timber_and_Stone.Profession.Human {
+	class Merchant : AProfession<HumanEntity> {
+		public static List<string> workPools = new List<string> { "default.faction" };
+
+		public Merchant(HumanEntity unit, int exp) : base(unit, exp) {
+		}
+
+		public override Transform getModel(bool female) {
+			return AManager<AssetManager>.getInstance().humanMerchantModel;
+		}
+
+		public override Texture2D getAvatar(bool female) {
+			return null;
+		}
+
+		public override string getProfessionName() {
+			return "Merchant";
+		}
+
+		public override ItemList GetDefaultItems() {
+			return null;
+		}
+
+		public override List<string> getWorkPools() {
+			return new List<string>();
+		}
+
+		public override ATask getProfessionTask() {
+			return new TaskMerchant(unit);
+		}
+    }
+}

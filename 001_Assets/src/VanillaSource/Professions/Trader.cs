@@ -1,0 +1,60 @@
+using System.Collections.Generic;
+using System.Linq;
+using ProtoBuf;
+using UnityEngine;
+using Timber_and_Stone;
+using Timber_and_Stone.API.Event;
+using Timber_and_Stone.Tasks;
+using Timber_and_Stone.API;
+using Timber_and_Stone.Tasks.WorkPools;
+using Timber_and_Stone.Utility;
+using Pathfinding;
+using Timber_and_Stone.UI;
+using Timber_and_Stone.Entities;
+using Timber_and_Stone.Blocks;
+using Timber_and_Stone.API.Event.Block;
+using Timber_and_Stone.Translation;
+using Timber_and_Stone.API.Reflection;
+using TimberApi.ProfessionSystem;
+
+namespace Timber_and_Stone.Profession.Human {
+	class Trader : AProfession<HumanEntity> {
+		public static List<string> workPools = new List<string> { "default.faction", "vanilla.build.structure", "vanilla.upgrade.storage" };
+
+		public Trader(HumanEntity unit, int exp) : base(unit, exp) {
+		}
+
+		public override Transform getModel(bool female) {
+			return female ? AManager<AssetManager>.getInstance().humanTraderModel_F : AManager<AssetManager>.getInstance().humanTraderModel_M;
+		}
+
+		public override Texture2D getAvatar(bool female) {
+			return female ? AManager<AssetManager>.getInstance().imageTrader_F : AManager<AssetManager>.getInstance().imageTrader_M;
+		}
+
+		public override string getProfessionName() {
+			return "Trader";
+		}
+
+		public override ItemList GetDefaultItems() {
+			return null;
+		}
+
+		public override List<string> getWorkPools() {
+			return new List<string>();
+		}
+
+		public override ATask getProfessionTask() {
+			if (unit.faction != null) {
+				AWorkTask task = unit.faction.getWorkPool().getWork(unit, workPools.ToArray());
+
+				if (task != null) {
+					task.unit = this.unit;
+					return task;
+				}
+				return new TaskMoveToHall(unit);
+			}
+			return null;
+		}
+	}
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace Timber_and_Stone.Blocks {
+    [Flags]
+    public enum BlockFaces {
+        PositiveY = 1 << 0,
+        PositiveX = 1 << 1,
+        PositiveZ = 1 << 2,
+        NegativeX = 1 << 3,
+        NegativeZ = 1 << 4,
+        NegativeY = 1 << 5,
+        Top = BlockFaces.PositiveY, North = BlockFaces.PositiveZ, East = BlockFaces.PositiveX, South = BlockFaces.NegativeZ, West = BlockFaces.NegativeX, Bottom = BlockFaces.NegativeY
+    }
+}

@@ -1,0 +1,10 @@
+namespace Timber_and_Stone.Blocks {
+    public enum eConstructionType {
+        NOBUILD,
+        TERRAIN,
+        WALLS,
+        FLOORING,
+        ROOFING,
+        UTILITY
+    }
+}

@@ -1,0 +1,7 @@
+namespace Timber_and_Stone.API {
+    public interface IPlugin {
+        void OnLoad();
+        void OnEnable();
+        void OnDisable();
+    }
+}
