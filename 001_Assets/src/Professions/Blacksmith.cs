@@ -1,21 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
-using ProtoBuf;
 using UnityEngine;
 using Timber_and_Stone;
 using Timber_and_Stone.API.Event;
 using Timber_and_Stone.Tasks;
 using Timber_and_Stone.API;
-using Timber_and_Stone.Tasks.WorkPools;
 using Timber_and_Stone.Utility;
-using Pathfinding;
-using Timber_and_Stone.UI;
-using Timber_and_Stone.Entities;
 using Timber_and_Stone.Blocks;
-using Timber_and_Stone.API.Event.Block;
-using Timber_and_Stone.Translation;
-using Timber_and_Stone.API.Reflection;
-using TimberApi.ProfessionSystem;
 
 namespace Timber_and_Stone.Profession.Human {
 	class Blacksmith : AProfessionCrafter<HumanEntity> {

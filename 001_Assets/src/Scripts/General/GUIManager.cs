@@ -9,8 +9,6 @@ using Timber_and_Stone.Profession.Human;
 using Timber_and_Stone.Tasks;
 using Timber_and_Stone.Utility;
 using System.IO;
-using Timber_and_Stone.Save;
-using Timber_and_Stone.Sound;
 using Timber_and_Stone.API.Event;
 using Timber_and_Stone.Event;
 

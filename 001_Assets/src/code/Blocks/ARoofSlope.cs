@@ -1,11 +1,6 @@
 using Timber_and_Stone.API;
-using Timber_and_Stone.Resource;
 using Timber_and_Stone.Utility;
-using Timber_and_Stone.World;
-using Timber_and_Stone.Network;
 using UnityEngine;
-using Timber_and_Stone.Item;
-using Timber_and_Stone.Rendering;
 using Timber_and_Stone.BlockData;
 using Timber_and_Stone.Texture;
 

@@ -1,6 +1,5 @@
 namespace Timber_and_Stone.Tasks
 {
-    using PixelCrushers.DialogueSystem;
     using System.Collections;
     using System.Collections.Generic;
     using Timber_and_Stone.API;
@@ -9,7 +8,6 @@ namespace Timber_and_Stone.Tasks
     using Timber_and_Stone.Tasks;
     using Timber_and_Stone.Utility;
     using UnityEngine;
-    using VoxelBusters.AssetKit;
 
     class TaskAttack : ATask
     {

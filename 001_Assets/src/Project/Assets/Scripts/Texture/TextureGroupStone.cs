@@ -4,8 +4,6 @@ using System.IO;
 using System.Linq;
 using Timber_and_Stone.API;
 using Timber_and_Stone.Blocks;
-using Timber_and_Stone.Profiling;
-using Timber_and_Stone.Threading;
 using Timber_and_Stone.Utility;
 
 namespace Timber_and_Stone.Texture

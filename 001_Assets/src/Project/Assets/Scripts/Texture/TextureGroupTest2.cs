@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Timber_and_Stone.API;
 using Timber_and_Stone.Blocks;
-using Timber_and_Stone.Profiling;
-using Timber_and_Stone.Threading;
 using Timber_and_Stone.Utility;
 
 namespace Timber_and_Stone.Texture

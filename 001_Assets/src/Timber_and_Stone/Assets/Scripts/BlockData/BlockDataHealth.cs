@@ -1,6 +1,5 @@
 using System;
 using Timber_and_Stone.API;
-using Timber_and_Stone.Items;
 using Timber_and_Stone.Tasks;
 using UnityEngine;
 

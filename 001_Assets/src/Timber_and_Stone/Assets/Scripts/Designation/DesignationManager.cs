@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Pathfinding;
 using Timber_and_Stone.Profession;
 using Timber_and_Stone.API;
-using Timber_and_Stone.Block;
 using Timber_and_Stone.Utility;
 
 namespace Timber_and_Stone

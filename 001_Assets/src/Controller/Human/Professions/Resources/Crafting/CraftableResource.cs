@@ -1,10 +1,6 @@
 using UnityEngine;
 using Timber_and_Stone;
 using Timber_and_Stone.API;
-using Timber_and_Stone.Utility.Tuple;
-using Timber_and_Stone.UI;
-using Timber_and_Stone.WorkshopSystem;
-using Newtonsoft.Json;
 
 public class CraftingRecipe {
 	public string uid;

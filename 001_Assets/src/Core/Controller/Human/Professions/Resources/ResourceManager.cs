@@ -1,12 +1,5 @@
 using UnityEngine;
 using Timber_and_Stone.API;
-using Newtonsoft.Json;
-using DiskSerializer;
-using TimberApi.DependencySystem;
-using Timber_and_Stone.CraftingSystem;
-using Timber_and_Stone.Utility.Tuple;
-using TimberApi.Json;
-using TimberApi.Json.Repositories;
 using System;
 
 public class Resource {

@@ -1,0 +1,1 @@
+namespace CoherentNoise { public abstract class Generator { } }
