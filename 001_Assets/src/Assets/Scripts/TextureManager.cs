@@ -460,6 +460,13 @@ internal class TextureManager : AManager<TextureManager> {
         return new STVector(rx);
     }
 
+    public bool GetTexture(string location, out STVector uv) {
+        Rectangle rx;
+        bool found = GetTexture(location, out rx);
+        uv = new STVector(rx);
+        return found;
+    }
+
     public Rectangle GetTextureRect(string location) {
         Rectangle rx;
         GetTexture(location, out rx);

@@ -7,6 +7,8 @@ namespace Timber_and_Stone.Blocks {
     using Timber_and_Stone.Utility;
 
     public abstract class BlockProperties {
+        public enum TreeTypes { PINE, FIR, OAK, BIRCH }
+
         public class BlockGroup {
             public BlockProperties full;
             public BlockProperties slope;

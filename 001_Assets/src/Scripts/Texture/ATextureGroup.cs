@@ -19,6 +19,8 @@ namespace Timber_and_Stone.Texture
         /// </summary>
         public string transitionGroup;
 
+        public float priority;
+
         /// <summary>
         /// Returns a STVector for the given block and face.
         /// World Coordinates are used instead of chunk-relative Coordinates to provide a smooth

@@ -10,8 +10,6 @@ namespace Timber_and_Stone.Texture
     {
         public enum ETransition { A = 2, E = 8, Em = 4, B = 13, F = 7, Fm = 11, H = 5, Hm = 9, D = 14, G = 10, Gm = 6, C = 1 }
 
-        public float priority;
-
         protected ATransitionTextureGroup()
         {
         }

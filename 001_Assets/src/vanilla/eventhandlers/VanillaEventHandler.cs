@@ -29,13 +29,13 @@ public class VanillaEventHandler : IEventListener {
 		float tot_value = 0;
 		{
 			if(entity.weaponR is Tool || entity.weaponR is Armor){
-				ARecord weapon = entity.weaponR;
+				Resource weapon = entity.weaponR;
 				if(!SKIP.Contains(weapon.uid))
 					tot_value += weapon.value;
 				entity.SetHandR(null);
 			}
 			if(entity.weaponL is Tool || entity.weaponL is Armor){
-				ARecord weapon = entity.weaponL;
+				Resource weapon = entity.weaponL;
 				if(!SKIP.Contains(weapon.uid))
 					tot_value += weapon.value;
 				entity.SetHandL(null);

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Timber_and_Stone.API.Event;
+using Timber_and_Stone.Utility;
 using UnityEngine;
 
 namespace Timber_and_Stone.Tasks

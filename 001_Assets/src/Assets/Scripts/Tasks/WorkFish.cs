@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Timber_and_Stone;
 using Timber_and_Stone.Blocks;
+using Timber_and_Stone.Utility;
 
 // Task used to fish at a shore location
 namespace Timber_and_Stone.Tasks {

@@ -80,6 +80,11 @@ namespace Timber_and_Stone.Blocks
             public Vector3 uv1; 
         }
 
+        public static class eShader
+        {
+            public const ushort LightingTex = 2;
+        }
+
         public class Triangle { 
             public ushort shader;
             public BlockRenderCords.Vertex v0, v1, v2;  

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Timber_and_Stone.Texture;
+using Timber_and_Stone.Utility;
 using UnityEngine;
 
 namespace Timber_and_Stone.Blocks

@@ -5,6 +5,7 @@ namespace Timber_and_Stone.BlockData {
     public enum TextureVariant : byte {
         None = 0,
         Trimless = 1,
-        Pillar = 2
+        Pillar = 2,
+        Variant2 = 4
     }
 }

@@ -30,6 +30,90 @@ namespace Timber_and_Stone.Tasks {
             this.name = "Gathering required items";
         }
 
+        public override IEnumerable<ATask> task() {
+            var resource = AManager<ResourceManager>.getInstance();
+
+            invClone = new Dictionary<int, int>();
+            foreach (KeyValuePair<Resource, int> kv in unit.inventory) {
+                invClone.Add(kv.Key.index, kv.Value);
+            }
+
+            if (!retrieveItemsList(invClone, list)) {
+                yield break;
+            }
+
+            // Keep the items the unit maintains, and fetch those it misses
+            var requested = new Dictionary<List<int>, int>();
+            foreach (var kv in unit.inventory.getRequestedList()) {
+                requested[resource.requestTable[kv.Key]] = kv.Value;
+            }
+            checkRequested(requested, list);
+            foreach (var kv in requested) {
+                for (int i = 0; i < kv.Value; i++) {
+                    retrieveItemsList(invClone, ItemList.Optional(kv.Key.ToReverseArray()));
+                }
+            }
+
+            while (itemsList.Count > 0 || filling) {
+                var storageTypes = new HashSet<int>();
+                foreach (var kv in itemsList) storageTypes.Add(resource.resources[kv.Key].storageIndex);
+                foreach (var kv in fillItems) storageTypes.Add(resource.resources[kv.Key].storageIndex);
+
+                TaskWalkToStorage pathTask = new TaskWalkToStorage(unit, storageTypes);
+                yield return pathTask;
+                if (!pathTask.completedSuccessfully)
+                    yield break;
+
+                BuildStructure destStorage = pathTask.destStorage;
+                unit.LookAtIgnoreHeight(destStorage.transform.position);
+                unit.getModel().animation.CrossFade("gather", 0.1f);
+                float time = 0;
+
+                if (dropoff) {
+                    foreach (var kv in invClone) {
+                        Resource res = resource.resources[kv.Key];
+                        if (res.storageIndex != destStorage.storageIndex && destStorage.tag != "Wagon") continue;
+                        int amount = Mathf.Min(kv.Value, unit.inventory.Quantity(kv.Key));
+                        unit.inventory.Remove(kv.Key, amount);
+                        resource.materials[kv.Key] += amount;
+                        time += res.mass * amount;
+                    }
+                }
+
+                foreach (var kv in new Dictionary<int, int>(itemsList)) {
+                    Resource res = resource.resources[kv.Key];
+                    if (res.storageIndex != destStorage.storageIndex && destStorage.tag != "Wagon") continue;
+                    unit.inventory.Add(kv.Key, kv.Value);
+                    itemsList.Remove(kv.Key);
+                    gainedMass -= res.mass * kv.Value;
+                    time += res.mass * kv.Value;
+                }
+
+                if (filling) {
+                    foreach (var kv in new Dictionary<int, int>(fillItems)) {
+                        Resource res = resource.resources[kv.Key];
+                        if (res.storageIndex != destStorage.storageIndex && destStorage.tag != "Wagon") continue;
+                        int amount = Mathf.Min(kv.Value, resource.materials[kv.Key]);
+                        float room = unit.inventoryMaxWeight - unit.GetInventoryWeight() - gainedMass;
+                        if (amount * res.mass > room) amount = Mathf.FloorToInt(room / res.mass);
+                        if (amount > 0) {
+                            resource.materials[kv.Key] -= amount;
+                            unit.inventory.Add(kv.Key, amount);
+                            time += res.mass * amount;
+                        }
+                        fillItems.Remove(kv.Key);
+                    }
+                    filling = fillItems.Count > 0;
+                }
+
+                yield return new TaskWait(time);
+                unit.PlayAnimation(ALivingEntity.Animations.Idle);
+            }
+
+            EquipBestArmor();
+            completedSuccessfully = true;
+        }
+
         public override void cleanup() {
             unit.PlayAnimation(ALivingEntity.Animations.Idle);
 

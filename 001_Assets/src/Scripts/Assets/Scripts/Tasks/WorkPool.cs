@@ -25,7 +25,7 @@ namespace Timber_and_Stone.Tasks
             return workPool.Remove(name);
         }
 
-        public AWorkTask getWork(ALivingEntity entity, string[] workPools)
+        public AWorkTask getWork(ALivingEntity entity, params string[] workPools)
         {
             Coordinate entityCoord = entity.coordinate;
             iPool pool;

@@ -3,6 +3,8 @@ using Timber_and_Stone.API;
 using System;
 
 public class Resource {
+	public enum Materials { Food = 4, Wheat = 13, Seedling = 17 }
+	public enum Tools { WoodenFishingPole = 79, IronFishingPole = 80 }
 
 	public int index;
 	public int storageIndex;

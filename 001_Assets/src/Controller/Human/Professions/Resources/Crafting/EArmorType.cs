@@ -1,0 +1,6 @@
+public enum EArmorType {
+	HELMET,
+	CHEST,
+	BOOTS,
+	SHIELD
+}

@@ -1,0 +1,5 @@
+public enum EDamageType {
+	SLASHING,
+	CRUSHING,
+	FIRE
+}

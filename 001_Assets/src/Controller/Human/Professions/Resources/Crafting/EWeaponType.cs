@@ -1,0 +1,6 @@
+public enum EWeaponType {
+	SWORD,
+	POLEARM,
+	BOW,
+	ARROW
+}

@@ -1,0 +1,4 @@
+// Resource indexes of food
+public enum FoodResource {
+	MEAT = 4
+}

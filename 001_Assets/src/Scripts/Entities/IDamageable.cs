@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public interface IDamageable
+{
+	void TakeDamage(Transform damager, float damage, float critChance);
+	bool isAlive();
+}

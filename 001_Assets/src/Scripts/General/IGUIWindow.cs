@@ -1,0 +1,4 @@
+public interface IGUIWindow
+{
+	void GUIwindow();
+}

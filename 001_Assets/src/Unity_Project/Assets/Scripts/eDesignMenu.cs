@@ -1,0 +1,19 @@
+public enum eDesignMenu {
+    NONE,
+    OBJECTS,
+    MINE,
+    BUILD,
+    Terrain,
+    Walls,
+    Flooring,
+    Roofing,
+    Utility,
+    FARM,
+    CHOP,
+    MATURE,
+    CLEARCUT,
+    ROAD,
+    HALL,
+    LIVESTOCK,
+    MILITARY
+}

@@ -1,0 +1,12 @@
+public enum eDesignType {
+    BUILD,
+    MINE,
+    ROAD,
+    CHOP,
+    FARM,
+    HALL,
+    LIVESTOCK,
+    STRUCTURE,
+    GUARD,
+    PATROL
+}

@@ -1,0 +1,4 @@
+namespace Timber_and_Stone.API {
+    public interface IBlockData {
+    }
+}

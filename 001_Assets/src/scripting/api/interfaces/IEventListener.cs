@@ -1,0 +1,4 @@
+namespace Timber_and_Stone.API.Event {
+    public interface IEventListener {
+    }
+}

@@ -1,0 +1,43 @@
+// Stand-in for UnityEngine.Color.
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+	public struct Color
+	{
+		public float r, g, b, a;
+
+		public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+		public Color(float r, float g, float b) { this.r = r; this.g = g; this.b = b; a = 1f; }
+
+		public static Color red { get { return new Color(1f, 0f, 0f, 1f); } }
+		public static Color green { get { return new Color(0f, 1f, 0f, 1f); } }
+		public static Color blue { get { return new Color(0f, 0f, 1f, 1f); } }
+		public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
+		public static Color black { get { return new Color(0f, 0f, 0f, 1f); } }
+		public static Color yellow { get { return new Color(1f, 0.921568632f, 0.0156862754f, 1f); } }
+		public static Color cyan { get { return new Color(0f, 1f, 1f, 1f); } }
+		public static Color magenta { get { return new Color(1f, 0f, 1f, 1f); } }
+		public static Color gray { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
+
+		public float grayscale { get { return 0.299f * r + 0.587f * g + 0.114f * b; } }
+
+		public static Color operator +(Color a, Color b) { return new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a); }
+		public static Color operator *(Color a, Color b) { return new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a); }
+		public static Color operator *(Color a, float b) { return new Color(a.r * b, a.g * b, a.b * b, a.a * b); }
+		public static Color operator *(float b, Color a) { return new Color(a.r * b, a.g * b, a.b * b, a.a * b); }
+		public static bool operator ==(Color lhs, Color rhs) { return (Vector4)lhs == (Vector4)rhs; }
+		public static bool operator !=(Color lhs, Color rhs) { return !(lhs == rhs); }
+		public static implicit operator Vector4(Color c) { return new Vector4(c.r, c.g, c.b, c.a); }
+		public static implicit operator Color(Vector4 v) { return new Color(v.x, v.y, v.z, v.w); }
+
+		public override bool Equals(object other) { return other is Color c && r.Equals(c.r) && g.Equals(c.g) && b.Equals(c.b) && a.Equals(c.a); }
+		public override int GetHashCode() { return ((Vector4)this).GetHashCode(); }
+		public override string ToString()
+		{
+			CultureInfo c = CultureInfo.InvariantCulture;
+			return "RGBA(" + r.ToString("F3", c) + ", " + g.ToString("F3", c) + ", " + b.ToString("F3", c) + ", " + a.ToString("F3", c) + ")";
+		}
+	}
+}
