@@ -8,6 +8,8 @@ using System.IO;
 using System.Linq;
 using Timber_and_Stone.API;
 using Timber_and_Stone.Utility;
+using Tasks = Timber_and_Stone.Tasks;
+using BlockData = Timber_and_Stone.BlockData;
 
 public class DesignManager : AManager<DesignManager>, IEventListener {
 	

@@ -161,7 +161,7 @@ namespace Timber_and_Stone.GUI {
 			foreach (var pos in Vector3i.zero.EnumerateTo(arraySize)) {
 				var block = this.blocks[pos.x, pos.y, pos.z] ?? Blocks.BlockProperties.BlockAir;
 				Transform model = null;
-				var cords = block.getBlockRenderCords(getBlock(pos), out model);
+				var cords = block.getBlockRenderCords(getBlock(pos), ref model);
 				if (model != null) {
 					models.Add(model);
 					model.parent = rootObj.transform;

@@ -91,7 +91,7 @@ public class Ballista : MonoBehaviour
 	}
 	
 	//Load a new bolt
-    public void LoadBolt(bool loadingGame)
+    public void LoadBolt(bool loadingGame = false)
     {
         if (loadingGame)
         {

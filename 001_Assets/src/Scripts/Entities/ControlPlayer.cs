@@ -127,7 +127,7 @@ public class ControlPlayer : AFactionController {
 		Vector3[] c = cm.Pick(Camera.main.transform.position, Camera.main.ScreenPointToRay(Input.mousePosition).direction, true);
 		bool click = Input.GetMouseButtonDown(0) && !guiMgr.mouseInGUI;
 		bool onTop = designType == eDesignType.BUILD || designType == eDesignType.STRUCTURE || designType == eDesignType.GUARD || designType == eDesignType.PATROL;
-		Coordinate target = c == null ? new Coordinate() : Coordinate.FromChunkBlock(c[0], onTop ? c[1] + c[2] : c[1]);
+		Coordinate target = c == null ? default(Coordinate) : Coordinate.FromChunkBlock(c[0], onTop ? c[1] + c[2] : c[1]);
 		if (designType == eDesignType.STRUCTURE) {
 			if (placing == null) {
 				placing = Instantiate(buildObj, Vector3.zero, Quaternion.identity) as Transform;

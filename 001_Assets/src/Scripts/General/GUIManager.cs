@@ -1348,7 +1348,7 @@ public class GUIManager : AManager<GUIManager>
 		return DrawTextFieldCenteredWhite(name, location, text, Color.white, maxLength);
 	}
 	
-	public void DrawWindow(Rect location, string text, bool hideBG) {
+	public void DrawWindow(Rect location, string text, bool hideBG = false) {
 		DrawWindow(location, text, hideBG, false);
 	}
 	
@@ -1869,7 +1869,7 @@ public class GUIManager : AManager<GUIManager>
 		AddTextLine(newLine, null, false);
 	}
 	
-	public void AddTextLine(string newLine, Transform linkObject, bool notification) {
+	public void AddTextLine(string newLine, Transform linkObject, bool notification = true) {
 		NotificationWindow notify = base.GetComponent<NotificationWindow>();
 		if(!notification) {
 			if (notify.textLines.Count > 0 && newLine == notify.textLines[notify.textLines.Count - 1]) {

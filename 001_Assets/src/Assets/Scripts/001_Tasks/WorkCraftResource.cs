@@ -6,6 +6,8 @@ using Timber_and_Stone.Event;
 using Timber_and_Stone.Profession;
 using Timber_and_Stone.Profession.Human;
 
+using Tuple = Timber_and_Stone.Utility.Tuple;
+
 namespace Timber_and_Stone.Tasks {
     public class WorkCraftResource : AWorkTask {
         public CraftingRecipe recipe {

@@ -94,7 +94,7 @@ public class BuildStructure : MonoBehaviour, IGUIWindow, IDamageable {
         }
     }
 
-    public void Init(bool blue) {
+    public void Init(bool blue = false) {
         var info = Coordinate.FromWorld(transform.position);
         startingChunk = info.chunk;
         startingBlock = info.block;

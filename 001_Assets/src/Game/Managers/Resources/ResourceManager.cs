@@ -6,6 +6,7 @@ using System;
 using System.Text;
 using System.IO;
 using Timber_and_Stone.Event;
+using Timber_and_Stone.Utility.Tuple;
 
 public class ResourceManager : AManager<ResourceManager>, ISaveSection {
     /// <summary>

@@ -3,6 +3,7 @@ using Timber_and_Stone.API.Event;
 using Timber_and_Stone.Event;
 using Timber_and_Stone.Utility;
 using UnityEngine;
+using EventHandler = Timber_and_Stone.API.Event.EventHandler;
 
 namespace Timber_and_Stone.Blocks
 {

@@ -8,7 +8,7 @@ namespace Timber_and_Stone.API {
         float HP { get; set; }
         IBlock relative(int x, int y, int z);
         T getMeta<T>() where T : IBlockData;
-        bool setMeta(IBlockData meta, bool overwrite);
+        bool setMeta(IBlockData meta, bool overwrite = true);
         void removeMeta<T>() where T : IBlockData;
     }
 }

@@ -12,6 +12,7 @@ using Timber_and_Stone.API.Event;
 using Timber_and_Stone.Event;
 using Timber_and_Stone.Tasks;
 using Timber_and_Stone.Utility;
+using Timber_and_Stone.Utility.Tuple;
 
 public class CraftingManager : AManager<CraftingManager>
 {

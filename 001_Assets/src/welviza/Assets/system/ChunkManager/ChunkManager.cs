@@ -511,6 +511,53 @@ public partial class ChunkManager : AManager<ChunkManager> {
 		}
 	}
 
+	private void CreateMeshBlocks(bool update, int cx, int cy, int cz) {
+		ChunkData chunk = this.chunkArray[cx, cy, cz];
+		if(chunk.childObjects == null) chunk.childObjects = new List<UnityEngine.Transform>();
+		List<BlockRenderCords.Triangle> triangles = new List<BlockRenderCords.Triangle>();
+		for(int bx = 0; bx < this.chunkSize.x; bx++) {
+			for(int bz = 0; bz < this.chunkSize.z; bz++) {
+				IBlock block = this.GetBlock(Coordinate.FromChunkBlock(cx, cy, cz, bx, 0, bz));
+				UnityEngine.Vector3 local = new UnityEngine.Vector3(bx + 0.5f, 0, bz + 0.5f) * this.voxelSize;
+				UnityEngine.Transform model = this.GetObjAtPosition(new UnityEngine.Vector3(cx, cy, cz), new UnityEngine.Vector3(bx, 0, bz), UnityEngine.Vector3.zero);
+				chunk.childObjects.Remove(model);
+				BlockRenderCords cords = block.properties.getBlockRenderCords(block, ref model);
+				if(model != null) {
+					model.parent = chunk.chunkObj;
+					model.localPosition = local;
+					chunk.childObjects.Add(model);
+				}
+				if(cords != null) {
+					foreach(BlockRenderCords.Triangle t in cords.triangles) {
+						t.v0.position = (t.v0.position + new UnityEngine.Vector3(bx, 0, bz)) * this.voxelSize;
+						t.v1.position = (t.v1.position + new UnityEngine.Vector3(bx, 0, bz)) * this.voxelSize;
+						t.v2.position = (t.v2.position + new UnityEngine.Vector3(bx, 0, bz)) * this.voxelSize;
+						triangles.Add(t);
+					}
+				}
+				if(!update && block.properties == BlockProperties.BlockTreeBase) {
+					UnityEngine.Transform tree = UnityEngine.Object.Instantiate(AManager<TerrainObjectManager>.getInstance().treeObject, UnityEngine.Vector3.zero, UnityEngine.Quaternion.identity) as UnityEngine.Transform;
+					tree.parent = chunk.chunkObj;
+					tree.localPosition = local + new UnityEngine.Vector3(0, this.voxelSize, 0);
+					tree.GetComponent<TreeFlora>().chunkPos = new UnityEngine.Vector3(cx, cy, cz);
+					tree.GetComponent<TreeFlora>().blockPos = new UnityEngine.Vector3(bx, 0, bz);
+					AManager<TerrainObjectManager>.getInstance().AddTree(tree.GetComponent<TreeFlora>());
+					tree.GetComponent<TreeFlora>().Init();
+				} else if(!update && block.properties == BlockProperties.BlockShrubBase) {
+					UnityEngine.Transform shrub = UnityEngine.Object.Instantiate(AManager<TerrainObjectManager>.getInstance().shrubObject, UnityEngine.Vector3.zero, UnityEngine.Quaternion.identity) as UnityEngine.Transform;
+					shrub.parent = chunk.chunkObj;
+					shrub.localPosition = local + new UnityEngine.Vector3(0, this.voxelSize, 0);
+					shrub.GetComponent<Shrub>().chunkPos = new UnityEngine.Vector3(cx, cy, cz);
+					shrub.GetComponent<Shrub>().blockPos = new UnityEngine.Vector3(bx, 0, bz);
+					AManager<TerrainObjectManager>.getInstance().AddShrub(shrub.GetComponent<Shrub>());
+					shrub.GetComponent<Shrub>().Init(false);
+				}
+			}
+		}
+		BlockRenderCords.GenerateMesh(chunk.chunkObj.GetComponent<UnityEngine.MeshFilter>().mesh, triangles);
+		chunk.chunkObj.GetComponent<UnityEngine.MeshFilter>().mesh.RecalculateBounds();
+	}
+
     private void MakeFullStoneSlab(UnityEngine.Mesh mesh) {
         STVector vecTexture = AManager<TextureManager>.getInstance().GetTexture("unknown");
         BlockRenderCords s = new BlockRenderCords();
@@ -618,7 +665,7 @@ public partial class ChunkManager : AManager<ChunkManager> {
         return targets;
     }
     
-    public UnityEngine.Vector3[] Pick(UnityEngine.Vector3 pos, UnityEngine.Vector3 dir, bool mousePick) {
+    public UnityEngine.Vector3[] Pick(UnityEngine.Vector3 pos, UnityEngine.Vector3 dir, bool mousePick = false) {
         dir.Normalize();
         pos -= new UnityEngine.Vector3(0, 0.1f, 0);
         float edgePos = AManager<WorldManager>.getInstance().GetEdgePosition();
@@ -1418,7 +1465,7 @@ public partial class ChunkManager : AManager<ChunkManager> {
         return foundColliders.Length > 0;
     }
 
-    public int WalkableBlock(UnityEngine.Vector3 cPos, UnityEngine.Vector3 bPos, UnityEngine.Vector3 check, bool climbWalls, bool cantWalkonWater, bool workCheck, bool underWater) {
+    public int WalkableBlock(UnityEngine.Vector3 cPos, UnityEngine.Vector3 bPos, UnityEngine.Vector3 check = default(UnityEngine.Vector3), bool climbWalls = false, bool cantWalkonWater = false, bool workCheck = false, bool underWater = false) {
         return this.WalkableBlock(cPos, bPos, check, climbWalls, cantWalkonWater, workCheck, underWater, new System.Collections.Generic.List<UnityEngine.Collider>());
     }
     
@@ -2027,7 +2074,7 @@ public partial class ChunkManager : AManager<ChunkManager> {
         return worldPos;
     }
 
-    public bool CheckLOS(UnityEngine.Vector3 myChunk, UnityEngine.Vector3 myBlock, UnityEngine.Vector3 targetChunk, UnityEngine.Vector3 targetBlock, bool heightCheck, UnityEngine.Vector3 walkingDirection, bool structureBlock, bool unitBlock) {
+    public bool CheckLOS(UnityEngine.Vector3 myChunk, UnityEngine.Vector3 myBlock, UnityEngine.Vector3 targetChunk, UnityEngine.Vector3 targetBlock, bool heightCheck = false, UnityEngine.Vector3 walkingDirection = default(UnityEngine.Vector3), bool structureBlock = false, bool unitBlock = false) {
         if(UnityEngine.Mathf.Abs(myChunk.y - targetChunk.y) > 1 && heightCheck) {
             UnityEngine.Debug.DrawLine(this.GetWorldPosition(myChunk, myBlock), this.GetWorldPosition(targetChunk, targetBlock), UnityEngine.Color.magenta, 3);
             return false;

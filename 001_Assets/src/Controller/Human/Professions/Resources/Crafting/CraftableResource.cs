@@ -1,6 +1,7 @@
 using UnityEngine;
 using Timber_and_Stone;
 using Timber_and_Stone.API;
+using Timber_and_Stone.Utility.Tuple;
 
 public class CraftingRecipe {
 	public string uid;

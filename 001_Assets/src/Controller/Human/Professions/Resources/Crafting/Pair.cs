@@ -1,4 +1,4 @@
-namespace Timber_and_Stone {
+namespace Timber_and_Stone.Utility.Tuple {
 	public struct Pair<T1, T2> {
 		public T1 item1;
 		public T2 item2;

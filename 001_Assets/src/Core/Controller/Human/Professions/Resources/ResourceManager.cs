@@ -1,5 +1,6 @@
 using UnityEngine;
 using Timber_and_Stone.API;
+using Timber_and_Stone.Utility.Tuple;
 using System;
 
 public class Resource {
