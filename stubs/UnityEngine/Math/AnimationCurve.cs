@@ -13,8 +13,6 @@ namespace UnityEngine
 			set { m_Keys = (Keyframe[])value.Clone(); System.Array.Sort(m_Keys, (a, b) => a.time.CompareTo(b.time)); }
 		}
 
-		public int length { get { return m_Keys.Length; } }
-
 		public float Evaluate(float time)
 		{
 			if (m_Keys.Length == 0)

@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.Color.
-using System;
 using System.Globalization;
 
 namespace UnityEngine
@@ -24,7 +23,6 @@ namespace UnityEngine
 		public float grayscale { get { return 0.299f * r + 0.587f * g + 0.114f * b; } }
 
 		public static Color operator +(Color a, Color b) { return new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a); }
-		public static Color operator *(Color a, Color b) { return new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a); }
 		public static Color operator *(Color a, float b) { return new Color(a.r * b, a.g * b, a.b * b, a.a * b); }
 		public static Color operator *(float b, Color a) { return new Color(a.r * b, a.g * b, a.b * b, a.a * b); }
 		public static bool operator ==(Color lhs, Color rhs) { return (Vector4)lhs == (Vector4)rhs; }

@@ -10,7 +10,5 @@ namespace UnityEngine
 
 		public int horizontal { get { return left + right; } }
 		public int vertical { get { return top + bottom; } }
-
-		public override string ToString() { return "RectOffset (l:" + left + " r:" + right + " t:" + top + " b:" + bottom + ")"; }
 	}
 }

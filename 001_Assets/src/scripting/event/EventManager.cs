@@ -12,7 +12,10 @@ namespace Timber_and_Stone.Event {
         private Dictionary<System.Type, IEventExecutor> executors = new Dictionary<System.Type, IEventExecutor>();
 
         public static EventManager getInstance() {
-            if (instance == null) instance = new EventManager();
+            if (instance == null) {
+                instance = new EventManager();
+                instance.Register(new VanillaEventHandler());
+            }
             return instance;
         }
 

@@ -1,0 +1,206 @@
+// The start: does the Unity scene's part (the scene's objects, blank placeholder art and prefabs in the inspector fields), then runs the frame loop on a run script.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using Timber_and_Stone;
+
+public static class Scene
+{
+	static Dictionary<string, Transform> prefabs = new Dictionary<string, Transform>();
+	// Fields the game sets while it runs: the scene leaves them empty.
+	static HashSet<string> runtime = new HashSet<string> { "designSelection" };
+	// Prefabs named after the inspector field that holds them: their tag and the components the code takes from them.
+	static Dictionary<string, object[]> prefabParts = new Dictionary<string, object[]> {
+		{ "sun", new object[] { "Untagged", typeof(Light) } },
+		{ "sunLight", new object[] { "Untagged", typeof(Light) } }, { "moonLight", new object[] { "Untagged", typeof(Light) } },
+		{ "chunkObject", new object[] { "Untagged", typeof(MeshFilter), typeof(MeshRenderer) } },
+		{ "wagonObject", new object[] { "Wagon", typeof(BuildStructure), typeof(BoxCollider) } },
+		{ "humanSettler", new object[] { "ControllableUnit", typeof(HumanEntity), typeof(Animation), typeof(BoxCollider), typeof(AudioSource) } },
+		{ "merchant", new object[] { "Merchant", typeof(HumanEntity), typeof(Animation), typeof(BoxCollider), typeof(AudioSource) } },
+		{ "chicken", new object[] { "Chicken", typeof(WildFauna), typeof(Animation), typeof(BoxCollider), typeof(AudioSource) } },
+		{ "chicken2", new object[] { "Chicken", typeof(WildFauna), typeof(Animation), typeof(BoxCollider), typeof(AudioSource) } },
+		{ "boar0", new object[] { "Boar", typeof(WildFauna), typeof(Animation), typeof(BoxCollider), typeof(AudioSource) } },
+		{ "sheep0", new object[] { "Sheep", typeof(WildFauna), typeof(Animation), typeof(BoxCollider), typeof(AudioSource) } },
+		{ "wolfEnemies0", new object[] { "Wolf", typeof(Enemy), typeof(Animation), typeof(BoxCollider), typeof(AudioSource) } },
+		{ "goblinEnemies0", new object[] { "Goblin", typeof(Enemy), typeof(Animation), typeof(BoxCollider), typeof(AudioSource) } },
+		{ "mountedGoblin", new object[] { "Goblin", typeof(Enemy), typeof(Animation), typeof(BoxCollider), typeof(AudioSource) } },
+		{ "skeletonEnemies0", new object[] { "Skeleton", typeof(Enemy), typeof(Animation), typeof(BoxCollider), typeof(AudioSource) } },
+		{ "spiderEnemies0", new object[] { "Spider", typeof(Enemy), typeof(Animation), typeof(BoxCollider), typeof(AudioSource) } },
+		{ "necromancer", new object[] { "Necromancer", typeof(Enemy), typeof(Animation), typeof(BoxCollider), typeof(AudioSource) } },
+		{ "treeObject", new object[] { "Tree", typeof(TreeFlora), typeof(BoxCollider) } },
+		{ "shrubObject", new object[] { "Shrub", typeof(Shrub), typeof(BoxCollider) } },
+	};
+
+	public static void Load()
+	{
+		Runner.Reset();
+		prefabs.Clear();
+		var managers = Inactive("Managers", typeof(AssetManager), typeof(TextureManager), typeof(Options), typeof(ResourceManager), typeof(ChunkManager),
+			typeof(WorldManager), typeof(Noise), typeof(TerrainObjectManager), typeof(WaterManager), typeof(TimeManager), typeof(UnitManager),
+			typeof(DesignationManager), typeof(DesignManager), typeof(CraftingManager), typeof(MusicManager), typeof(PluginManager), typeof(GUIManager),
+			typeof(NotificationWindow), typeof(MainMenus), typeof(ContextWindow), typeof(DesignMenu), typeof(ResourcesMenu), typeof(StorageMenu),
+			typeof(CraftingQueueWindow), typeof(HumanSettlerWindow), typeof(UnitList), typeof(AudioSource));
+		var controller = Inactive("Controller", typeof(ControlPlayer), typeof(MigrantFactionController));
+		var mapSelector = Inactive("MapSelector", typeof(StartSelector));
+		var worldMap = Inactive("World Map", typeof(MapManager));
+		var mapMesh = new Transform[25];
+		for (int i = 0; i < mapMesh.Length; i++)
+		{
+			mapMesh[i] = new GameObject("Map Mesh " + i, typeof(MeshFilter), typeof(MeshRenderer)).transform;
+			mapMesh[i].parent = worldMap.transform;
+			mapMesh[i].localPosition = new Vector3(-6.4f, 0f, -6.4f);
+		}
+		worldMap.GetComponent<MapManager>().mapMesh = mapMesh;
+		var pickPlane = new GameObject("PickPlane", typeof(BoxCollider));
+		pickPlane.tag = "PickPlane";
+		pickPlane.transform.parent = worldMap.transform;
+		pickPlane.transform.localPosition = new Vector3(0f, 1.6f, 0f);
+		pickPlane.GetComponent<BoxCollider>().size = new Vector3(12.8f, 0f, 12.8f);
+		prefabs["controllerObj"] = controller.transform;
+		prefabs["mapSelectorObj"] = mapSelector.transform;
+		prefabs["RTScamera"] = Camera("RTS Camera", controller, "MainCamera");
+		prefabs["fullCamera"] = Camera("Full Camera", controller, "Untagged");
+		prefabs["adventurerCam"] = Camera("Adventurer Camera", controller, "Untagged");
+		prefabs["mapCamera"] = Camera("Map Camera", worldMap, "Untagged");
+		worldMap.transform.position = new Vector3(1000f, 0f, 0f);
+		prefabs["mapCamera"].localPosition = new Vector3(0f, 950f, 0f);
+		prefabs["mapCamera"].eulerAngles = new Vector3(90f, 0f, 0f);
+		prefabs["mapCamera"].camera.orthographic = true;
+		prefabs["mapCamera"].camera.orthographicSize = 2f;
+		prefabs["mapCamera"].camera.enabled = false;
+		prefabs["sky"] = new GameObject("Sky").transform;
+		foreach (var path in new[] { "Sun/SunLight/SunBillboard", "Sun/MoonLight/MoonBillboard", "skydome" }) Child(prefabs["sky"], path.Split('/'));
+		foreach (var go in new[] { managers, controller, mapSelector, worldMap })
+			foreach (var c in go.GetComponents<MonoBehaviour>()) Fill(c);
+		Inspector(managers, worldMap);
+		foreach (var go in new[] { managers, controller, mapSelector, worldMap }) go.SetActive(true);
+	}
+
+	static GameObject Inactive(string name, params Type[] components)
+	{
+		var go = new GameObject(name);
+		go.SetActive(false);
+		foreach (var t in components) go.AddComponent(t);
+		return go;
+	}
+
+	static Transform Camera(string name, GameObject parent, string tag)
+	{
+		var go = new GameObject(name, typeof(Camera), typeof(AudioSource));
+		go.tag = tag;
+		if (parent != null) go.transform.parent = parent.transform;
+		return go.transform;
+	}
+
+	// The inspector's part: every empty object field gets a blank placeholder or a prefab named after the field.
+	static void Fill(object target)
+	{
+		for (var type = target.GetType(); type.Assembly != typeof(MonoBehaviour).Assembly; type = type.BaseType)
+			foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null || runtime.Contains(f.Name) || f.GetValue(target) != null || f.FieldType.IsArray && f.FieldType.GetArrayRank() > 1) continue;
+				object value = f.FieldType.IsArray ? Array(f.FieldType.GetElementType(), f.Name) : Placeholder(f.FieldType, f.Name);
+				if (value == null && f.IsPublic) value = Serialized(f.FieldType);
+				if (value != null) f.SetValue(target, value);
+			}
+	}
+
+	static object Array(Type element, string name)
+	{
+		if (Placeholder(element, name + 0) == null) return null;
+		var array = System.Array.CreateInstance(element, name == "resourceIcons" ? 256 : 5);
+		for (int i = 0; i < array.Length; i++) array.SetValue(Placeholder(element, name + 0), i);
+		return array;
+	}
+
+	// Unity's serializer leaves no public field of a serializable type null: strings, arrays, lists and [Serializable] classes start empty.
+	static object Serialized(Type type)
+	{
+		if (type == typeof(string)) return string.Empty;
+		if (type.IsArray) return System.Array.CreateInstance(type.GetElementType(), 0);
+		if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) || type.Assembly == typeof(GUIManager).Assembly && type.IsSerializable && type.IsClass && !type.IsAbstract && type.GetConstructor(Type.EmptyTypes) != null && !typeof(Delegate).IsAssignableFrom(type))
+			return Activator.CreateInstance(type);
+		return null;
+	}
+
+	static object Placeholder(Type type, string name)
+	{
+		if (type == typeof(AnimationCurve)) return new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
+		if (type == typeof(Texture2D) || type == typeof(Texture)) return new Texture2D(1, 1);
+		if (type == typeof(Material)) return new Material(Shader.Find(name));
+		if (type == typeof(Shader)) return Shader.Find(name);
+		if (type == typeof(AudioClip)) return AudioClip.Create(name, 44100 * 60, 1, 44100, false, false);
+		if (type == typeof(Font)) return new Font(name);
+		if (type == typeof(GUIStyle)) return new GUIStyle();
+		if (type == typeof(GUISkin)) return new GUISkin();
+		if (type == typeof(Mesh)) return new Mesh();
+		if (type == typeof(Transform)) return Prefab(name);
+		if (type == typeof(GameObject)) return Prefab(name).gameObject;
+		return null;
+	}
+
+	static void Child(Transform parent, string[] path)
+	{
+		foreach (var name in path)
+		{
+			var child = parent.FindChild(name);
+			if (child == null)
+			{
+				child = new GameObject(name, typeof(MeshRenderer)).transform;
+				child.renderer.sharedMaterial = new Material(Shader.Find(name));
+				child.parent = parent;
+			}
+			parent = child;
+		}
+	}
+
+	// The inspector's values that a blank placeholder can't give.
+	static void Inspector(GameObject managers, GameObject worldMap)
+	{
+		var options = managers.GetComponent<Options>();
+		options.actions = new[] { "Pause", "Unit Info", "Unit Profession", "Unit Equipment", "Unit Preferences", "Unit Halt", "Unit Idle", "Tab Forward",
+			"Tab Backward", "Camera Forward", "Camera Backward", "Camera Left", "Camera Right", "Camera Zoom In", "Camera Zoom Out", "Camera Rotate Left",
+			"Camera Rotate Right", "Depth Level Down", "Depth Level Up", "Menu", "Cancel", "Structure Rotate", "Grid Toggle", "Hover Info" };
+		options.keys = new[] { KeyCode.Space, KeyCode.I, KeyCode.P, KeyCode.E, KeyCode.O, KeyCode.H, KeyCode.U, KeyCode.Tab, KeyCode.BackQuote,
+			KeyCode.W, KeyCode.S, KeyCode.A, KeyCode.D, KeyCode.R, KeyCode.F, KeyCode.Q, KeyCode.E, KeyCode.PageDown, KeyCode.PageUp, KeyCode.Escape,
+			KeyCode.Backspace, KeyCode.X, KeyCode.G, KeyCode.LeftAlt };
+		options.modifiers = new KeyCode[options.keys.Length];
+		options.toggleOptions = new bool[14];
+		options.scrollSpeed = options.zoomSpeed = options.rotateSpeed = 1f;
+		options.musicVolume = options.soundfxVolume = 0.5f;
+		options.drawDistance = 40f;
+		options.resolution = new Timber_and_Stone.Vector2i(1280, 720);
+		managers.GetComponent<ResourceManager>().currentStored = new float[11];
+		var map = worldMap.GetComponent<MapManager>();
+		map.continentFrequency = 0.005f;
+		map.continentPersistence = map.mountainPersistence = 0.5f;
+		map.mountainFrequency = 0.01f;
+		map.mountainOffset = 1f;
+		map.mountainGain = 2f;
+		prefabs["chunkObject"].renderer.sharedMaterials = new[] { new Material(Shader.Find("terrain")), new Material(Shader.Find("water")), new Material(Shader.Find("cutout")) };
+	}
+
+	static Transform Prefab(string name)
+	{
+		Transform prefab;
+		object[] parts;
+		if (prefabs.TryGetValue(name, out prefab)) return prefab;
+		prefabs[name] = prefab = Runner.Prefab(name).transform;
+		if (!prefabParts.TryGetValue(name, out parts)) return prefab;
+		prefab.tag = (string)parts[0];
+		for (int i = 1; i < parts.Length; i++)
+			if (parts[i] is Type) Fill(prefab.gameObject.AddComponent((Type)parts[i]));
+			else Child(prefab, ((string)parts[i]).Split('/'));
+		return prefab;
+	}
+}
+
+static class Program
+{
+	static void Main(string[] args)
+	{
+		Scene.Load();
+		Runner.Run(args[0]);
+	}
+}
