@@ -9,13 +9,12 @@ public static class Scene
 {
 	static Dictionary<string, Transform> prefabs = new Dictionary<string, Transform>();
 	// Fields the game sets while it runs: the scene leaves them empty.
-	static HashSet<string> runtime = new HashSet<string> { "designSelection" };
+	static HashSet<string> runtime = new HashSet<string> { "designSelection", "mapSelectorObj" };
 	// Prefabs named after the inspector field that holds them: their tag and the components the code takes from them.
 	static Dictionary<string, object[]> prefabParts = new Dictionary<string, object[]> {
 		{ "sun", new object[] { "Untagged", typeof(Light) } },
 		{ "sunLight", new object[] { "Untagged", typeof(Light) } }, { "moonLight", new object[] { "Untagged", typeof(Light) } },
 		{ "chunkObject", new object[] { "Untagged", typeof(MeshFilter), typeof(MeshRenderer) } },
-		{ "wagonObject", new object[] { "Wagon", typeof(BuildStructure), typeof(BoxCollider) } },
 		{ "humanSettler", new object[] { "ControllableUnit", typeof(HumanEntity), typeof(Animation), typeof(BoxCollider), typeof(AudioSource) } },
 		{ "merchant", new object[] { "Merchant", typeof(HumanEntity), typeof(Animation), typeof(BoxCollider), typeof(AudioSource) } },
 		{ "chicken", new object[] { "Chicken", typeof(WildFauna), typeof(Animation), typeof(BoxCollider), typeof(AudioSource) } },
@@ -28,12 +27,25 @@ public static class Scene
 		{ "skeletonEnemies0", new object[] { "Skeleton", typeof(Enemy), typeof(Animation), typeof(BoxCollider), typeof(AudioSource) } },
 		{ "spiderEnemies0", new object[] { "Spider", typeof(Enemy), typeof(Animation), typeof(BoxCollider), typeof(AudioSource) } },
 		{ "necromancer", new object[] { "Necromancer", typeof(Enemy), typeof(Animation), typeof(BoxCollider), typeof(AudioSource) } },
-		{ "treeObject", new object[] { "Tree", typeof(TreeFlora), typeof(BoxCollider) } },
-		{ "shrubObject", new object[] { "Shrub", typeof(Shrub), typeof(BoxCollider) } },
+		{ "mapSelector", new object[] { "Untagged", typeof(StartSelector), typeof(MeshRenderer) } },
+		{ "waterChunkObj", new object[] { "Untagged", typeof(WaterChunk), typeof(MeshFilter), typeof(MeshRenderer) } },
+		{ "arrowObj", new object[] { "Arrow", typeof(Arrow) } },
+		{ "fireArrowObj", new object[] { "Arrow", typeof(Arrow) } }, { "fireObj", new object[] { "Untagged", typeof(Fire) } },
+		{ "treeFireObj", new object[] { "Untagged", typeof(Fire) } }, { "goblinFireObj", new object[] { "Campfire", typeof(BuildStructure), typeof(Fire) } },
+		{ "farmDesignation", new object[] { "Untagged", typeof(FarmDesignation), typeof(MeshRenderer) } },
+		{ "hallDesignation", new object[] { "Untagged", typeof(HallDesignation), typeof(MeshRenderer) } },
+		{ "livestockDesignation", new object[] { "Untagged", typeof(LivestockDesignation), typeof(MeshRenderer) } },
+		{ "roadDesignation", new object[] { "Untagged", typeof(RoadDesignation), typeof(MeshRenderer) } },
+		{ "fence", new object[] { "Untagged", typeof(Fence) } }, { "minetracks", new object[] { "Untagged", typeof(Minetrack) } },
+		{ "guardPointSelector", new object[] { "Untagged", typeof(GuardPoint) } }, { "patrolPointSelector", new object[] { "Untagged", typeof(PatrolSelector) } },
+		{ "tree", TreeParts() },
+		{ "treeObject", TreeParts() },
+		{ "shrubObject", new object[] { "Shrub", typeof(Shrub), typeof(BoxCollider), "bushEmpty", "bushRed", "bushPurple" } },
 	};
 
 	public static void Load()
 	{
+		Tiles.Write();
 		Runner.Reset();
 		prefabs.Clear();
 		var managers = Inactive("Managers", typeof(AssetManager), typeof(TextureManager), typeof(Options), typeof(ResourceManager), typeof(ChunkManager),
@@ -42,7 +54,6 @@ public static class Scene
 			typeof(NotificationWindow), typeof(MainMenus), typeof(ContextWindow), typeof(DesignMenu), typeof(ResourcesMenu), typeof(StorageMenu),
 			typeof(CraftingQueueWindow), typeof(HumanSettlerWindow), typeof(UnitList), typeof(AudioSource));
 		var controller = Inactive("Controller", typeof(ControlPlayer), typeof(MigrantFactionController));
-		var mapSelector = Inactive("MapSelector", typeof(StartSelector));
 		var worldMap = Inactive("World Map", typeof(MapManager));
 		var mapMesh = new Transform[25];
 		for (int i = 0; i < mapMesh.Length; i++)
@@ -58,10 +69,14 @@ public static class Scene
 		pickPlane.transform.localPosition = new Vector3(0f, 1.6f, 0f);
 		pickPlane.GetComponent<BoxCollider>().size = new Vector3(12.8f, 0f, 12.8f);
 		prefabs["controllerObj"] = controller.transform;
-		prefabs["mapSelectorObj"] = mapSelector.transform;
 		prefabs["RTScamera"] = Camera("RTS Camera", controller, "MainCamera");
 		prefabs["fullCamera"] = Camera("Full Camera", controller, "Untagged");
 		prefabs["adventurerCam"] = Camera("Adventurer Camera", controller, "Untagged");
+		foreach (var camera in new[] { prefabs["RTScamera"], prefabs["fullCamera"] })
+		{
+			camera.localPosition = new Vector3(0f, 3f, -3f);
+			camera.localEulerAngles = new Vector3(45f, 0f, 0f);
+		}
 		prefabs["mapCamera"] = Camera("Map Camera", worldMap, "Untagged");
 		worldMap.transform.position = new Vector3(1000f, 0f, 0f);
 		prefabs["mapCamera"].localPosition = new Vector3(0f, 950f, 0f);
@@ -71,10 +86,13 @@ public static class Scene
 		prefabs["mapCamera"].camera.enabled = false;
 		prefabs["sky"] = new GameObject("Sky").transform;
 		foreach (var path in new[] { "Sun/SunLight/SunBillboard", "Sun/MoonLight/MoonBillboard", "skydome" }) Child(prefabs["sky"], path.Split('/'));
-		foreach (var go in new[] { managers, controller, mapSelector, worldMap })
+		Structures.Load(managers.GetComponent<ResourceManager>(), managers.GetComponent<GUIManager>());
+		prefabs["wagonObject"] = managers.GetComponent<ResourceManager>().buildObjects[0];
+		prefabs["wagonObject"].GetComponent<BuildStructure>().choosing = true;
+		foreach (var go in new[] { managers, controller, worldMap })
 			foreach (var c in go.GetComponents<MonoBehaviour>()) Fill(c);
 		Inspector(managers, worldMap);
-		foreach (var go in new[] { managers, controller, mapSelector, worldMap }) go.SetActive(true);
+		foreach (var go in new[] { managers, controller, worldMap }) go.SetActive(true);
 	}
 
 	static GameObject Inactive(string name, params Type[] components)
@@ -140,6 +158,14 @@ public static class Scene
 		return null;
 	}
 
+	static object[] TreeParts()
+	{
+		var parts = new List<object> { "Tree", typeof(TreeFlora), typeof(BoxCollider), "burntstump1", "burntstump2", "burntstump3" };
+		foreach (var kind in new[] { "Pine", "Fir", "Oak", "Birch" })
+			parts.AddRange(new[] { kind + "Stump", kind + "Sapling", kind + "Tree1", kind + "Tree1A/Tree", kind + "Tree1A/Stump" });
+		return parts.ToArray();
+	}
+
 	static void Child(Transform parent, string[] path)
 	{
 		foreach (var name in path)
@@ -147,7 +173,7 @@ public static class Scene
 			var child = parent.FindChild(name);
 			if (child == null)
 			{
-				child = new GameObject(name, typeof(MeshRenderer)).transform;
+				child = new GameObject(name, typeof(MeshRenderer), typeof(Animation)).transform;
 				child.renderer.sharedMaterial = new Material(Shader.Find(name));
 				child.parent = parent;
 			}
@@ -172,6 +198,12 @@ public static class Scene
 		options.drawDistance = 40f;
 		options.resolution = new Timber_and_Stone.Vector2i(1280, 720);
 		managers.GetComponent<ResourceManager>().currentStored = new float[11];
+		var units = managers.GetComponent<UnitManager>();
+		units.randomNames = new[] { "Aldric", "Bram", "Cedric", "Doran", "Edwin", "Finn", "Gareth", "Hugh", "Ivo", "Jory" };
+		units.randomNamesFemale = new[] { "Ada", "Bryn", "Cora", "Edith", "Freya", "Gwen", "Hilda", "Isolde", "Joan", "Kara" };
+		units.randomSurNames = new[] { "Ashford", "Brook", "Cooper", "Fletcher", "Mason", "Thatcher" };
+		units.randomPledgeNames = new[] { "Lee", "Mara" };
+		managers.GetComponent<AssetManager>().tileSet.mainTexture = new Texture2D(1024, 1024);
 		var map = worldMap.GetComponent<MapManager>();
 		map.continentFrequency = 0.005f;
 		map.continentPersistence = map.mountainPersistence = 0.5f;
@@ -187,7 +219,8 @@ public static class Scene
 		object[] parts;
 		if (prefabs.TryGetValue(name, out prefab)) return prefab;
 		prefabs[name] = prefab = Runner.Prefab(name).transform;
-		if (!prefabParts.TryGetValue(name, out parts)) return prefab;
+		if (name.StartsWith("human") && name.Contains("Model")) parts = new object[] { "Untagged", typeof(Animation), typeof(MeshRenderer) };
+		else if (!prefabParts.TryGetValue(name, out parts)) return prefab;
 		prefab.tag = (string)parts[0];
 		for (int i = 1; i < parts.Length; i++)
 			if (parts[i] is Type) Fill(prefab.gameObject.AddComponent((Type)parts[i]));

@@ -40,7 +40,9 @@ namespace UnityEngine
 			return y * width + x;
 		}
 		public Color GetPixel(int x, int y) { return pixels.Length == 0 ? Color.white : pixels[Index(x, y)]; }
-		public void SetPixel(int x, int y, Color color) { if (pixels.Length > 0) pixels[Index(x, y)] = color; }
+		public void SetPixel(int x, int y, Color color) { if (pixels.Length > 0) pixels[Index(x, y)] = Store(color); }
+		// The 8-bit formats keep each channel as a byte, as Unity's do.
+		static Color Store(Color c) { return (Color)(Color32)c; }
 		public Color[] GetPixels() { return (Color[])pixels.Clone(); }
 		public Color[] GetPixels(int miplevel) { return GetPixels(); }
 		public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
@@ -49,7 +51,7 @@ namespace UnityEngine
 			for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) block[j * blockWidth + i] = GetPixel(x + i, y + j);
 			return block;
 		}
-		public void SetPixels(Color[] colors) { Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length)); }
+		public void SetPixels(Color[] colors) { for (int i = 0; i < Math.Min(colors.Length, pixels.Length); i++) pixels[i] = Store(colors[i]); }
 		public void SetPixels(Color[] colors, int miplevel) { if (miplevel == 0) SetPixels(colors); }
 		public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
 		{

@@ -53,6 +53,10 @@ public class ChunkData
 
     public BlockData[,,] blocks { get; private set; }
 
+    public ChunkData() {
+        blocks = new BlockData[AManager<ChunkManager>.getInstance().chunkSize.x, 1, AManager<ChunkManager>.getInstance().chunkSize.z];
+    }
+
     public Transform chunkObj;
     public List<Transform> childObjects;
 
