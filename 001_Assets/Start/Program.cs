@@ -9,7 +9,7 @@ public static class Scene
 {
 	static Dictionary<string, Transform> prefabs = new Dictionary<string, Transform>();
 	// Fields the game sets while it runs: the scene leaves them empty.
-	static HashSet<string> runtime = new HashSet<string> { "designSelection", "mapSelectorObj" };
+	static HashSet<string> runtime = new HashSet<string> { "designSelection", "mapSelectorObj", "adventureStorage" };
 	// Prefabs named after the inspector field that holds them: their tag and the components the code takes from them.
 	static Dictionary<string, object[]> prefabParts = new Dictionary<string, object[]> {
 		{ "sun", new object[] { "Untagged", typeof(Light) } },
@@ -27,6 +27,7 @@ public static class Scene
 		{ "skeletonEnemies0", new object[] { "Skeleton", typeof(Enemy), typeof(Animation), typeof(BoxCollider), typeof(AudioSource) } },
 		{ "spiderEnemies0", new object[] { "Spider", typeof(Enemy), typeof(Animation), typeof(BoxCollider), typeof(AudioSource) } },
 		{ "necromancer", new object[] { "Necromancer", typeof(Enemy), typeof(Animation), typeof(BoxCollider), typeof(AudioSource) } },
+		{ "loadingObj", new object[] { "Untagged", typeof(GUIText) } },
 		{ "mapSelector", new object[] { "Untagged", typeof(StartSelector), typeof(MeshRenderer) } },
 		{ "waterChunkObj", new object[] { "Untagged", typeof(WaterChunk), typeof(MeshFilter), typeof(MeshRenderer) } },
 		{ "arrowObj", new object[] { "Arrow", typeof(Arrow) } },
@@ -52,7 +53,7 @@ public static class Scene
 			typeof(WorldManager), typeof(Noise), typeof(TerrainObjectManager), typeof(WaterManager), typeof(TimeManager), typeof(UnitManager),
 			typeof(DesignationManager), typeof(DesignManager), typeof(CraftingManager), typeof(MusicManager), typeof(PluginManager), typeof(GUIManager),
 			typeof(NotificationWindow), typeof(MainMenus), typeof(ContextWindow), typeof(DesignMenu), typeof(ResourcesMenu), typeof(StorageMenu),
-			typeof(CraftingQueueWindow), typeof(HumanSettlerWindow), typeof(UnitList), typeof(AudioSource));
+			typeof(CraftingQueueWindow), typeof(HumanSettlerWindow), typeof(AudioSource));
 		var controller = Inactive("Controller", typeof(ControlPlayer), typeof(MigrantFactionController));
 		var worldMap = Inactive("World Map", typeof(MapManager));
 		var mapMesh = new Transform[25];
@@ -198,6 +199,15 @@ public static class Scene
 		options.drawDistance = 40f;
 		options.resolution = new Timber_and_Stone.Vector2i(1280, 720);
 		managers.GetComponent<ResourceManager>().currentStored = new float[11];
+		var gui = managers.GetComponent<GUIManager>();
+		gui.topTotal = 5;
+		gui.topStartY = 6;
+		gui.topButtonHeight = 28;
+		gui.topButtonWidth = 160;
+		gui.topXSpacing = 4;
+		gui.indexesBuildMats = new List<int> { 1, 2, 3, 5, 9, 19, 20, 21, 22, 23, 24 };
+		gui.indexesFarmingMats = new List<int> { 4, 13, 14, 15, 16, 17, 30, 31, 32, 33, 34, 35, 36, 37, 6, 7, 8, 10, 11, 12 };
+		gui.indexesProcessedMats = new List<int> { 40, 41, 42, 43, 44, 45, 46, 47, 48, 49, 50, 51, 52, 53, 54, 55, 56, 18 };
 		var units = managers.GetComponent<UnitManager>();
 		units.randomNames = new[] { "Aldric", "Bram", "Cedric", "Doran", "Edwin", "Finn", "Gareth", "Hugh", "Ivo", "Jory" };
 		units.randomNamesFemale = new[] { "Ada", "Bryn", "Cora", "Edith", "Freya", "Gwen", "Hilda", "Isolde", "Joan", "Kara" };
