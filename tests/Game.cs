@@ -8,7 +8,12 @@ static class Game
 {
 	public static string Run(params string[] scripts)
 	{
-		var folder = Directory.CreateTempSubdirectory("game").FullName;
+		return RunIn(Directory.CreateTempSubdirectory("game").FullName, scripts);
+	}
+
+	// The same in a given folder, which keeps what an earlier run left there (saves/).
+	public static string RunIn(string folder, params string[] scripts)
+	{
 		var script = Path.Combine(folder, "run.txt");
 		File.WriteAllLines(script, scripts.SelectMany(s => File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "scripts", s))));
 		var start = new ProcessStartInfo("dotnet", new[] { "exec", Path.Combine(AppContext.BaseDirectory, "Start.dll"), script })

@@ -9,7 +9,7 @@ public static class Scene
 {
 	static Dictionary<string, Transform> prefabs = new Dictionary<string, Transform>();
 	// Fields the game sets while it runs: the scene leaves them empty.
-	static HashSet<string> runtime = new HashSet<string> { "designSelection", "mapSelectorObj", "adventureStorage" };
+	static HashSet<string> runtime = new HashSet<string> { "designSelection", "mapSelectorObj", "adventureStorage", "hallZone" };
 	// Prefabs named after the inspector field that holds them: their tag and the components the code takes from them.
 	static Dictionary<string, object[]> prefabParts = new Dictionary<string, object[]> {
 		{ "sun", new object[] { "Untagged", typeof(Light) } },
@@ -38,7 +38,11 @@ public static class Scene
 		{ "livestockDesignation", new object[] { "Untagged", typeof(LivestockDesignation), typeof(MeshRenderer) } },
 		{ "roadDesignation", new object[] { "Untagged", typeof(RoadDesignation), typeof(MeshRenderer) } },
 		{ "fence", new object[] { "Untagged", typeof(Fence) } }, { "minetracks", new object[] { "Untagged", typeof(Minetrack) } },
-		{ "guardPointSelector", new object[] { "Untagged", typeof(GuardPoint) } }, { "patrolPointSelector", new object[] { "Untagged", typeof(PatrolSelector) } },
+		{ "buildSelector", new object[] { "Untagged", typeof(MeshFilter), typeof(MeshRenderer) } },
+		{ "roadObject", new object[] { "Untagged", typeof(MeshRenderer) } },
+		{ "buildObject", new object[] { "Untagged", typeof(MeshRenderer) } }, { "mineObject", new object[] { "Untagged", typeof(BoxCollider), typeof(MeshRenderer) } },
+		{ "guardPointSelector", new object[] { "Untagged", typeof(GuardPoint), "HIGHLIGHT", "CHUNKMESH" } },
+		{ "patrolPointSelector", new object[] { "Untagged", typeof(PatrolSelector), typeof(Animation) } }, { "line", new object[] { "Untagged", typeof(MeshRenderer) } },
 		{ "tree", TreeParts() },
 		{ "treeObject", TreeParts() },
 		{ "shrubObject", new object[] { "Shrub", typeof(Shrub), typeof(BoxCollider), "bushEmpty", "bushRed", "bushPurple" } },
@@ -73,6 +77,8 @@ public static class Scene
 		prefabs["RTScamera"] = Camera("RTS Camera", controller, "MainCamera");
 		prefabs["fullCamera"] = Camera("Full Camera", controller, "Untagged");
 		prefabs["adventurerCam"] = Camera("Adventurer Camera", controller, "Untagged");
+		prefabs["cameraMain"] = prefabs["RTScamera"]; prefabs["cameraFC"] = prefabs["fullCamera"]; prefabs["cameraFP"] = prefabs["adventurerCam"];
+		foreach (var name in new[] { "cameraMain", "cameraFC", "cameraFP" }) prefabs[name].gameObject.AddComponent<SSAOEffectDepthCutoff>();
 		foreach (var camera in new[] { prefabs["RTScamera"], prefabs["fullCamera"] })
 		{
 			camera.localPosition = new Vector3(0f, 3f, -3f);
@@ -174,7 +180,7 @@ public static class Scene
 			var child = parent.FindChild(name);
 			if (child == null)
 			{
-				child = new GameObject(name, typeof(MeshRenderer), typeof(Animation)).transform;
+				child = new GameObject(name, typeof(MeshFilter), typeof(MeshRenderer), typeof(Animation)).transform;
 				child.renderer.sharedMaterial = new Material(Shader.Find(name));
 				child.parent = parent;
 			}
@@ -199,6 +205,7 @@ public static class Scene
 		options.drawDistance = 40f;
 		options.resolution = new Timber_and_Stone.Vector2i(1280, 720);
 		managers.GetComponent<ResourceManager>().currentStored = new float[11];
+		managers.GetComponent<WorldManager>().goblinFireObj = null;
 		var gui = managers.GetComponent<GUIManager>();
 		gui.topTotal = 5;
 		gui.topStartY = 6;
@@ -206,8 +213,12 @@ public static class Scene
 		gui.topButtonWidth = 160;
 		gui.topXSpacing = 4;
 		gui.indexesBuildMats = new List<int> { 1, 2, 3, 5, 9, 19, 20, 21, 22, 23, 24 };
-		gui.indexesFarmingMats = new List<int> { 4, 13, 14, 15, 16, 17, 30, 31, 32, 33, 34, 35, 36, 37, 6, 7, 8, 10, 11, 12 };
+		gui.indexesFarmingMats = new List<int> { 30, 31, 32, 33, 34, 35, 36, 37 };
 		gui.indexesProcessedMats = new List<int> { 40, 41, 42, 43, 44, 45, 46, 47, 48, 49, 50, 51, 52, 53, 54, 55, 56, 18 };
+		gui.rawMatsSortType = new[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 19, 20, 21, 22, 23, 24 };
+		gui.toolsSortType = new[] { 60, 61, 62, 63, 64, 65, 66, 67, 68, 69, 70, 71, 72, 73, 74, 75, 76, 77, 78, 79, 80, 81, 85, 82, 83, 84 };
+		gui.weaponsSortType = new[] { 90, 91, 92, 93, 105, 106, 107, 108, 109, 94, 95, 96, 97, 98, 99, 100, 101, 102, 103, 104 };
+		gui.armorSortType = new[] { 126, 127, 128, 129, 130, 131, 120, 121, 122, 123, 124, 125, 132, 133, 134, 135, 136, 137, 138, 139, 140 };
 		var units = managers.GetComponent<UnitManager>();
 		units.randomNames = new[] { "Aldric", "Bram", "Cedric", "Doran", "Edwin", "Finn", "Gareth", "Hugh", "Ivo", "Jory" };
 		units.randomNamesFemale = new[] { "Ada", "Bryn", "Cora", "Edith", "Freya", "Gwen", "Hilda", "Isolde", "Joan", "Kara" };
@@ -221,6 +232,7 @@ public static class Scene
 		map.mountainOffset = 1f;
 		map.mountainGain = 2f;
 		prefabs["chunkObject"].renderer.sharedMaterials = new[] { new Material(Shader.Find("terrain")), new Material(Shader.Find("water")), new Material(Shader.Find("cutout")) };
+		prefabs["treeObject"].GetComponent<TreeFlora>().health = 100f;
 	}
 
 	static Transform Prefab(string name)
@@ -229,7 +241,7 @@ public static class Scene
 		object[] parts;
 		if (prefabs.TryGetValue(name, out prefab)) return prefab;
 		prefabs[name] = prefab = Runner.Prefab(name).transform;
-		if (name.StartsWith("human") && name.Contains("Model")) parts = new object[] { "Untagged", typeof(Animation), typeof(MeshRenderer) };
+		if (name.StartsWith("human") && name.Contains("Model")) parts = new object[] { "Untagged", typeof(Animation), "body", "Bip01/Bip01 Pelvis/Bip01 Spine/Bip01 Neck/Bip01 Head/Bip01 HeadNub" };
 		else if (!prefabParts.TryGetValue(name, out parts)) return prefab;
 		prefab.tag = (string)parts[0];
 		for (int i = 1; i < parts.Length; i++)

@@ -104,6 +104,7 @@ static class Structures
 			box.center = new Vector3(0f, 0.1f, 0f);
 			box.size = Vector3.one * 0.2f;
 			box.isTrigger = true;
+			box.gameObject.layer = 8; // a layer that ChunkManager.BlockObstructed ignores: a placed structure doesn't obstruct its own blocks
 		}
 		foreach (var light in go.GetComponentsInChildren<Light>(true)) light.enabled = false;
 		var s = go.GetComponent<BuildStructure>();

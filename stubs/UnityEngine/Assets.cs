@@ -273,6 +273,8 @@ namespace UnityEngine
 	{
 		[NonSerialized] Dictionary<string, AnimationState> states = new Dictionary<string, AnimationState>();
 		[NonSerialized] List<string> queue = new List<string>();
+		internal static List<Animation> all = new List<Animation>();
+		internal override void Added() { all.Add(this); }
 		public bool playAutomatically = true;
 		public WrapMode wrapMode;
 

@@ -78,8 +78,9 @@ namespace UnityEngine
 	public class Collider : Component
 	{
 		internal static List<Collider> all = new List<Collider>();
+		internal static int added;
 		public bool enabled = true, isTrigger;
-		internal override void Added() { all.Add(this); }
+		internal override void Added() { all.Add(this); added++; }
 		public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
 		public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 		internal virtual bool Raycast(Ray ray, out RaycastHit hit) { hit = new RaycastHit(); return false; }
@@ -183,13 +184,18 @@ namespace UnityEngine
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float distance, int layerMask) { return Raycast(new Ray(origin, direction), out hitInfo, distance, layerMask); }
 
 		public static Collider[] OverlapSphere(Vector3 position, float radius) { return OverlapSphere(position, radius, AllLayers); }
+		// As Unity's physics scene takes the transforms' places once a step, the live colliders' bounds are taken once a frame (anew when a collider is added).
+		static int boundsFrame = -1, boundsAdded;
+		static KeyValuePair<Collider, Bounds>[] bounds;
 		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask)
 		{
-			return Live(layerMask).Where(c =>
+			if (boundsFrame != Time.frameCount || boundsAdded != Collider.added)
 			{
-				var b = c.bounds;
-				return (Vector3.Max(b.min, Vector3.Min(position, b.max)) - position).sqrMagnitude <= radius * radius;
-			}).ToArray();
+				bounds = Live(AllLayers).Select(c => new KeyValuePair<Collider, Bounds>(c, c.bounds)).ToArray();
+				boundsFrame = Time.frameCount; boundsAdded = Collider.added;
+			}
+			return bounds.Where(p => p.Key.enabled && !p.Key.destroyed && ((1 << p.Key.gameObject.layer) & layerMask) != 0
+				&& (Vector3.Max(p.Value.min, Vector3.Min(position, p.Value.max)) - position).sqrMagnitude <= radius * radius).Select(p => p.Key).ToArray();
 		}
 	}
 }

@@ -29,7 +29,7 @@ namespace UnityEngine
 		public static void Reset()
 		{
 			foreach (var go in GameObject.all.ToArray()) go.destroyed = true;
-			GameObject.all.Clear(); Collider.all.Clear();
+			GameObject.all.Clear(); Collider.all.Clear(); Animation.all.Clear();
 			destroyQueue.Clear(); coroutines.Clear(); touching.Clear(); screen.Clear();
 			quit = false;
 			Time.Reset(); Input.Reset(); GUI.Reset(); Font.Reset();
@@ -122,7 +122,8 @@ namespace UnityEngine
 			Triggers();
 			Each(list, "Update");
 			RunCoroutines(false);
-			foreach (var a in Object.FindObjectsOfType<Animation>()) a.Advance();
+			Animation.all.RemoveAll(a => a.destroyed);
+			foreach (var a in Animation.all.ToArray()) if (a.gameObject.activeInHierarchy) a.Advance();
 			Each(list, "LateUpdate");
 			GUI.Frame(list.Where(mb => Method(mb.GetType(), "OnGUI") != null).ToList());
 			RunCoroutines(true);

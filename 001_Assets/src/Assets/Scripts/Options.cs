@@ -54,6 +54,8 @@ public class Options : AManager<Options>
 		drawDistanceMin = 20.0f;
 		drawDistanceMax = 60.0f;
 		keys[19] = KeyCode.Escape;
+		if(File.Exists("saves/config.sav"))
+			LoadConfig();
     }
 	
 	public void ToggleGrid()
