@@ -205,6 +205,8 @@ public static class Scene
 		options.drawDistance = 40f;
 		options.resolution = new Timber_and_Stone.Vector2i(1280, 720);
 		managers.GetComponent<ResourceManager>().currentStored = new float[11];
+		managers.GetComponent<ResourceManager>().listIndexPickaxe = new List<int> { 70, 71, 72 };
+		managers.GetComponent<ResourceManager>().listIndexHoe = new List<int> { 73, 74, 75 };
 		managers.GetComponent<WorldManager>().goblinFireObj = null;
 		var gui = managers.GetComponent<GUIManager>();
 		gui.topTotal = 5;
@@ -220,6 +222,8 @@ public static class Scene
 		gui.weaponsSortType = new[] { 90, 91, 92, 93, 105, 106, 107, 108, 109, 94, 95, 96, 97, 98, 99, 100, 101, 102, 103, 104 };
 		gui.armorSortType = new[] { 126, 127, 128, 129, 130, 131, 120, 121, 122, 123, 124, 125, 132, 133, 134, 135, 136, 137, 138, 139, 140 };
 		var units = managers.GetComponent<UnitManager>();
+		prefabs["humanSettler"].GetComponent<BoxCollider>().center = new Vector3(0f, 0.2f, 0f);
+		prefabs["humanSettler"].GetComponent<BoxCollider>().size = new Vector3(0.1f, 0.4f, 0.1f);
 		units.randomNames = new[] { "Aldric", "Bram", "Cedric", "Doran", "Edwin", "Finn", "Gareth", "Hugh", "Ivo", "Jory" };
 		units.randomNamesFemale = new[] { "Ada", "Bryn", "Cora", "Edith", "Freya", "Gwen", "Hilda", "Isolde", "Joan", "Kara" };
 		units.randomSurNames = new[] { "Ashford", "Brook", "Cooper", "Fletcher", "Mason", "Thatcher" };

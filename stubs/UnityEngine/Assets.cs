@@ -251,10 +251,10 @@ namespace UnityEngine
 		public AudioClip clip;
 		public float volume = 1f, pitch = 1f;
 		public bool loop, playOnAwake = true, mute;
-		public bool isPlaying { get { return started >= 0f && pausedAt < 0f && (loop || clip == null || Time.time - started < clip.length); } }
-		public float time { get { return started < 0f ? 0f : (pausedAt >= 0f ? pausedAt : Time.time) - started; } }
-		public void Play() { started = pausedAt >= 0f ? Time.time - (pausedAt - started) : Time.time; pausedAt = -1f; }
-		public void Pause() { if (isPlaying) pausedAt = Time.time; }
+		public bool isPlaying { get { return started >= 0f && pausedAt < 0f && (loop || clip == null || Time.realtimeSinceStartup - started < clip.length); } }
+		public float time { get { return started < 0f ? 0f : (pausedAt >= 0f ? pausedAt : Time.realtimeSinceStartup) - started; } }
+		public void Play() { started = pausedAt >= 0f ? Time.realtimeSinceStartup - (pausedAt - started) : Time.realtimeSinceStartup; pausedAt = -1f; }
+		public void Pause() { if (isPlaying) pausedAt = Time.realtimeSinceStartup; }
 		public void Stop() { started = pausedAt = -1f; }
 		public void PlayOneShot(AudioClip clip) { }
 		public void PlayOneShot(AudioClip clip, float volumeScale) { }

@@ -220,6 +220,10 @@ namespace UnityEngine
 					case "type": Input.Type(rest); Frame(); break;
 					case "wheel": Input.Wheel(float.Parse(rest, CultureInfo.InvariantCulture)); Frame(); break;
 					case "screen": foreach (var s in screen) Console.WriteLine(s); break;
+					case "sound":
+						foreach (var a in Object.FindObjectsOfType<AudioSource>())
+							if (a.isPlaying) Console.WriteLine("Sound " + a.gameObject.name + " " + (a.clip == null ? "" : a.clip.name) + " " + a.volume.ToString(CultureInfo.InvariantCulture));
+						break;
 					default: throw new FormatException("unknown script command: " + line);
 				}
 			}

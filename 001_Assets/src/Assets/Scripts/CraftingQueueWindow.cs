@@ -303,8 +303,7 @@ public class CraftingQueueWindow : MonoBehaviour {
                     int selectEnd = craftStartIndex;
 
                     while(++selectEnd < craftingMgr.craftingQue.Count) {
-                        if(craftingMgr.craftingQue[selectEnd - 1].resource.index != resourceSecondIndex) {
-                            selectEnd--;
+                        if(craftingMgr.craftingQue[selectEnd].resource.index != resourceSecondIndex) {
                             break;
                         }
                     }

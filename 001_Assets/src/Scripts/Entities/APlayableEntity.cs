@@ -518,6 +518,12 @@ public abstract class APlayableEntity : ALivingEntity
 
 		public override IEnumerable<ATask> task()
 		{
+			ControlPlayer player = unit.faction as ControlPlayer;
+			if (player != null && player.firstPersonUnit == unit)
+			{
+				yield return new TaskAdventure();
+				yield break;
+			}
 			ATask work = unit.getProfession().getProfessionTask();
 			yield return work ?? new TaskWander(unit, 1f);
 		}
