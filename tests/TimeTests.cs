@@ -4,11 +4,11 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Loader;
+using System.Text.RegularExpressions;
 using Xunit;
-using Xunit.Abstractions;
 
-// The game loaded afresh in a context of its own (its own statics) and played in this process on run scripts,
-// so that a test can set a settler where the game itself takes a day or more of play to bring it.
+// The game loaded afresh in a load context of its own (its own statics) and played in this process on run scripts,
+// so that a test can bring a settler or the clock where the game takes a day or more of play to bring them.
 class InProcessGame : AssemblyLoadContext
 {
 	static readonly string[] own = { "Start", "Assembly-CSharp", "UnityEngine", "CoherentNoise", "ICSharpCode.SharpZipLib" };
@@ -28,11 +28,12 @@ class InProcessGame : AssemblyLoadContext
 		return LoadFromAssemblyName(new AssemblyName(assembly)).GetType(name);
 	}
 
-	// Plays the script lines and returns what the last `screen` would print.
+	// Plays the lines (or the script files' lines) and returns what the last `screen` would print.
 	public string Play(params string[] lines)
 	{
+		var script = lines.SelectMany(l => l.EndsWith(".txt") ? File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "scripts", l)) : new[] { l });
 		var runner = Type("UnityEngine", "UnityEngine.Runner");
-		runner.GetMethod("Run", new[] { typeof(TextReader) }).Invoke(null, new object[] { new StringReader(string.Join("\n", lines)) });
+		runner.GetMethod("Run", new[] { typeof(TextReader) }).Invoke(null, new object[] { new StringReader(string.Join("\n", script)) });
 		return string.Join("\n", (List<string>)runner.GetField("screen").GetValue(null));
 	}
 
@@ -45,35 +46,106 @@ class InProcessGame : AssemblyLoadContext
 	{
 		return Type("Assembly-CSharp", "AManager`1").MakeGenericType(Type("Assembly-CSharp", name)).GetMethod("getInstance").Invoke(null, null);
 	}
-
-	public static string[] Script(string name)
-	{
-		return File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "scripts", name));
-	}
 }
 
 [Collection("Game")]
 public class TimeTests
 {
-	ITestOutputHelper output;
-	public TimeTests(ITestOutputHelper output) { this.output = output; }
+	// The notification window's lines, in order (each screen prints them all again).
+	static string[] Notifications(string printed)
+	{
+		return Regex.Matches(printed, @"^Label 12,\d+,456,24 (.+?)\r?$", RegexOptions.Multiline).Select(m => m.Groups[1].Value).ToArray();
+	}
 
 	[Fact]
-	public void Experiment()
+	public void SpeedButtonsAndPauseKeyChangeTheSpeedAndAScheduledSettlerSleepsAndWakes()
 	{
+		var printed = Game.Run("new-game.txt", "time-speeds.txt");
+		Assert.Equal(new[] { "Game Paused.", "Game Speed: Double.", "Game Speed: Normal.", "Game Paused.", "Game Speed: Normal." }, Notifications(printed).TakeLast(5));
+		Assert.Contains("Texture 1152,45,32,32", printed);
+		Assert.Contains("Texture 1217,45,32,32", printed);
+		var tasks = Regex.Matches(printed, @"^Label 26,423,462,50 (.+?)\r?$", RegexOptions.Multiline).Select(m => m.Groups[1].Value).ToArray();
+		var fatigue = Regex.Matches(printed, @"^Texture 108,196,([\d.]+),16", RegexOptions.Multiline).Select(m => float.Parse(m.Groups[1].Value)).ToArray();
+		Assert.Equal(new[] { " > Sleeping", " > Sleeping" }, tasks.Take(2));
+		Assert.DoesNotContain("Sleeping", tasks[2]);
+		Assert.True(fatigue[1] < fatigue[0], "asleep, she rests: her fatigue bar shrinks");
+	}
+
+	[Fact]
+	public void EscapeMenuPausesResumesOpensOptionsAndControlsAndExitAsksThenQuits()
+	{
+		var printed = Game.Run("new-game.txt", "time-escape.txt");
+		foreach (var entry in new[] { "Resume Game", "Options", "Controls", "Statistics", "Exit Game" })
+			Assert.Matches(@"\nLabel 540,\d+,170,30 " + entry + @"\r?\n", printed);
+		Assert.Equal(new[] { "Game Paused.", "Game Speed: Normal.", "Game Paused." }, Notifications(printed).TakeLast(3));
+		Assert.Contains("Label 390,106,500,32 Menu - Options", printed);
+		Assert.Contains("Label 390,106,500,32 Menu - Controls", printed);
+		var asked = printed.Substring(printed.IndexOf("Exit Game, are you sure?"));
+		Assert.Single(Regex.Matches(asked, "^Label 540,174,170,30 Resume Game", RegexOptions.Multiline));
+	}
+
+	[Fact]
+	public void ClockRunsByTheSpeedSettlersEatAtTheirMealHourAndTheGameIsOverWhenTheLastStarves()
+	{
+		File.Delete(Path.Combine("saves", "Oakvale.tass.gz"));
 		var game = new InProcessGame();
-		game.Play(InProcessGame.Script("new-game.txt"));
-		var units = game.Manager("UnitManager").playerUnits;
-		dynamic ada = units[0];
+		game.Play("new-game.txt");
 		var time = game.Manager("TimeManager");
-		var res = game.Manager("ResourceManager");
-		output.WriteLine("name " + ada.unitName + " hour " + time.hour + " food " + res.materials[4] + " eat " + ada.timeToEat);
+		Func<string, float> gameHours = lines => { float t = time.time; game.Play(lines.Split(',')); return time.time - t; };
+		// An hour of the clock is 156.25 s of game time: 30 frames at normal speed, none paused, one by the step button, 60 at double speed
+		Assert.Equal(0.0064f, gameHours("frames 30"), 0.00005f);
+		game.Play("mouse 1168 61", "click 1168 61");
+		Assert.Equal(0f, gameHours("frames 30"));
+		Assert.Equal(0.0064f / 30, gameHours("mouse 1257 61,click 1257 61,frames 30"), 0.00005f);
+		game.Play("mouse 1231 61", "click 1231 61");
+		Assert.Equal(0.0128f, gameHours("frames 30"), 0.00005f);
+		time.time = 9.999f;
+		Assert.Contains("Day 1,   Late Morning", game.Play("frames 3", "screen"));
+		time.time = 23.999f;
+		Assert.Contains("Day 2,   Midnight", game.Play("frames 3", "screen"));
+
+		// A settler eats from the stores only at her meal hour and when hungry enough
+		var units = game.Manager("UnitManager").playerUnits;
+		var food = game.Manager("ResourceManager").materials;
+		dynamic ada = units[0];
+		int stored = food[4];
 		ada.hunger = 0.3f;
+		ada.timeToEat = time.hour + 1;
+		game.Play("frames 30");
+		ada.hunger = 0.2f;
 		ada.timeToEat = time.hour;
-		for (int i = 0; i < 20; i++)
-		{
-			game.Play("frames 100");
-			output.WriteLine("hunger " + ada.hunger + " food " + res.materials[4] + " doing " + ada.getWhatImDoing() + " inv " + ada.inventory.Quantity(4));
-		}
+		game.Play("frames 30");
+		Assert.DoesNotContain("Eating", (string)ada.getWhatImDoing());
+		ada.hunger = 0.3f;
+		game.Play("frames 30");
+		Assert.Contains("Eating", (string)ada.getWhatImDoing());
+		game.Play("frames 900");
+		Assert.True((bool)(ada.hunger < 0.05f), "she ate her fill");
+		Assert.True((bool)(food[4] < stored), "from the stores");
+
+		// Sleeping on fatigue (the default preferences): asleep when fatigued, awake once well rested
+		dynamic ivo = units[1];
+		ivo.fatigue = 0.1f;
+		game.Play("frames 150");
+		Assert.Equal(" > Sleeping", (string)ivo.getWhatImDoing());
+		ivo.fatigue = 0.9f;
+		game.Play("frames 30");
+		Assert.DoesNotContain("Sleeping", (string)ivo.getWhatImDoing());
+
+		// Starving settlers die; the game is over only when the last one has
+		for (int i = 1; i < units.Count; i++)
+			units[i].hunger = 0.9999f;
+		var screen = game.Play("frames 30", "screen");
+		for (int i = 1; i < units.Count; i++)
+			Assert.Contains((string)units[i].unitName + " has died due to starvation. Your settlement needs more food.", screen);
+		Assert.DoesNotContain("Game Over", screen);
+		ada.hunger = 0.9999f;
+		screen = game.Play("frames 30", "screen");
+		Assert.Contains("Label 490,20,300,32 Game Over", screen);
+		Assert.Contains("All settlers have perished.", screen);
+		game.Play("mouse 640 94", "click 640 94");
+		Assert.True(game.Quit);
+		Assert.True(File.Exists(Path.Combine("saves", "Oakvale.tass.gz")), "Exit Game saves");
+		File.Delete(Path.Combine("saves", "Oakvale.tass.gz"));
 	}
 }

@@ -41,6 +41,7 @@ public static class Scene
 		{ "buildSelector", new object[] { "Untagged", typeof(MeshFilter), typeof(MeshRenderer) } },
 		{ "roadObject", new object[] { "Untagged", typeof(MeshRenderer) } },
 		{ "buildObject", new object[] { "Untagged", typeof(MeshRenderer) } }, { "mineObject", new object[] { "Untagged", typeof(BoxCollider), typeof(MeshRenderer) } },
+		{ "cube", new object[] { "Untagged", typeof(MeshFilter), typeof(MeshRenderer) } },
 		{ "guardPointSelector", new object[] { "Untagged", typeof(GuardPoint), "HIGHLIGHT", "CHUNKMESH" } },
 		{ "patrolPointSelector", new object[] { "Untagged", typeof(PatrolSelector), typeof(Animation) } }, { "line", new object[] { "Untagged", typeof(MeshRenderer) } },
 		{ "tree", TreeParts() },
@@ -207,6 +208,32 @@ public static class Scene
 		managers.GetComponent<ResourceManager>().currentStored = new float[11];
 		managers.GetComponent<ResourceManager>().listIndexPickaxe = new List<int> { 70, 71, 72 };
 		managers.GetComponent<ResourceManager>().listIndexHoe = new List<int> { 73, 74, 75 };
+		var lists = managers.GetComponent<ResourceManager>();
+		lists.listIndexSword = new List<int> { 90, 91, 92, 93 };
+		lists.listIndexPolearm = new List<int> { 105, 106, 107, 108 };
+		lists.listIndexBow = new List<int> { 94, 95, 96, 97 };
+		lists.listIndexCrossbow = new List<int> { 98 };
+		lists.listIndexArrowBest = new List<int> { 101, 100, 99 };
+		lists.listIndexArrowWorst = new List<int> { 99, 100, 101 };
+		lists.listIndexArrowFire = new List<int> { 102 };
+		lists.listIndexCrossbowBolt = new List<int> { 103 };
+		lists.listIndexAxe = new List<int> { 76, 77, 78 };
+		lists.listIndexHammer = new List<int> { 67, 68, 69 };
+		lists.listIndexFishingPole = new List<int> { 79, 80 };
+		lists.listIndexShears = new List<int> { 62, 63 };
+		lists.listIndexKnife = new List<int> { 60, 61 };
+		lists.listIndexTongs = new List<int> { 64, 65, 66 };
+		lists.listIndexCrook = new List<int> { 84 };
+		lists.listIndexSaw = new List<int> { 81, 85, 82 };
+		lists.listIndexLightHelm = new List<int> { 126, 127 };
+		lists.listIndexHeavyHelm = new List<int> { 128, 129, 130, 131 };
+		lists.listIndexLightChest = new List<int> { 120, 121, 122 };
+		lists.listIndexHeavyChest = new List<int> { 123, 124, 125 };
+		lists.listIndexLightLegs = new List<int> { 132, 133 };
+		lists.listIndexHeavyLegs = new List<int> { 134, 135, 136 };
+		lists.listIndexShield = new List<int> { 137, 138, 139, 140 };
+		lists.listIndexTorch = new List<int> { 83 };
+		lists.listIndexFood = new List<int> { 4 };
 		managers.GetComponent<WorldManager>().goblinFireObj = null;
 		var gui = managers.GetComponent<GUIManager>();
 		gui.topTotal = 5;
@@ -237,6 +264,9 @@ public static class Scene
 		map.mountainGain = 2f;
 		prefabs["chunkObject"].renderer.sharedMaterials = new[] { new Material(Shader.Find("terrain")), new Material(Shader.Find("water")), new Material(Shader.Find("cutout")) };
 		prefabs["treeObject"].GetComponent<TreeFlora>().health = 100f;
+		var coast = new Texture2D(256, 1);
+		for (int i = 0; i < 256; i++) coast.SetPixel(i, 0, Color.white * Mathf.Clamp01((116 - i) / 8f));
+		managers.GetComponent<Noise>().coastal = new[] { coast };
 	}
 
 	static Transform Prefab(string name)

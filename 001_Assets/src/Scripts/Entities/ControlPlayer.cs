@@ -126,7 +126,7 @@ public class ControlPlayer : AFactionController {
 		}
 		Vector3[] c = cm.Pick(Camera.main.transform.position, Camera.main.ScreenPointToRay(Input.mousePosition).direction, true);
 		bool click = Input.GetMouseButtonDown(0) && !guiMgr.mouseInGUI;
-		bool onTop = designType == eDesignType.BUILD || designType == eDesignType.STRUCTURE || designType == eDesignType.GUARD || designType == eDesignType.PATROL;
+		bool onTop = designType == eDesignType.BUILD || designType == eDesignType.STRUCTURE || designType == eDesignType.PATROL;
 		Coordinate target = c == null ? default(Coordinate) : Coordinate.FromChunkBlock(c[0], onTop ? c[1] + c[2] : c[1]);
 		if (designType == eDesignType.STRUCTURE) {
 			if (placing == null) {
@@ -154,6 +154,7 @@ public class ControlPlayer : AFactionController {
 			if (c != null) {
 				placing.position = designType == eDesignType.GUARD ? target.world - new Vector3(.1f, 0, .1f) : target.world;
 			}
+			if (Input.GetMouseButtonDown(0)) Debug.Log("DEFDBG click " + click + " c=" + (c != null) + " can=" + placing.GetComponent<GuardPoint>().canPlace + " inGUI=" + guiMgr.mouseInGUI + " pos=" + placing.position);
 			if (click && c != null) {
 				if (designType == eDesignType.GUARD && placing.GetComponent<GuardPoint>().canPlace) {
 					placing.GetComponent<GuardPoint>().placed = true;
