@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -65,7 +66,7 @@ public class TimeTests
 		Assert.Contains("Texture 1152,45,32,32", printed);
 		Assert.Contains("Texture 1217,45,32,32", printed);
 		var tasks = Regex.Matches(printed, @"^Label 26,423,462,50 (.+?)\r?$", RegexOptions.Multiline).Select(m => m.Groups[1].Value).ToArray();
-		var fatigue = Regex.Matches(printed, @"^Texture 108,196,([\d.]+),16", RegexOptions.Multiline).Select(m => float.Parse(m.Groups[1].Value)).ToArray();
+		var fatigue = Regex.Matches(printed, @"^Texture 108,196,([\d.]+),16", RegexOptions.Multiline).Select(m => float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture)).ToArray();
 		Assert.Equal(new[] { " > Sleeping", " > Sleeping" }, tasks.Take(2));
 		Assert.DoesNotContain("Sleeping", tasks[2]);
 		Assert.True(fatigue[1] < fatigue[0], "asleep, she rests: her fatigue bar shrinks");
@@ -85,14 +86,14 @@ public class TimeTests
 	}
 
 	[Fact]
-	public void ClockRunsByTheSpeedSettlersEatAtTheirMealHourAndTheGameIsOverWhenTheLastStarves()
+	public void ClockMealsSleepAndStarvationFollowTheirRulesUntilTheGameIsOver()
 	{
 		File.Delete(Path.Combine("saves", "Oakvale.tass.gz"));
 		var game = new InProcessGame();
 		game.Play("new-game.txt");
 		var time = game.Manager("TimeManager");
 		Func<string, float> gameHours = lines => { float t = time.time; game.Play(lines.Split(',')); return time.time - t; };
-		// An hour of the clock is 156.25 s of game time: 30 frames at normal speed, none paused, one by the step button, 60 at double speed
+		// The clock runs 0.0064 hours a second of game time: 30 frames are a second at normal speed, nothing paused, a frame by the step button, two seconds at double speed
 		Assert.Equal(0.0064f, gameHours("frames 30"), 0.00005f);
 		game.Play("mouse 1168 61", "click 1168 61");
 		Assert.Equal(0f, gameHours("frames 30"));

@@ -154,7 +154,6 @@ public class ControlPlayer : AFactionController {
 			if (c != null) {
 				placing.position = designType == eDesignType.GUARD ? target.world - new Vector3(.1f, 0, .1f) : target.world;
 			}
-			if (Input.GetMouseButtonDown(0)) Debug.Log("DEFDBG click " + click + " c=" + (c != null) + " can=" + placing.GetComponent<GuardPoint>().canPlace + " inGUI=" + guiMgr.mouseInGUI + " pos=" + placing.position);
 			if (click && c != null) {
 				if (designType == eDesignType.GUARD && placing.GetComponent<GuardPoint>().canPlace) {
 					placing.GetComponent<GuardPoint>().placed = true;

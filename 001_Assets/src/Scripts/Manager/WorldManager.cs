@@ -34,7 +34,7 @@ public class WorldManager : AManager<WorldManager> {
 
 	static readonly string[] startingSettlers = { "builder", "wood chopper", "miner", "farmer", "forager", "carpenter" };
 	// resource index, amount
-	static readonly int[,] startingGoods = { { 4, 200 }, { 3, 60 }, { 2, 40 }, { 37, 20 }, { 34, 10 }, { 30, 10 }, { 70, 2 }, { 76, 2 }, { 73, 2 }, { 67, 2 }, { 79, 1 } };
+	static readonly int[,] startingGoods = { { 4, 200 }, { 3, 60 }, { 2, 40 }, { 37, 20 }, { 34, 10 }, { 30, 10 }, { 70, 2 }, { 76, 2 }, { 73, 2 }, { 67, 2 }, { 79, 1 }, { 60, 1 } };
 
 	public class SaveFileData {
 		public string name;
