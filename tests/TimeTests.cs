@@ -148,5 +148,6 @@ public class TimeTests
 		Assert.True(game.Quit);
 		Assert.True(File.Exists(Path.Combine("saves", "Oakvale.tass.gz")), "Exit Game saves");
 		File.Delete(Path.Combine("saves", "Oakvale.tass.gz"));
+		game.Unload();
 	}
 }

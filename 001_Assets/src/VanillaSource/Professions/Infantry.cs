@@ -50,7 +50,6 @@ namespace Timber_and_Stone.Profession.Human {
 				}
 
 				AWorkTask task = unit.faction.getWorkPool().getWork(unit, pools.ToArray());
-				Debug.Log("DEFDBG " + string.Join(",", pools.ToArray()) + " guards=" + AManager<DesignManager>.getInstance().guardPositions.Count + " task=" + task);
 
 				if (task != null) {
 					task.unit = this.unit;

@@ -37,6 +37,9 @@ namespace Timber_and_Stone.Tasks {
             foreach (KeyValuePair<Resource, int> kv in unit.inventory) {
                 invClone.Add(kv.Key.index, kv.Value);
             }
+            foreach (Resource held in new Resource[] { unit.weaponR, unit.weaponL }) {
+                if (held != null) invClone[held.index] = (invClone.ContainsKey(held.index) ? invClone[held.index] : 0) + 1;
+            }
 
             if (!retrieveItemsList(invClone, list)) {
                 yield break;
