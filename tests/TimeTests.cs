@@ -88,6 +88,7 @@ public class TimeTests
 	[Fact]
 	public void ClockMealsSleepAndStarvationFollowTheirRulesUntilTheGameIsOver()
 	{
+		Directory.CreateDirectory("saves");
 		File.Delete(Path.Combine("saves", "Oakvale.tass.gz"));
 		var game = new InProcessGame();
 		game.Play("new-game.txt");

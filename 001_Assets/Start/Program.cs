@@ -251,6 +251,18 @@ public static class Scene
 		var units = managers.GetComponent<UnitManager>();
 		prefabs["humanSettler"].GetComponent<BoxCollider>().center = new Vector3(0f, 0.2f, 0f);
 		prefabs["humanSettler"].GetComponent<BoxCollider>().size = new Vector3(0.1f, 0.4f, 0.1f);
+		foreach (var name in new[] { "wolfEnemies0", "goblinEnemies0", "mountedGoblin", "skeletonEnemies0", "spiderEnemies0", "necromancer" })
+		{
+			var enemy = prefabs[name].GetComponent<Enemy>();
+			enemy.unitName = prefabs[name].tag;
+			enemy.health = enemy.maxHealth = 60f;
+			enemy.attackDamage = 10f;
+			enemy.attackRange = 0.4f;
+			enemy.vision = 5f;
+			enemy.walkSpeed = 0.3f;
+			enemy.arrowObj = null;
+		}
+		units.goblinEnemies = new[] { units.goblinEnemies[0], units.goblinEnemies[0], units.goblinEnemies[0], units.goblinEnemies[0], units.goblinEnemies[0], units.goblinEnemies[0], units.goblinEnemies[0] };
 		units.randomNames = new[] { "Aldric", "Bram", "Cedric", "Doran", "Edwin", "Finn", "Gareth", "Hugh", "Ivo", "Jory" };
 		units.randomNamesFemale = new[] { "Ada", "Bryn", "Cora", "Edith", "Freya", "Gwen", "Hilda", "Isolde", "Joan", "Kara" };
 		units.randomSurNames = new[] { "Ashford", "Brook", "Cooper", "Fletcher", "Mason", "Thatcher" };
@@ -265,7 +277,7 @@ public static class Scene
 		prefabs["chunkObject"].renderer.sharedMaterials = new[] { new Material(Shader.Find("terrain")), new Material(Shader.Find("water")), new Material(Shader.Find("cutout")) };
 		prefabs["treeObject"].GetComponent<TreeFlora>().health = 100f;
 		var coast = new Texture2D(256, 1);
-		for (int i = 0; i < 256; i++) coast.SetPixel(i, 0, Color.white * Mathf.Clamp01((116 - i) / 8f));
+		for (int i = 0; i < 256; i++) coast.SetPixel(i, 0, Color.white * Mathf.Clamp01((116 - i) / 48f));
 		managers.GetComponent<Noise>().coastal = new[] { coast };
 	}
 

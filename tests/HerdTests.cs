@@ -1,0 +1,16 @@
+using System.Text.RegularExpressions;
+using Xunit;
+
+[Collection("Game")]
+public class HerdTests
+{
+	[Fact]
+	public void TheForagerHuntsAnAnimalWithTheKnifeAndLootsIt()
+	{
+		var printed = Game.Run("new-game.txt", "herd-hunt.txt");
+		Assert.DoesNotContain("Exception", printed);
+		var inGame = printed.Substring(printed.IndexOf("has been settled."));
+		Assert.Matches(new Regex(@"Edith gathered \d+ Food\."), inGame);
+		Assert.Matches(new Regex(@"Edith gathered \d+ Bones\."), inGame);
+	}
+}
