@@ -51,7 +51,7 @@ public class WorldManager : AManager<WorldManager> {
 
 	public float GetEdgePosition() {
 		ChunkManager cm = AManager<ChunkManager>.getInstance();
-		return cm.worldSize.x * cm.chunkSize.x * cm.voxelSize / 2f;
+		return (cm.worldSize.x * cm.chunkSize.x - 1) * cm.voxelSize / 2f;
 	}
 
 	public void CreateNewGame(string name, Vector3i size) {
