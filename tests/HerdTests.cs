@@ -9,8 +9,9 @@ public class HerdTests
 	{
 		var printed = Game.Run("new-game.txt", "herd-hunt.txt");
 		Assert.DoesNotContain("Exception", printed);
+		var forager = Regex.Match(printed, @"Settler - (\w+)").Groups[1].Value;
 		var inGame = printed.Substring(printed.IndexOf("has been settled."));
-		Assert.Matches(new Regex(@"Edith gathered \d+ Food\."), inGame);
-		Assert.Matches(new Regex(@"Edith gathered \d+ Bones\."), inGame);
+		Assert.Matches(new Regex(forager + @" gathered \d+ Food\."), inGame);
+		Assert.Matches(new Regex(forager + @" gathered \d+ Bones\."), inGame);
 	}
 }
