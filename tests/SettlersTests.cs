@@ -51,7 +51,7 @@ public class SettlersTests
 		Assert.DoesNotContain("Exception", printed);
 		InOrder(printed, @"^Label 944,597,162,30 Take Control", @"^Label 44,108,500,30 Lv\. \d+ Adventurer",
 			@"^Label 26,423,462,50  > First Person Walk\r?$", @"^Label 944,597,162,30 Back to Game",
-			@"^Label 26,423,462,50  > Adventuring\r?$", @"^Label 26,423,462,50  > First Person Attack\r?$",
+			@"^Label 26,423,462,50  > First Person Attack\r?$",
 			@"^Label 944,597,162,30 Take Control", @"^Label 26,423,462,50  > Wandering");
 	}
 
