@@ -52,6 +52,7 @@ public static class Scene
 	public static void Load()
 	{
 		Tiles.Write();
+		System.IO.Directory.CreateDirectory("saves");
 		Runner.Reset();
 		prefabs.Clear();
 		var managers = Inactive("Managers", typeof(AssetManager), typeof(TextureManager), typeof(Options), typeof(ResourceManager), typeof(ChunkManager),

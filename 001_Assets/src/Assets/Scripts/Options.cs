@@ -56,6 +56,8 @@ public class Options : AManager<Options>
 		keys[19] = KeyCode.Escape;
 		if(File.Exists("saves/config.sav"))
 			LoadConfig();
+		else
+			SaveConfig();
     }
 	
 	public void ToggleGrid()

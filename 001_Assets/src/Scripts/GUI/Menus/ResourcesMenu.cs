@@ -497,7 +497,7 @@ public class ResourcesMenu : MonoBehaviour
             }
 
             string wshop = string.Empty;
-            if (temp.craftingRecipies[selectedRecipeIndex].requiredWorkshops == null) {
+            if (temp.craftingRecipies[selectedRecipeIndex].requiredWorkshops.Length == 0) {
                 wshop = "No Workshop";
             }
             else {
