@@ -30,6 +30,8 @@ public class CraftingTests
 	{
 		var printed = Game.Run("new-game.txt", "crafting-queue.txt");
 		Assert.Contains("Label 578,40,144,26 Club x2", printed);
+		Assert.Contains("Label 900,268,328,26 No Workshop", printed);
+		Assert.Contains("Label 900,268,328,26 Timbering Bench", printed);
 		Assert.Contains("Label 578,64,144,26 Timber x4", printed);
 		var removed = printed.IndexOf("Label 578,40,144,26 Timber x4");
 		Assert.True(removed > 0);

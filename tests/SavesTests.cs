@@ -89,8 +89,10 @@ public class SavesTests
 	[Fact]
 	public void OptionsAndKeysAreUsedInPlayAndKeptForTheNextStart()
 	{
-		var folder = NewFolder();
+		var folder = Directory.CreateTempSubdirectory("game").FullName;
 		var played = Game.RunIn(folder, "saves-options.txt", "new-game.txt", "saves-options-play.txt");
+		Assert.DoesNotContain("Exception", played);
+		Assert.Equal(new[] { "K", "LeftShift" }, File.ReadLines(Path.Combine(folder, "saves", "config.sav")).Take(2));
 		Assert.Contains("Depth: 0", played);
 		var selector = played.Split('\n').Where(l => l.StartsWith("Texture 1152,45,32,32") || l.StartsWith("Texture 1186,45,32,32")).Select(l => l.Substring(8, 4)).ToArray();
 		Assert.Equal(new[] { "1186", "1152" }, selector.Skip(selector.Length - 2));
@@ -103,7 +105,8 @@ public class SavesTests
 	[Fact]
 	public void PauseKeepsAKeyAndDiscardGoesBackToTheSavedOptions()
 	{
-		var printed = Game.RunIn(NewFolder(), "saves-controls.txt");
+		var printed = Game.Run("saves-controls.txt");
+		Assert.DoesNotContain("Exception", printed);
 		Assert.Contains("Press a key to use for:   Pause", printed);
 		Assert.Contains("Label 616,224,124,28 Space\n", printed);
 		Assert.Contains("Label 616,256,124,28 None\n", printed);
