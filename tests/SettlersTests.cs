@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Timber_and_Stone;
@@ -42,6 +43,18 @@ public class SettlersTests
 		InOrder(printed, @"^Label 2,46,704,32 Settler - " + first + @"\r?$", @"^Label 44,108,500,30 Lv\. \d+ Farmer",
 			@"^TextField 495,192,288,24 " + first + @"/x\r?$", @"^Label 2,46,704,32 Settler - " + first + @"\r?$",
 			@"^TextField 495,192,288,24 Ada\r?$", @"^Label 2,46,704,32 Settler - " + first + @"\r?$");
+	}
+
+	[Fact]
+	public void SettlerWindowDraggedRightShowsItsTabsAndMaintainListToTheMouseAndOptionsKeepItsPlace()
+	{
+		var folder = Directory.CreateTempSubdirectory("game").FullName;
+		var printed = Game.RunIn(folder, "new-game.txt", "settlers-drag.txt");
+		Assert.DoesNotContain("Exception", printed);
+		InOrder(printed, @"^Box 356,90,48,168", @"^Window 402,60,704,430", @"^Label 512,290,240,24 Farmer",
+			@"^Label 178,150,140,26 Food:", @"^Label 330,152,30,24 1\r?$", @"^Label 424,105,358,26 Autonomy:", @"^Label 422,417,400,26 Current Task:");
+		var config = File.ReadAllLines(Path.Combine(folder, "saves", "config.sav"));
+		Assert.Equal(new[] { "402", "60" }, config.Skip(config.Length - 4).Take(2));
 	}
 
 	[Fact]

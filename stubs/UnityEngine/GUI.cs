@@ -14,7 +14,10 @@ namespace UnityEngine
 		static List<string> lines;
 		static List<Rect> windows = new List<Rect>(), lastWindows = new List<Rect>();
 		static List<KeyValuePair<int, KeyValuePair<Rect, WindowFunction>>> pending = new List<KeyValuePair<int, KeyValuePair<Rect, WindowFunction>>>();
+		static Dictionary<int, Rect[]> places = new Dictionary<int, Rect[]>();
 		static bool inWindow;
+		static int windowId, dragged = -1;
+		static Vector2 grab;
 		static Rect? pressed;
 		static int fieldId, focusedField = -1;
 		static GUISkin currentSkin;
@@ -26,7 +29,7 @@ namespace UnityEngine
 		public static string tooltip = "";
 		public static Matrix4x4 matrix = Matrix4x4.identity;
 
-		internal static void Reset() { currentSkin = null; pressed = null; focusedField = -1; lastWindows.Clear(); color = backgroundColor = contentColor = Color.white; enabled = true; }
+		internal static void Reset() { currentSkin = null; pressed = null; focusedField = -1; lastWindows.Clear(); places.Clear(); dragged = -1; color = backgroundColor = contentColor = Color.white; enabled = true; }
 
 		internal static void Frame(List<MonoBehaviour> guis)
 		{
@@ -61,6 +64,7 @@ namespace UnityEngine
 				foreach (var w in pending.ToArray())
 				{
 					Push(w.Value.Key, Vector2.zero);
+					windowId = w.Key;
 					try { w.Value.Value(w.Key); } catch (Exception ex) { Debug.LogException(ex); }
 					clips.RemoveRange(1, clips.Count - 1);
 				}
@@ -227,13 +231,22 @@ namespace UnityEngine
 		public static Rect Window(int id, Rect clientRect, WindowFunction func, Texture image, GUIStyle style) { return Window(id, clientRect, func, C(image), style); }
 		public static Rect Window(int id, Rect clientRect, WindowFunction func, GUIContent title, GUIStyle style)
 		{
-			Record("Window", clientRect, title);
-			if (lines != null) windows.Add(Abs(clientRect));
-			pending.Add(new KeyValuePair<int, KeyValuePair<Rect, WindowFunction>>(id, new KeyValuePair<Rect, WindowFunction>(Abs(clientRect), func)));
-			return clientRect;
+			Rect[] place;
+			if (!places.TryGetValue(id, out place) || place[0] != clientRect) places[id] = place = new[] { clientRect, clientRect };
+			Record("Window", place[1], title);
+			if (lines != null) windows.Add(Abs(place[1]));
+			pending.Add(new KeyValuePair<int, KeyValuePair<Rect, WindowFunction>>(id, new KeyValuePair<Rect, WindowFunction>(Abs(place[1]), func)));
+			return place[1];
 		}
-		public static void DragWindow() { }
-		public static void DragWindow(Rect position) { }
+		public static void DragWindow() { DragWindow(new Rect(0, 0, 10000, 10000)); }
+		public static void DragWindow(Rect position)
+		{
+			var e = Event.current;
+			var place = places[windowId];
+			if (e.type == EventType.MouseDown && Hit(position)) { dragged = windowId; grab = e.mousePosition; e.Use(); }
+			else if (e.type == EventType.MouseDrag && dragged == windowId) { place[1].x += e.mousePosition.x - grab.x; place[1].y += e.mousePosition.y - grab.y; e.Use(); }
+			else if (e.type == EventType.MouseUp && dragged == windowId) { dragged = -1; e.Use(); }
+		}
 		public static void FocusWindow(int windowID) { }
 		public static void BringWindowToFront(int windowID) { }
 	}
