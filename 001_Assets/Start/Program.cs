@@ -59,7 +59,7 @@ public static class Scene
 			typeof(WorldManager), typeof(Noise), typeof(TerrainObjectManager), typeof(WaterManager), typeof(TimeManager), typeof(UnitManager),
 			typeof(DesignationManager), typeof(DesignManager), typeof(CraftingManager), typeof(MusicManager), typeof(PluginManager), typeof(GUIManager),
 			typeof(NotificationWindow), typeof(MainMenus), typeof(ContextWindow), typeof(DesignMenu), typeof(ResourcesMenu), typeof(StorageMenu),
-			typeof(CraftingQueueWindow), typeof(HumanSettlerWindow), typeof(AudioSource));
+			typeof(CraftingQueueWindow), typeof(HumanSettlerWindow), typeof(FPSCounter), typeof(AudioSource));
 		var controller = Inactive("Controller", typeof(ControlPlayer), typeof(MigrantFactionController));
 		var worldMap = Inactive("World Map", typeof(MapManager));
 		var mapMesh = new Transform[25];
