@@ -7,10 +7,14 @@ public class WorldTests
 	[Fact]
 	public void MusicPlaysTheIntroThenTheDaysClipsInTurn()
 	{
+		var menu = Game.Run("world-music-menu.txt").Split('\n').Where(l => l.StartsWith("Sound Managers ")).Select(l => l.Trim()).ToList();
+		Assert.All(menu, l => Assert.Matches(@"^Sound Managers introMusic\d 0\.5$", l));
+		Assert.True(menu.Where((l, i) => i > 0 && l != menu[i - 1]).Any(), "another intro clip follows the first: " + string.Join("\n", menu));
 		var sounds = Game.Run("new-game.txt", "world-music.txt").Split('\n').Where(l => l.StartsWith("Sound Managers ")).Select(l => l.Trim()).ToList();
-		Assert.Equal(new[] { "Sound Managers introMusic0 0.5", "Sound Managers introMusic0 0.5" }, sounds.Take(2));
+		Assert.Matches(@"^Sound Managers introMusic\d 0\.5$", sounds[0]);
+		Assert.Equal(sounds[0], sounds[1]);
 		var day = sounds.FindIndex(l => l.StartsWith("Sound Managers day"));
 		Assert.True(day > 1, string.Join("\n", sounds));
-		Assert.All(sounds.Skip(day), l => Assert.Matches(@"^Sound Managers day(Music|Stings)0 0\.5$", l));
+		Assert.All(sounds.Skip(day), l => Assert.Matches(@"^Sound Managers day(Music|Stings)\d 0\.5$", l));
 	}
 }

@@ -137,7 +137,7 @@ public static class Scene
 	{
 		if (Placeholder(element, name + 0) == null) return null;
 		var array = System.Array.CreateInstance(element, name == "resourceIcons" ? 256 : 5);
-		for (int i = 0; i < array.Length; i++) array.SetValue(Placeholder(element, name + 0), i);
+		for (int i = 0; i < array.Length; i++) array.SetValue(Placeholder(element, name + i), i);
 		return array;
 	}
 
@@ -252,18 +252,22 @@ public static class Scene
 		var units = managers.GetComponent<UnitManager>();
 		prefabs["humanSettler"].GetComponent<BoxCollider>().center = new Vector3(0f, 0.2f, 0f);
 		prefabs["humanSettler"].GetComponent<BoxCollider>().size = new Vector3(0.1f, 0.4f, 0.1f);
-		foreach (var name in new[] { "wolfEnemies0", "goblinEnemies0", "mountedGoblin", "skeletonEnemies0", "spiderEnemies0", "necromancer" })
-		{
-			var enemy = prefabs[name].GetComponent<Enemy>();
-			enemy.unitName = prefabs[name].tag;
-			enemy.health = enemy.maxHealth = 60f;
-			enemy.attackDamage = 10f;
-			enemy.attackRange = 0.4f;
-			enemy.vision = 5f;
-			enemy.walkSpeed = 0.3f;
-			enemy.arrowObj = null;
-		}
-		units.goblinEnemies = new[] { units.goblinEnemies[0], units.goblinEnemies[0], units.goblinEnemies[0], units.goblinEnemies[0], units.goblinEnemies[0], units.goblinEnemies[0], units.goblinEnemies[0] };
+		// Seven goblin kinds, as the invasions pick them by index (1 to 6). Each kind saves its index.
+		units.goblinEnemies = new Transform[7];
+		for (int i = 0; i < units.goblinEnemies.Length; i++) units.goblinEnemies[i] = Prefab("goblinEnemies" + i);
+		foreach (var kinds in new[] { units.wolfEnemies, units.goblinEnemies, units.skeletonEnemies, units.spiderEnemies, new[] { units.mountedGoblin }, new[] { units.necromancer } })
+			for (int i = 0; i < kinds.Length; i++)
+			{
+				var enemy = kinds[i].GetComponent<Enemy>();
+				enemy.unitName = kinds[i].tag;
+				enemy.index = i;
+				enemy.health = enemy.maxHealth = 60f;
+				enemy.attackDamage = 10f;
+				enemy.attackRange = 0.4f;
+				enemy.vision = 5f;
+				enemy.walkSpeed = 0.3f;
+				enemy.arrowObj = null;
+			}
 		units.randomNames = new[] { "Aldric", "Bram", "Cedric", "Doran", "Edwin", "Finn", "Gareth", "Hugh", "Ivo", "Jory" };
 		units.randomNamesFemale = new[] { "Ada", "Bryn", "Cora", "Edith", "Freya", "Gwen", "Hilda", "Isolde", "Joan", "Kara" };
 		units.randomSurNames = new[] { "Ashford", "Brook", "Cooper", "Fletcher", "Mason", "Thatcher" };
@@ -289,7 +293,7 @@ public static class Scene
 		if (prefabs.TryGetValue(name, out prefab)) return prefab;
 		prefabs[name] = prefab = Runner.Prefab(name).transform;
 		if (name.StartsWith("human") && name.Contains("Model")) parts = new object[] { "Untagged", typeof(Animation), "body", "Bip01/Bip01 Pelvis/Bip01 Spine/Bip01 Neck/Bip01 Head/Bip01 HeadNub" };
-		else if (!prefabParts.TryGetValue(name, out parts)) return prefab;
+		else if (!prefabParts.TryGetValue(name, out parts) && !prefabParts.TryGetValue(name.TrimEnd("0123456789".ToCharArray()) + 0, out parts)) return prefab;
 		prefab.tag = (string)parts[0];
 		for (int i = 1; i < parts.Length; i++)
 			if (parts[i] is Type) Fill(prefab.gameObject.AddComponent((Type)parts[i]));
