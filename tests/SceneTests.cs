@@ -1,3 +1,6 @@
+using System;
+using System.Collections;
+using System.Linq;
 using Xunit;
 
 [Collection("Game")]
@@ -12,5 +15,35 @@ public class SceneTests
 		foreach (var tab in new[] { "Units", "Storage", "Queue", "Resources", "Design" })
 			Assert.Contains(",160,28 " + tab + "\n", screen);
 		Assert.Matches(@"\nLabel 8,82,180,24 \d+\.\d\d\r?\n", screen);
+	}
+
+	[Fact]
+	public void GoblinArchersShootAndAFireArrowStartsAFireThatSpreadsToTheVegetation()
+	{
+		var game = new InProcessGame();
+		game.Play("new-game.txt");
+		var units = game.Manager("UnitManager");
+		dynamic wagon = ((IEnumerable)game.Manager("CraftingManager").builtStructures).Cast<dynamic>().First();
+		var find = ((object)wagon.transform).GetType().Assembly.GetType("UnityEngine.Object").GetMethod("FindObjectsOfType", new[] { typeof(Type) });
+		Func<string, dynamic[]> all = type => ((Array)find.Invoke(null, new object[] { ((object)wagon).GetType().Assembly.GetType(type) })).Cast<dynamic>().ToArray();
+		bool shot = false, fireArrow = false, fire = false, flora = false;
+		// A band of goblin archers (kinds 4 and 5) stands around the wagon every ten seconds until the vegetation burns
+		for (int t = 0; t < 90 && !flora; t++)
+		{
+			if (t % 10 == 0)
+				for (int k = 0; k < 4; k++)
+					units.AddEnemy("goblin", wagon.transform.position + wagon.transform.right * (k < 2 ? 2.5f - 5f * k : 0f) + wagon.transform.forward * (k < 2 ? 0f : 5f * k - 12.5f), false, 4 + k % 2);
+			game.Play("frames 30");
+			var arrows = all("Arrow").Where(a => a.shooter != null && a.shooter.tag == "Goblin").ToArray();
+			shot |= arrows.Any(a => a.arrowWeapon.index == 99);
+			fireArrow |= arrows.Any(a => a.arrowWeapon.index == 102);
+			fire |= all("Fire").Length > 0;
+			flora = all("TreeFlora").Any(f => f.onFire) || all("Shrub").Any(f => f.onFire);
+		}
+		Assert.True(shot, "the goblins shoot arrows");
+		Assert.True(fireArrow, "and fire arrows");
+		Assert.True(fire, "a fire arrow starts a fire");
+		Assert.True(flora, "the fire spreads to a shrub or tree");
+		game.Unload();
 	}
 }

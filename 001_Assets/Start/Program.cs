@@ -9,7 +9,7 @@ public static class Scene
 {
 	static Dictionary<string, Transform> prefabs = new Dictionary<string, Transform>();
 	// Fields the game sets while it runs: the scene leaves them empty.
-	static HashSet<string> runtime = new HashSet<string> { "designSelection", "mapSelectorObj", "adventureStorage", "hallZone", "unitToFollow" };
+	static HashSet<string> runtime = new HashSet<string> { "designSelection", "mapSelectorObj", "adventureStorage", "hallZone", "unitToFollow", "chopper" };
 	// Prefabs named after the inspector field that holds them: their tag and the components the code takes from them.
 	static Dictionary<string, object[]> prefabParts = new Dictionary<string, object[]> {
 		{ "sun", new object[] { "Untagged", typeof(Light) } },
@@ -30,9 +30,9 @@ public static class Scene
 		{ "loadingObj", new object[] { "Untagged", typeof(GUIText) } },
 		{ "mapSelector", new object[] { "Untagged", typeof(StartSelector), typeof(MeshRenderer) } },
 		{ "waterChunkObj", new object[] { "Untagged", typeof(WaterChunk), typeof(MeshFilter), typeof(MeshRenderer) } },
-		{ "arrowObj", new object[] { "Arrow", typeof(Arrow) } },
-		{ "fireArrowObj", new object[] { "Arrow", typeof(Arrow) } }, { "fireObj", new object[] { "Untagged", typeof(Fire) } },
-		{ "treeFireObj", new object[] { "Untagged", typeof(Fire) } }, { "goblinFireObj", new object[] { "Campfire", typeof(BuildStructure), typeof(Fire) } },
+		{ "arrowObj", new object[] { "Arrow", typeof(Arrow), typeof(BoxCollider), typeof(Rigidbody) } },
+		{ "fireArrowObj", new object[] { "Arrow", typeof(Arrow), typeof(BoxCollider), typeof(Rigidbody) } }, { "fireObj", new object[] { "Untagged", typeof(Fire), typeof(AudioSource) } },
+		{ "treeFireObj", new object[] { "Untagged", typeof(Fire), typeof(AudioSource) } }, { "goblinFireObj", new object[] { "Campfire", typeof(BuildStructure), typeof(Fire) } },
 		{ "farmDesignation", new object[] { "Untagged", typeof(FarmDesignation), typeof(MeshRenderer) } },
 		{ "hallDesignation", new object[] { "Untagged", typeof(HallDesignation), typeof(MeshRenderer) } },
 		{ "livestockDesignation", new object[] { "Untagged", typeof(LivestockDesignation), typeof(MeshRenderer) } },
@@ -252,7 +252,7 @@ public static class Scene
 		var units = managers.GetComponent<UnitManager>();
 		prefabs["humanSettler"].GetComponent<BoxCollider>().center = new Vector3(0f, 0.2f, 0f);
 		prefabs["humanSettler"].GetComponent<BoxCollider>().size = new Vector3(0.1f, 0.4f, 0.1f);
-		// Seven goblin kinds, as the invasions pick them by index (1 to 6). Each kind saves its index.
+		// Seven goblin kinds, as the invasions pick them by index (1 to 6); kinds 4 and 5 are archers, who shoot from further off. Each kind saves its index.
 		units.goblinEnemies = new Transform[7];
 		for (int i = 0; i < units.goblinEnemies.Length; i++) units.goblinEnemies[i] = Prefab("goblinEnemies" + i);
 		foreach (var kinds in new[] { units.wolfEnemies, units.goblinEnemies, units.skeletonEnemies, units.spiderEnemies, new[] { units.mountedGoblin }, new[] { units.necromancer } })
@@ -266,8 +266,23 @@ public static class Scene
 				enemy.attackRange = 0.4f;
 				enemy.vision = 5f;
 				enemy.walkSpeed = 0.3f;
-				enemy.arrowObj = null;
+				kinds[i].GetComponent<BoxCollider>().center = new Vector3(0f, 0.2f, 0f);
+				kinds[i].GetComponent<BoxCollider>().size = new Vector3(0.1f, 0.4f, 0.1f);
+				if (kinds == units.goblinEnemies && (i == 4 || i == 5)) enemy.attackRange = 3f;
+				else enemy.arrowObj = null;
 			}
+		foreach (var name in new[] { "arrowObj", "fireArrowObj" })
+		{
+			Prefab(name).GetComponent<Arrow>().arrowSpeed = 3f;
+			Prefab(name).GetComponent<BoxCollider>().size = Vector3.one * 0.05f;
+			Prefab(name).GetComponent<BoxCollider>().isTrigger = true;
+		}
+		Prefab("arrowObj").GetComponent<Arrow>().fireObj = null;
+		foreach (var name in new[] { "fireObj", "treeFireObj" })
+		{
+			Prefab(name).GetComponent<Fire>().fireDuration = 20f;
+			Prefab(name).GetComponent<Fire>().fireExpansion = new bool[4];
+		}
 		units.randomNames = new[] { "Aldric", "Bram", "Cedric", "Doran", "Edwin", "Finn", "Gareth", "Hugh", "Ivo", "Jory" };
 		units.randomNamesFemale = new[] { "Ada", "Bryn", "Cora", "Edith", "Freya", "Gwen", "Hilda", "Isolde", "Joan", "Kara" };
 		units.randomSurNames = new[] { "Ashford", "Brook", "Cooper", "Fletcher", "Mason", "Thatcher" };
