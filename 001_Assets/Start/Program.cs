@@ -9,7 +9,7 @@ public static class Scene
 {
 	static Dictionary<string, Transform> prefabs = new Dictionary<string, Transform>();
 	// Fields the game sets while it runs: the scene leaves them empty.
-	static HashSet<string> runtime = new HashSet<string> { "designSelection", "mapSelectorObj", "adventureStorage", "hallZone", "unitToFollow" };
+	static HashSet<string> runtime = new HashSet<string> { "designSelection", "mapSelectorObj", "adventureStorage", "hallZone", "unitToFollow", "chopper" };
 	// Prefabs named after the inspector field that holds them: their tag and the components the code takes from them.
 	static Dictionary<string, object[]> prefabParts = new Dictionary<string, object[]> {
 		{ "sun", new object[] { "Untagged", typeof(Light) } },
@@ -30,9 +30,9 @@ public static class Scene
 		{ "loadingObj", new object[] { "Untagged", typeof(GUIText) } },
 		{ "mapSelector", new object[] { "Untagged", typeof(StartSelector), typeof(MeshRenderer) } },
 		{ "waterChunkObj", new object[] { "Untagged", typeof(WaterChunk), typeof(MeshFilter), typeof(MeshRenderer) } },
-		{ "arrowObj", new object[] { "Arrow", typeof(Arrow) } },
-		{ "fireArrowObj", new object[] { "Arrow", typeof(Arrow) } }, { "fireObj", new object[] { "Untagged", typeof(Fire) } },
-		{ "treeFireObj", new object[] { "Untagged", typeof(Fire) } }, { "goblinFireObj", new object[] { "Campfire", typeof(BuildStructure), typeof(Fire) } },
+		{ "arrowObj", new object[] { "Arrow", typeof(Arrow), typeof(BoxCollider), typeof(Rigidbody) } },
+		{ "fireArrowObj", new object[] { "Arrow", typeof(Arrow), typeof(BoxCollider), typeof(Rigidbody) } }, { "fireObj", new object[] { "Untagged", typeof(Fire), typeof(AudioSource) } },
+		{ "treeFireObj", new object[] { "Untagged", typeof(Fire), typeof(AudioSource) } }, { "goblinFireObj", new object[] { "Campfire", typeof(BuildStructure), typeof(Fire) } },
 		{ "farmDesignation", new object[] { "Untagged", typeof(FarmDesignation), typeof(MeshRenderer) } },
 		{ "hallDesignation", new object[] { "Untagged", typeof(HallDesignation), typeof(MeshRenderer) } },
 		{ "livestockDesignation", new object[] { "Untagged", typeof(LivestockDesignation), typeof(MeshRenderer) } },
@@ -59,7 +59,7 @@ public static class Scene
 			typeof(WorldManager), typeof(Noise), typeof(TerrainObjectManager), typeof(WaterManager), typeof(TimeManager), typeof(UnitManager),
 			typeof(DesignationManager), typeof(DesignManager), typeof(CraftingManager), typeof(MusicManager), typeof(PluginManager), typeof(GUIManager),
 			typeof(NotificationWindow), typeof(MainMenus), typeof(ContextWindow), typeof(DesignMenu), typeof(ResourcesMenu), typeof(StorageMenu),
-			typeof(CraftingQueueWindow), typeof(HumanSettlerWindow), typeof(AudioSource));
+			typeof(CraftingQueueWindow), typeof(HumanSettlerWindow), typeof(FPSCounter), typeof(AudioSource));
 		var controller = Inactive("Controller", typeof(ControlPlayer), typeof(MigrantFactionController));
 		var worldMap = Inactive("World Map", typeof(MapManager));
 		var mapMesh = new Transform[25];
@@ -137,7 +137,7 @@ public static class Scene
 	{
 		if (Placeholder(element, name + 0) == null) return null;
 		var array = System.Array.CreateInstance(element, name == "resourceIcons" ? 256 : 5);
-		for (int i = 0; i < array.Length; i++) array.SetValue(Placeholder(element, name + 0), i);
+		for (int i = 0; i < array.Length; i++) array.SetValue(Placeholder(element, name + i), i);
 		return array;
 	}
 
@@ -252,18 +252,37 @@ public static class Scene
 		var units = managers.GetComponent<UnitManager>();
 		prefabs["humanSettler"].GetComponent<BoxCollider>().center = new Vector3(0f, 0.2f, 0f);
 		prefabs["humanSettler"].GetComponent<BoxCollider>().size = new Vector3(0.1f, 0.4f, 0.1f);
-		foreach (var name in new[] { "wolfEnemies0", "goblinEnemies0", "mountedGoblin", "skeletonEnemies0", "spiderEnemies0", "necromancer" })
+		// Seven goblin kinds, as the invasions pick them by index (1 to 6); kinds 4 and 5 are archers, who shoot from further off. Each kind saves its index.
+		units.goblinEnemies = new Transform[7];
+		for (int i = 0; i < units.goblinEnemies.Length; i++) units.goblinEnemies[i] = Prefab("goblinEnemies" + i);
+		foreach (var kinds in new[] { units.wolfEnemies, units.goblinEnemies, units.skeletonEnemies, units.spiderEnemies, new[] { units.mountedGoblin }, new[] { units.necromancer } })
+			for (int i = 0; i < kinds.Length; i++)
+			{
+				var enemy = kinds[i].GetComponent<Enemy>();
+				enemy.unitName = kinds[i].tag;
+				enemy.index = i;
+				enemy.health = enemy.maxHealth = 60f;
+				enemy.attackDamage = 10f;
+				enemy.attackRange = 0.4f;
+				enemy.vision = 5f;
+				enemy.walkSpeed = 0.3f;
+				kinds[i].GetComponent<BoxCollider>().center = new Vector3(0f, 0.2f, 0f);
+				kinds[i].GetComponent<BoxCollider>().size = new Vector3(0.1f, 0.4f, 0.1f);
+				if (kinds == units.goblinEnemies && (i == 4 || i == 5)) enemy.attackRange = 3f;
+				else enemy.arrowObj = null;
+			}
+		foreach (var name in new[] { "arrowObj", "fireArrowObj" })
 		{
-			var enemy = prefabs[name].GetComponent<Enemy>();
-			enemy.unitName = prefabs[name].tag;
-			enemy.health = enemy.maxHealth = 60f;
-			enemy.attackDamage = 10f;
-			enemy.attackRange = 0.4f;
-			enemy.vision = 5f;
-			enemy.walkSpeed = 0.3f;
-			enemy.arrowObj = null;
+			Prefab(name).GetComponent<Arrow>().arrowSpeed = 3f;
+			Prefab(name).GetComponent<BoxCollider>().size = Vector3.one * 0.05f;
+			Prefab(name).GetComponent<BoxCollider>().isTrigger = true;
 		}
-		units.goblinEnemies = new[] { units.goblinEnemies[0], units.goblinEnemies[0], units.goblinEnemies[0], units.goblinEnemies[0], units.goblinEnemies[0], units.goblinEnemies[0], units.goblinEnemies[0] };
+		Prefab("arrowObj").GetComponent<Arrow>().fireObj = null;
+		foreach (var name in new[] { "fireObj", "treeFireObj" })
+		{
+			Prefab(name).GetComponent<Fire>().fireDuration = 20f;
+			Prefab(name).GetComponent<Fire>().fireExpansion = new bool[4];
+		}
 		units.randomNames = new[] { "Aldric", "Bram", "Cedric", "Doran", "Edwin", "Finn", "Gareth", "Hugh", "Ivo", "Jory" };
 		units.randomNamesFemale = new[] { "Ada", "Bryn", "Cora", "Edith", "Freya", "Gwen", "Hilda", "Isolde", "Joan", "Kara" };
 		units.randomSurNames = new[] { "Ashford", "Brook", "Cooper", "Fletcher", "Mason", "Thatcher" };
@@ -289,7 +308,7 @@ public static class Scene
 		if (prefabs.TryGetValue(name, out prefab)) return prefab;
 		prefabs[name] = prefab = Runner.Prefab(name).transform;
 		if (name.StartsWith("human") && name.Contains("Model")) parts = new object[] { "Untagged", typeof(Animation), "body", "Bip01/Bip01 Pelvis/Bip01 Spine/Bip01 Neck/Bip01 Head/Bip01 HeadNub" };
-		else if (!prefabParts.TryGetValue(name, out parts)) return prefab;
+		else if (!prefabParts.TryGetValue(name, out parts) && !prefabParts.TryGetValue(name.TrimEnd("0123456789".ToCharArray()) + 0, out parts)) return prefab;
 		prefab.tag = (string)parts[0];
 		for (int i = 1; i < parts.Length; i++)
 			if (parts[i] is Type) Fill(prefab.gameObject.AddComponent((Type)parts[i]));
