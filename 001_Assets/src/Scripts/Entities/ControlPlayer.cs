@@ -339,6 +339,13 @@ public class ControlPlayer : AFactionController {
 		if (firstPersonUnit.peekTaskStack() is TaskAdventureAttack) {
 			return;
 		}
+		RaycastHit hit;
+		if (Input.GetMouseButtonDown(1) && !AManager<GUIManager>.getInstance().mouseInGUI && Physics.Raycast(adventurerCam.camera.ScreenPointToRay(Input.mousePosition), out hit, 0.5f)) {
+			BuildStructure storage = hit.transform.GetComponent<BuildStructure>();
+			if (storage != null && storage.isBuilt && (storage.storageIndex == 7 || storage.storageIndex == 8 || storage.storageIndex == 99)) {
+				AManager<GUIManager>.getInstance().adventureStorage = hit.transform;
+			}
+		}
 		if (Input.GetMouseButtonDown(0) && !AManager<GUIManager>.getInstance().mouseInGUI) {
 			firstPersonUnit.interruptTask(new TaskAdventureAttack(firstPersonUnit));
 		} else if (FirstPersonControlsGetDirectionVector() != Vector3.zero && !(firstPersonUnit.peekTaskStack() is TaskAdventureWalk)) {
