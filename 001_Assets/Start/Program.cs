@@ -262,6 +262,7 @@ public static class Scene
 			enemy.vision = 5f;
 			enemy.walkSpeed = 0.3f;
 			enemy.arrowObj = null;
+			enemy.action = "idle";
 		}
 		units.goblinEnemies = new[] { units.goblinEnemies[0], units.goblinEnemies[0], units.goblinEnemies[0], units.goblinEnemies[0], units.goblinEnemies[0], units.goblinEnemies[0], units.goblinEnemies[0] };
 		units.randomNames = new[] { "Aldric", "Bram", "Cedric", "Doran", "Edwin", "Finn", "Gareth", "Hugh", "Ivo", "Jory" };
