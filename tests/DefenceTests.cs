@@ -1,3 +1,8 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 [Collection("Game")]
@@ -11,5 +16,121 @@ public class DefenceTests
 		var status = printed.Substring(printed.LastIndexOf("Settler - Joan"));
 		Assert.Contains("Lv. 1 Infantry", status);
 		Assert.Contains("> Guarding point", status);
+	}
+
+	// The screen point where the main camera shows the unit's feet, as the run script writes it.
+	static string At(dynamic unit)
+	{
+		return string.Format(CultureInfo.InvariantCulture, "@ {0} {1} {2}", (float)unit.transform.position.x, (float)unit.transform.position.y + 0.05f, (float)unit.transform.position.z);
+	}
+
+	// A point of the game's world beside the unit.
+	static object Near(dynamic unit, float x, float z)
+	{
+		object position = unit.transform.position;
+		return (dynamic)position + (dynamic)Activator.CreateInstance(position.GetType(), x, 0f, z);
+	}
+
+	static float Distance(dynamic unit, dynamic point)
+	{
+		return (float)(unit.transform.position - point).magnitude;
+	}
+
+	[Fact]
+	public void WolvesAtTheSettlementAreSpottedFoughtAndADeadOnesBodyIsLooted()
+	{
+		var game = new InProcessGame();
+		game.Play("new-game.txt");
+		var units = game.Manager("UnitManager");
+		dynamic ada = units.playerUnits[0], forager = units.playerUnits[4];
+		dynamic wolf = units.AddEnemy("wolf", Near(ada, 0.4f, 0.4f), false, -1).GetComponent(((object)units).GetType().Assembly.GetType("Enemy"));
+		units.AddEnemy("wolf", Near(ada, 0.6f, 0.4f), false, -1);
+		float lowest = 100f;
+		for (int i = 0; i < 60 && (bool)units.CheckForEnemies(); i++)
+		{
+			game.Play("frames 30");
+			foreach (dynamic unit in units.playerUnits)
+				lowest = Math.Min(lowest, (float)unit.hitpoints);
+		}
+		Assert.False((bool)units.CheckForEnemies(), "the settlers kill the wolves");
+		Assert.True(lowest < 100f, "a wolf wounds a settler");
+		var screen = game.Play("frames 1", "screen");
+		Assert.Matches(@"A Wolf has been spotted by \w+\.", screen);
+		Assert.Matches(@"Wolf is slain by \w+\.", screen);
+
+		// The player opens the dead wolf's window and has its resources gathered: the forager loots the body, which then goes
+		int fur = wolf.inventory.Quantity(11), held = forager.inventory.Quantity(11);
+		for (int i = 0; i < 20 && !screen.Contains("Gather Resources"); i++)
+			screen = game.Play("mouse " + At(wolf), "click " + At(wolf), "frames 10", "screen");
+		Assert.Contains("Gather Resources", screen);
+		var button = Regex.Match(screen, @"^Button ([\d.]+),([\d.]+),264,28 ?\r?\n(?=Label [\d.,]+ Gather Resources)", RegexOptions.Multiline);
+		float x = float.Parse(button.Groups[1].Value, CultureInfo.InvariantCulture) + 130, y = float.Parse(button.Groups[2].Value, CultureInfo.InvariantCulture) + 14;
+		game.Play(string.Format(CultureInfo.InvariantCulture, "mouse {0} {1}", x, y), string.Format(CultureInfo.InvariantCulture, "click {0} {1}", x, y), "frames 3");
+		Assert.Equal(1, (int)units.gatherableEnemies.Count);
+		for (int i = 0; i < 60 && (int)units.enemyUnits.Count == 2; i++)
+			game.Play("frames 30");
+		Assert.Equal(1, (int)units.enemyUnits.Count);
+		Assert.True(fur > 0 && (int)forager.inventory.Quantity(11) >= held + fur, "the wolf's fur is in the forager's hands");
+		game.Unload();
+	}
+
+	[Fact]
+	public void AForagerLootsADeadSettlerAndTakesHerGoodsToTheStores()
+	{
+		var game = new InProcessGame();
+		game.Play("new-game.txt");
+		var units = game.Manager("UnitManager");
+		var stores = game.Manager("ResourceManager").materials;
+		dynamic edith = units.playerUnits[4], joan = units.playerUnits[5];
+		for (int i = 0; i < 100 && (int)edith.inventory.Quantity(13) == 0; i++)
+			game.Play("frames 30");
+		// Edith, the forager, starves with the wheat she foraged in her hands
+		int wheat = edith.inventory.Quantity(13);
+		Assert.True(wheat > 0, "Edith forages wheat");
+		edith.hunger = 0.9999f;
+		game.Play("frames 30");
+		Assert.False((bool)edith.isAlive());
+		// The unit list makes Joan (now its fifth row) the forager; with no knife, her preferences leave her only the looting.
+		// She takes the wheat from Edith's body, which then goes
+		game.Play("click 320 20", "frames 3", "mouse 622 343", "click 622 343", "frames 3", "click 1083 54", "frames 3");
+		Assert.Equal("Forager", (string)joan.getProfession().getProfessionName());
+		foreach (var work in new[] { "berries", "grass", "chicken", "boar", "sheep" })
+			joan.preferences["preference.hunt." + work] = false;
+		for (int i = 0; i < 100 && (int)units.playerUnits.Count == 6; i++)
+			game.Play("frames 30");
+		Assert.Equal(5, (int)units.playerUnits.Count);
+		Assert.True((int)joan.inventory.Quantity(13) >= wheat, "Joan holds Edith's wheat");
+		// Tired, she empties her hands into the stores before she sleeps
+		int stored = stores[13];
+		joan.fatigue = 0.1f;
+		for (int i = 0; i < 60 && (int)joan.inventory.Quantity(13) > 0; i++)
+			game.Play("frames 30");
+		Assert.True((int)stores[13] >= stored + wheat, "Edith's wheat is in the stores");
+		game.Unload();
+	}
+
+	[Fact]
+	public void SettlersWithNoMoraleLeftRunFromAHordeInsteadOfFightingIt()
+	{
+		var game = new InProcessGame();
+		game.Play("new-game.txt");
+		var units = game.Manager("UnitManager");
+		dynamic ada = units.playerUnits[0];
+		object centre = Near(ada, 1f, 1f);
+		for (int i = 0; i < 9; i++)
+			units.AddEnemy("skeleton", Near(ada, 0.8f + 0.2f * (i % 3), 0.8f + 0.2f * (i / 3)), false, -1);
+		var runners = new Dictionary<dynamic, float>();
+		for (int i = 0; i < 20 && runners.Count == 0; i++)
+		{
+			game.Play("frames 30");
+			foreach (dynamic unit in units.playerUnits)
+				if ((float)unit.morale < 0f && ((string)unit.getWhatImDoing()).StartsWith(" > Running for my life!"))
+					runners[unit] = Distance(unit, centre);
+		}
+		Assert.NotEmpty(runners);
+		game.Play("frames 300");
+		Assert.All(runners, r => Assert.True(Distance(r.Key, centre) > r.Value, "she ran away from the horde"));
+		Assert.Contains(runners, r => Distance(r.Key, centre) > r.Value + 1f);
+		game.Unload();
 	}
 }
