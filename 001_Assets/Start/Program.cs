@@ -266,6 +266,7 @@ public static class Scene
 				enemy.attackRange = 0.4f;
 				enemy.vision = 5f;
 				enemy.walkSpeed = 0.3f;
+				enemy.action = "idle";
 				kinds[i].GetComponent<BoxCollider>().center = new Vector3(0f, 0.2f, 0f);
 				kinds[i].GetComponent<BoxCollider>().size = new Vector3(0.1f, 0.4f, 0.1f);
 				if (kinds == units.goblinEnemies && (i == 4 || i == 5)) enemy.attackRange = 3f;
