@@ -180,7 +180,7 @@ public class ControlPlayer : AFactionController {
 		}
 		if (c != null) {
 			Vector3i diff = target.absolute - Coordinate.FromChunkBlock(startChunk, startBlock).absolute;
-			bool flat = designType != eDesignType.BUILD && designType != eDesignType.MINE;
+			bool flat = designType != eDesignType.BUILD && designType != eDesignType.MINE && designType != eDesignType.ROAD;
 			selectSize = new Vector3(diff.x + (diff.x < 0 ? -1 : 1), flat ? 1 : diff.y + (diff.y < 0 ? -1 : 1), diff.z + (diff.z < 0 ? -1 : 1));
 			selectBox.localScale = new Vector3(selectSize.x, designType == eDesignType.CHOP ? 10 : selectSize.y, selectSize.z);
 			selectBox.position = cm.GetWorldPosition(startChunk, startBlock) - Vector3.one * cm.voxelSize / 2
