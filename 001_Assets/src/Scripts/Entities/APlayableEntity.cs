@@ -524,6 +524,11 @@ public abstract class APlayableEntity : ALivingEntity
 				yield return new TaskAdventure();
 				yield break;
 			}
+			if (unit.faction is MigrantFactionController)
+			{
+				yield return unit.preferences["migrant.leaving"] ? (ATask)new TaskExitMapViaRoads(unit) : new TaskMigrate(unit);
+				yield break;
+			}
 			ATask work = unit.getProfession().getProfessionTask();
 			yield return work ?? new TaskWander(unit, 1f);
 		}
