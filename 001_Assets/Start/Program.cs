@@ -30,7 +30,7 @@ public static class Scene
 		{ "loadingObj", new object[] { "Untagged", typeof(GUIText) } },
 		{ "mapSelector", new object[] { "Untagged", typeof(StartSelector), typeof(MeshRenderer) } },
 		{ "waterChunkObj", new object[] { "Untagged", typeof(WaterChunk), typeof(MeshFilter), typeof(MeshRenderer) } },
-		{ "arrowObj", new object[] { "Arrow", typeof(Arrow) } },
+		{ "arrowObj", new object[] { "Arrow", typeof(Arrow) } }, { "humanArrow", new object[] { "Arrow", typeof(Arrow), typeof(BoxCollider), typeof(Rigidbody) } },
 		{ "fireArrowObj", new object[] { "Arrow", typeof(Arrow) } }, { "fireObj", new object[] { "Untagged", typeof(Fire) } },
 		{ "treeFireObj", new object[] { "Untagged", typeof(Fire) } }, { "goblinFireObj", new object[] { "Campfire", typeof(BuildStructure), typeof(Fire) } },
 		{ "farmDesignation", new object[] { "Untagged", typeof(FarmDesignation), typeof(MeshRenderer) } },
@@ -43,7 +43,7 @@ public static class Scene
 		{ "buildObject", new object[] { "Untagged", typeof(MeshRenderer) } }, { "mineObject", new object[] { "Untagged", typeof(BoxCollider), typeof(MeshRenderer) } },
 		{ "cube", new object[] { "Untagged", typeof(MeshFilter), typeof(MeshRenderer) } },
 		{ "guardPointSelector", new object[] { "Untagged", typeof(GuardPoint), "HIGHLIGHT", "CHUNKMESH" } },
-		{ "patrolPointSelector", new object[] { "Untagged", typeof(PatrolSelector), typeof(Animation) } }, { "line", new object[] { "Untagged", typeof(MeshRenderer) } },
+		{ "patrolPointSelector", new object[] { "Untagged", typeof(PatrolSelector), typeof(Animation) } }, { "line", new object[] { "Untagged", typeof(MeshFilter), typeof(MeshRenderer), typeof(FlatLineRenderer) } },
 		{ "tree", TreeParts() },
 		{ "treeObject", TreeParts() },
 		{ "shrubObject", new object[] { "Shrub", typeof(Shrub), typeof(BoxCollider), "bushEmpty", "bushRed", "bushPurple" } },
@@ -277,6 +277,10 @@ public static class Scene
 		map.mountainGain = 2f;
 		prefabs["chunkObject"].renderer.sharedMaterials = new[] { new Material(Shader.Find("terrain")), new Material(Shader.Find("water")), new Material(Shader.Find("cutout")) };
 		prefabs["treeObject"].GetComponent<TreeFlora>().health = 100f;
+		prefabs["line"].parent = prefabs["patrolPointSelector"];
+		prefabs["humanArrow"].GetComponent<Arrow>().arrowSpeed = 4f;
+		prefabs["humanArrow"].GetComponent<BoxCollider>().size = Vector3.one * 0.05f;
+		prefabs["humanArrow"].collider.isTrigger = true;
 		var coast = new Texture2D(256, 1);
 		for (int i = 0; i < 256; i++) coast.SetPixel(i, 0, Color.white * Mathf.Clamp01((116 - i) / 48f));
 		managers.GetComponent<Noise>().coastal = new[] { coast };

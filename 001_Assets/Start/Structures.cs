@@ -36,9 +36,11 @@ static class Structures
 			"StoneTroughEmpty", typeof(MeshRenderer), "StoneTroughFull", typeof(MeshRenderer));
 		trough.transform.Find("StoneTroughFull").renderer.enabled = false;
 		Add("Training Dummy", "Dummy", military, "Engineer", "Infantry train on it.", new[] { 3, 4 }, null, typeof(Dummy));
-		Add("Archery Target", "ArcherTarget", military, "Engineer", "Archers train on it.", new[] { 3, 4 }, null, typeof(ArcheryTarget));
+		var target = Add("Archery Target", "ArcherTarget", military, "Engineer", "Archers train on it.", new[] { 3, 4 }, null, typeof(ArcheryTarget)).GetComponent<BoxCollider>();
+		target.center = new Vector3(0f, 0.2f, 0f);
+		target.size = new Vector3(0.2f, 0.4f, 0.2f);
 		var ballista = Add("Ballista", "Ballista", siegecraft, "Engineer", "Shoots bolts at enemies in its target zone.", new[] { 3, 12 }, null,
-			typeof(Ballista), typeof(Animation), typeof(AudioSource), "Pivot", "Barrel", "HIGHLIGHT", typeof(MeshRenderer), "TargetZone", typeof(MeshRenderer), typeof(BoxCollider), typeof(TriggerZone));
+			typeof(Ballista), typeof(Animation), typeof(AudioSource), "Pivot", "Barrel", "HIGHLIGHT", typeof(MeshRenderer), "TargetZone", typeof(MeshRenderer), typeof(BoxCollider), typeof(TriggerZone), typeof(Rigidbody));
 		Add("Campfire", "Campfire", lighting, "Builder", "Lights and warms the camp; burns wood.", new[] { 3, 4 }, null,
 			typeof(AudioSource), "FIRE", typeof(ParticleSystem), "Point light", typeof(Light)).requiresHammer = false;
 		Add("Lamp Post", "Lamp Post", lighting, "Builder", "Lights up at night.", new[] { 3, 3 }, null, "Point light", typeof(Light));
@@ -81,6 +83,7 @@ static class Structures
 		bolt.tag = "Arrow";
 		bolt.AddComponent<BoxCollider>().size = Vector3.one * 0.05f;
 		bolt.collider.isTrigger = true;
+		bolt.AddComponent<Rigidbody>();
 		bolt.AddComponent<Arrow>().arrowSpeed = 10f;
 		bolt.GetComponent<Arrow>().destroyBlockParticles = Runner.Prefab("destroyBlockParticles").transform;
 		b.ammoObj = bolt.transform;

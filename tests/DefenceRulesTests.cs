@@ -1,0 +1,102 @@
+using System.Collections.Generic;
+using Xunit;
+
+// Patrol routes, training and the ballista, set through the GUI and played in process (the test reads where a settler walks and what she gains).
+[Collection("Game")]
+public class DefenceRulesTests
+{
+	static dynamic Settler(InProcessGame game, string name)
+	{
+		foreach (dynamic unit in game.Manager("UnitManager").playerUnits)
+			if (unit.unitName == name) return unit;
+		return null;
+	}
+
+	static dynamic Built(InProcessGame game, string name)
+	{
+		foreach (dynamic structure in game.Manager("CraftingManager").builtStructures)
+			if (structure.structureName == name) return structure;
+		return null;
+	}
+
+	static dynamic Component(InProcessGame game, dynamic on, string type)
+	{
+		return on.GetComponent(((object)game.Manager("UnitManager")).GetType().Assembly.GetType(type));
+	}
+
+	static string At(dynamic coordinate)
+	{
+		return coordinate.absolute.x + "," + coordinate.absolute.y + "," + coordinate.absolute.z;
+	}
+
+	[Fact]
+	public void AnInfantrySettlerWalksAPatrolRouteOfTwoPointsSetInTheDesignMenu()
+	{
+		var game = new InProcessGame();
+		game.Play("new-game.txt", "defence-patrol.txt");
+		dynamic joan = Settler(game, "Joan");
+		var points = new List<string>();
+		foreach (dynamic route in game.Manager("DesignManager").patrolRoutes)
+			foreach (dynamic point in route.patrolPoints)
+			{
+				points.Add(At(point.coordinate));
+				Assert.True((bool)Component(game, point.markerObj, "PatrolSelector").placed, "each point keeps its placed marker");
+			}
+		var visited = new HashSet<string>();
+		for (int i = 0; i < 1200 && !visited.IsSupersetOf(points); i++)
+		{
+			game.Play("frames 5");
+			visited.Add(At(joan.coordinate));
+		}
+		Assert.Equal(2, points.Count);
+		Assert.Contains("Patrolling", (string)joan.getWhatImDoing());
+		Assert.Subset(visited, new HashSet<string>(points));
+		game.Unload();
+	}
+
+	[Fact]
+	public void AnInfantrySettlerTrainsAtATrainingDummyAndAnArcherAtAnArcheryTarget()
+	{
+		var game = new InProcessGame();
+		game.Play("new-game.txt", "defence-train.txt");
+		dynamic joan = Settler(game, "Joan"), isolde = Settler(game, "Isolde");
+		// The archer keeps a bow and arrows: the "+" of the settler window's Maintain panel, which opens left of the screen until the window is dragged
+		// (the stand-in's GUI.DragWindow does nothing); the stores get them as a carpenter of level 5 would craft them
+		game.Manager("GUIManager").AddSpare(isolde, 3);
+		game.Manager("GUIManager").AddSpare(isolde, 5);
+		game.Manager("ResourceManager").AddResource(94, 1);
+		game.Manager("ResourceManager").AddResource(99, 20);
+		int infantry = joan.getProfession().currentXP, archer = isolde.getProfession().currentXP;
+		for (int i = 0; i < 120 && (joan.getProfession().currentXP == infantry || isolde.getProfession().currentXP == archer); i++)
+			game.Play("frames 100");
+		Assert.NotNull(Built(game, "Training Dummy"));
+		Assert.NotNull(Built(game, "Archery Target"));
+		Assert.True(joan.getProfession().currentXP > infantry, "the infantry settler gains experience at the dummy");
+		Assert.True(isolde.getProfession().currentXP > archer, "the archer gains experience at the archery target");
+		game.Unload();
+	}
+
+	[Fact]
+	public void AnOperatorLoadsTheBallistaWithABoltAndItShootsAnEnemyInItsTargetZone()
+	{
+		var game = new InProcessGame();
+		game.Play("new-game.txt", "defence-ballista.txt");
+		// A bolt in the stores, as a carpenter of level 14 would craft it
+		game.Manager("ResourceManager").AddResource(104, 1);
+		dynamic ballista = null;
+		for (int i = 0; i < 120 && (ballista == null || !ballista.loaded); i++)
+		{
+			game.Play("frames 100");
+			dynamic structure = Built(game, "Ballista");
+			if (structure != null) ballista = Component(game, structure, "Ballista");
+		}
+		Assert.True((bool)ballista.loaded, "built and loaded by its operator");
+		Assert.Equal(0, game.Manager("ResourceManager").materials[104]);
+		var units = game.Manager("UnitManager");
+		dynamic skeleton = units.AddEnemy("skeleton", ballista.trigger.position, false, 0);
+		game.Play("frames 150");
+		Assert.False((bool)ballista.loaded, "it fired");
+		Assert.False(units.enemyUnits.Contains(skeleton), "the bolt took the skeleton");
+		game.Unload();
+	}
+}
