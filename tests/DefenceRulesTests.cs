@@ -93,7 +93,8 @@ public class DefenceRulesTests
 		Assert.True((bool)ballista.loaded, "built and loaded by its operator");
 		Assert.Equal(0, game.Manager("ResourceManager").materials[104]);
 		var units = game.Manager("UnitManager");
-		dynamic skeleton = units.AddEnemy("skeleton", ballista.trigger.position, false, 0);
+		// A skeleton in the near end of its target zone, on the ground level with the ballista's (the zone's far end is up a hill)
+		dynamic skeleton = units.AddEnemy("skeleton", ballista.transform.position + (ballista.trigger.position - ballista.transform.position) * 0.3f, false, 0);
 		game.Play("frames 150");
 		Assert.False((bool)ballista.loaded, "it fired");
 		Assert.False(units.enemyUnits.Contains(skeleton), "the bolt took the skeleton");

@@ -81,7 +81,7 @@ static class Structures
 		b.highlightMaterial = new Material(Shader.Find("highlightMaterial"));
 		var bolt = Runner.Prefab("Ballista Bolt");
 		bolt.tag = "Arrow";
-		bolt.AddComponent<BoxCollider>().size = Vector3.one * 0.05f;
+		bolt.AddComponent<BoxCollider>().size = new Vector3(0.05f, 0.05f, 0.4f);
 		bolt.collider.isTrigger = true;
 		bolt.AddComponent<Rigidbody>();
 		bolt.AddComponent<Arrow>().arrowSpeed = 10f;
