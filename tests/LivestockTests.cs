@@ -1,0 +1,86 @@
+using System.Globalization;
+using System.IO;
+using System.Text.RegularExpressions;
+using Xunit;
+
+[Collection("Game")]
+public class LivestockTests
+{
+	// Paused, the view scrolled to the animal: a click on it opens its window, whose button gives the order.
+	static void Order(InProcessGame game, dynamic animal, string order)
+	{
+		var at = animal.transform.position;
+		var point = string.Format(CultureInfo.InvariantCulture, "@ {0} {1} {2}", at.x, at.y, at.z);
+		game.Play("key Space", "frames 1");
+		game.Manager("WorldManager").controllerObj.transform.position = at;
+		var button = Regex.Match(game.Play("mouse " + point, "frames 1", "click " + point, "frames 2", "screen"), @"Button ([\d.]+),([\d.]+),240,28 \r?\n.* " + order + @"\r?\n");
+		Assert.True(button.Success, order);
+		var click = (int)double.Parse(button.Groups[1].Value, CultureInfo.InvariantCulture) + 120 + " " + ((int)double.Parse(button.Groups[2].Value, CultureInfo.InvariantCulture) + 14);
+		game.Play("mouse " + click, "frames 1", "click " + click, "frames 2", "key Space", "frames 1");
+	}
+
+	[Fact]
+	public void AHerderPensFeedsGathersAndSlaughtersADomesticatedChicken()
+	{
+		Directory.CreateDirectory("saves");
+		File.Delete(Path.Combine("saves", "Oakvale.tass.gz"));
+		var game = new InProcessGame();
+		game.Play("new-game.txt", "livestock-pen.txt");
+		var time = game.Manager("TimeManager");
+		var units = game.Manager("UnitManager");
+		dynamic chicken = null, edith = units.playerUnits[4], trough = null;
+		foreach (dynamic animal in units.wildFaunaUnits)
+			if (animal.tag == "Chicken" && (chicken == null || animal.position.magnitude < chicken.transform.position.magnitude))
+				chicken = animal.GetComponent(((object)units).GetType().Assembly.GetType("WildFauna"));
+		var body = chicken.transform;
+		Order(game, chicken, "Domesticate");
+		Assert.True((bool)chicken.taggedDomesticated);
+		// The herder takes the crook and herds it into the pen; then she is a miner again and a trough is placed
+		for (int i = 0; i < 40 && !chicken.domesticated; i++)
+			game.Play("frames 300");
+		Assert.True((bool)chicken.domesticated);
+		game.Play("livestock-trough.txt");
+		// The forager harvests wild wheat until she carries enough to fill the trough; then she becomes the herder and fills it
+		for (int i = 0; i < 60 && edith.inventory.Quantity(13) < 19; i++)
+			game.Play("frames 300");
+		game.Play("livestock-herder.txt");
+		foreach (dynamic structure in game.Manager("CraftingManager").troughStructures)
+			trough = structure;
+		for (int i = 0; i < 40 && trough.fuelLevel < 0.9f; i++)
+			game.Play("frames 300");
+		// In the pen, it eats from the trough hour by hour until it has goods to give
+		float filled = trough.fuelLevel;
+		Assert.InRange(filled, 0.9f, 1f);
+		for (int i = 0; i < 30 && chicken.resourceCounter <= 1f && chicken.resourceCounter2 <= 1f; i++)
+		{
+			time.time = time.hour + 1.001f;
+			game.Play("frames 1");
+		}
+		Assert.True((bool)(trough.fuelLevel < filled), "it ate");
+		for (int i = 0; i < 20 && chicken.resourceCounter2 > 1f; i++)
+			game.Play("frames 300");
+		Assert.InRange((float)chicken.transform.position.x, 0.6f, 1.2f);
+		Assert.InRange((float)chicken.transform.position.z, -0.8f, -0.2f);
+		Order(game, chicken, "Slaughter");
+		for (int i = 0; i < 20 && units.wildFaunaUnits.Contains(body); i++)
+			game.Play("frames 300");
+		Assert.False((bool)units.wildFaunaUnits.Contains(body), "slaughtered");
+		var log = game.Play("mouse 200 600", "frames 1", "screen");
+		Assert.Matches((string)edith.unitName + @" gathered \d+ \w+ from Chicken", log);
+		Assert.Matches((string)edith.unitName + @" gathered \d+ Bones\.", log);
+		File.Delete(Path.Combine("saves", "Oakvale.tass.gz"));
+		game.Unload();
+	}
+
+	[Fact]
+	public void ACarpenterBelowLevelThreeTrainsAtTheWorkbenchAndKeepsThePreferenceThroughASave()
+	{
+		var folder = Directory.CreateTempSubdirectory("game").FullName;
+		var played = Game.RunIn(folder, "new-game.txt", "livestock-train.txt", "saves-save.txt");
+		Assert.Contains("Toggle:on 382,114,350,24 \nLabel 406,116,326,26 Train under level 3.", played);
+		Assert.Contains("Level Up! Cora is now a Lv. 3 Carpenter.", played);
+		var loaded = Game.RunIn(folder, "livestock-train-load.txt");
+		Assert.Contains("Settler - Cora", loaded);
+		Assert.Contains("Toggle:on 382,114,350,24 \nLabel 406,116,326,26 Train under level 3.", loaded);
+	}
+}
