@@ -61,6 +61,8 @@ public class LivestockTests
 			game.Play("frames 300");
 		Assert.InRange((float)chicken.transform.position.x, 0.6f, 1.2f);
 		Assert.InRange((float)chicken.transform.position.z, -0.8f, -0.2f);
+		var stores = game.Manager("ResourceManager").materials;
+		int stored = stores[6];
 		Order(game, chicken, "Slaughter");
 		for (int i = 0; i < 20 && units.wildFaunaUnits.Contains(body); i++)
 			game.Play("frames 300");
@@ -68,6 +70,11 @@ public class LivestockTests
 		var log = game.Play("mouse 200 600", "frames 1", "screen");
 		Assert.Matches((string)edith.unitName + @" gathered \d+ \w+ from Chicken", log);
 		Assert.Matches((string)edith.unitName + @" gathered \d+ Bones\.", log);
+		// Tired, she empties her hands: the bones reach the stores
+		edith.fatigue = 0.1f;
+		for (int i = 0; i < 60 && (int)edith.inventory.Quantity(6) > 0; i++)
+			game.Play("frames 30");
+		Assert.True((int)stores[6] > stored, "the bones are in the stores");
 		File.Delete(Path.Combine("saves", "Oakvale.tass.gz"));
 		game.Unload();
 	}
