@@ -60,8 +60,7 @@ public class DefenceRulesTests
 		var game = new InProcessGame();
 		game.Play("new-game.txt", "defence-train.txt");
 		dynamic joan = Settler(game, "Joan"), isolde = Settler(game, "Isolde");
-		// The archer keeps a bow and arrows: the "+" of the settler window's Maintain panel, which opens left of the screen until the window is dragged
-		// (the stand-in's GUI.DragWindow does nothing); the stores get them as a carpenter of level 5 would craft them
+		// The archer keeps a bow and arrows (what the "+" of the settler window's Maintain panel calls); the stores get them as a carpenter of level 5 would craft them
 		game.Manager("GUIManager").AddSpare(isolde, 3);
 		game.Manager("GUIManager").AddSpare(isolde, 5);
 		game.Manager("ResourceManager").AddResource(94, 1);
@@ -69,7 +68,7 @@ public class DefenceRulesTests
 		int infantry = joan.getProfession().currentXP, archer = isolde.getProfession().currentXP;
 		for (int i = 0; i < 120 && (joan.getProfession().currentXP == infantry || isolde.getProfession().currentXP == archer); i++)
 			game.Play("frames 100");
-		Assert.NotNull(Built(game, "Training Dummy"));
+		Assert.True(Built(game, "Training Dummy") != null, "the dummy is built: " + (string)Settler(game, "Cora").getWhatImDoing());
 		Assert.NotNull(Built(game, "Archery Target"));
 		Assert.True(joan.getProfession().currentXP > infantry, "the infantry settler gains experience at the dummy");
 		Assert.True(isolde.getProfession().currentXP > archer, "the archer gains experience at the archery target");
