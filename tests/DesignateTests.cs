@@ -1,3 +1,5 @@
+using System;
+using System.Globalization;
 using Xunit;
 
 [Collection("Game")]
@@ -20,5 +22,36 @@ public class DesignateTests
 		var printed = Game.Run("new-game.txt", "designate-forage.txt");
 		Assert.Contains("Toggle:off 382,138,350,24", printed);
 		Assert.Matches(@"Label [0-9.,]+ Food x[0-9]+", printed);
+	}
+
+	static string At(dynamic point, float x, float y, float z)
+	{
+		return string.Format(CultureInfo.InvariantCulture, "@ {0} {1} {2}", (float)point.x + x, (float)point.y + y, (float)point.z + z);
+	}
+
+	[Fact]
+	public void InTheFullControlCameraAClickSelectsASettlerAndADragDesignatesTheGroundToMine()
+	{
+		var game = new InProcessGame();
+		game.Play("new-game.txt");
+		var units = game.Manager("UnitManager");
+		var types = ((object)units).GetType().Assembly;
+		dynamic ada = units.playerUnits[0], zero = Activator.CreateInstance(((object)ada.transform.position).GetType());
+		// A right click on the ground, Camera: Full Control; paused, a click on Ada selects her and her frame shows
+		game.Play("mouse 640 500", "click 640 500 right", "frames 3", "mouse 700 580", "click 700 580", "frames 3", "key Space", "frames 2");
+		Assert.True((bool)game.Manager("WorldManager").controllerObj.GetComponent(types.GetType("ControlPlayer")).fullCameraControl);
+		var screen = game.Play("mouse " + At(ada.transform.position, 0f, 0.2f, 0f), "click " + At(ada.transform.position, 0f, 0.2f, 0f), "frames 3", "screen");
+		Assert.Contains("Label 944,628,300,42 " + (string)ada.unitName, screen);
+		// Design, Dig / Mine: a drag over the ground east of the wagon designates its blocks
+		game.Play("mouse 976 20", "click 976 20", "mouse 976 86", "click 976 86", "mouse " + At(zero, 1f, 0.9f, -2.6f), "down " + At(zero, 1f, 0.9f, -2.6f),
+			"mouse " + At(zero, 1.4f, 0.9f, -2.2f), "up " + At(zero, 1.4f, 0.9f, -2.2f), "frames 2");
+		var designations = game.Manager("Timber_and_Stone.DesignationManager");
+		var fromWorld = types.GetType("Timber_and_Stone.Coordinate").GetMethod("FromWorld");
+		bool designated = false;
+		for (float y = 0.5f; y < 1f; y += 0.1f)
+			designated |= designations.isSet((dynamic)fromWorld.Invoke(null, new object[] { Activator.CreateInstance(((object)zero).GetType(), 1.2f, y, -2.4f) }));
+		Assert.True(designated, "the ground under the drag is designated");
+		Assert.DoesNotContain("Exception", game.log.ToString());
+		game.Unload();
 	}
 }

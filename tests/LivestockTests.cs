@@ -22,8 +22,6 @@ public class LivestockTests
 	[Fact]
 	public void AHerderPensFeedsGathersAndSlaughtersADomesticatedChicken()
 	{
-		Directory.CreateDirectory("saves");
-		File.Delete(Path.Combine("saves", "Oakvale.tass.gz"));
 		var game = new InProcessGame();
 		game.Play("new-game.txt", "livestock-pen.txt");
 		var time = game.Manager("TimeManager");
@@ -75,7 +73,6 @@ public class LivestockTests
 		for (int i = 0; i < 60 && (int)edith.inventory.Quantity(6) > 0; i++)
 			game.Play("frames 30");
 		Assert.True((int)stores[6] > stored, "the bones are in the stores");
-		File.Delete(Path.Combine("saves", "Oakvale.tass.gz"));
 		game.Unload();
 	}
 

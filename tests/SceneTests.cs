@@ -46,4 +46,26 @@ public class SceneTests
 		Assert.True(flora, "the fire spreads to a shrub or tree");
 		game.Unload();
 	}
+
+	[Fact]
+	public void AGoblinAwayFromTheSettlementMakesCampAndItsFireBurnsDownAndGoes()
+	{
+		var game = new InProcessGame();
+		game.Play("new-game.txt", "mouse 1231 61", "click 1231 61");
+		var world = game.Manager("WorldManager");
+		object at = game.Manager("UnitManager").playerUnits[0].transform.position;
+		game.Manager("UnitManager").AddEnemy("goblin", (dynamic)at + (dynamic)Activator.CreateInstance(at.GetType(), 10f, 0f, 10f), false, 0);
+		for (int i = 0; i < 300 && world.goblinFireObj == null; i++)
+			game.Play("frames 30");
+		dynamic fire = world.goblinFireObj;
+		Assert.True(fire != null, "the goblin makes camp");
+		var light = fire.FindChild("Point light").light;
+		game.Play("frames 30");
+		Assert.InRange((float)light.range, 1f, 11.99f);
+		for (int i = 0; i < 600 && fire != null; i++)
+			game.Play("frames 30");
+		Assert.True(fire == null, "the fire burns down and goes");
+		Assert.DoesNotContain("Exception", game.log.ToString());
+		game.Unload();
+	}
 }

@@ -13,9 +13,13 @@ using Xunit;
 class InProcessGame : AssemblyLoadContext
 {
 	static readonly string[] own = { "Start", "Assembly-CSharp", "UnityEngine", "CoherentNoise", "ICSharpCode.SharpZipLib" };
+	// What the game printed while it played: its log and the exceptions it caught.
+	public readonly StringWriter log = new StringWriter();
 
 	public InProcessGame() : base(true)
 	{
+		Directory.CreateDirectory("saves");
+		File.Delete(Path.Combine("saves", "Oakvale.tass.gz"));
 		Type("Start", "Scene").GetMethod("Load").Invoke(null, null);
 	}
 
@@ -34,7 +38,10 @@ class InProcessGame : AssemblyLoadContext
 	{
 		var script = lines.SelectMany(l => l.EndsWith(".txt") ? File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "scripts", l)) : new[] { l });
 		var runner = Type("UnityEngine", "UnityEngine.Runner");
-		runner.GetMethod("Run", new[] { typeof(TextReader) }).Invoke(null, new object[] { new StringReader(string.Join("\n", script)) });
+		var console = Console.Out;
+		Console.SetOut(log);
+		try { runner.GetMethod("Run", new[] { typeof(TextReader) }).Invoke(null, new object[] { new StringReader(string.Join("\n", script)) }); }
+		finally { Console.SetOut(console); }
 		return string.Join("\n", (List<string>)runner.GetField("screen").GetValue(null));
 	}
 
@@ -88,8 +95,6 @@ public class TimeTests
 	[Fact]
 	public void ClockMealsSleepAndStarvationFollowTheirRulesUntilTheGameIsOver()
 	{
-		Directory.CreateDirectory("saves");
-		File.Delete(Path.Combine("saves", "Oakvale.tass.gz"));
 		var game = new InProcessGame();
 		game.Play("new-game.txt");
 		var time = game.Manager("TimeManager");

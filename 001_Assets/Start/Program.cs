@@ -32,7 +32,7 @@ public static class Scene
 		{ "waterChunkObj", new object[] { "Untagged", typeof(WaterChunk), typeof(MeshFilter), typeof(MeshRenderer) } },
 		{ "arrowObj", new object[] { "Arrow", typeof(Arrow), typeof(BoxCollider), typeof(Rigidbody) } }, { "humanArrow", new object[] { "Arrow", typeof(Arrow), typeof(BoxCollider), typeof(Rigidbody) } },
 		{ "fireArrowObj", new object[] { "Arrow", typeof(Arrow), typeof(BoxCollider), typeof(Rigidbody) } }, { "fireArrow", new object[] { "Arrow", typeof(Arrow), typeof(BoxCollider), typeof(Rigidbody) } }, { "fireObj", new object[] { "Untagged", typeof(Fire), typeof(AudioSource) } },
-		{ "treeFireObj", new object[] { "Untagged", typeof(Fire), typeof(AudioSource) } }, { "goblinFireObj", new object[] { "Campfire", typeof(BuildStructure), typeof(Fire) } },
+		{ "treeFireObj", new object[] { "Untagged", typeof(Fire), typeof(AudioSource) } }, { "goblinFireObj", new object[] { "GoblinFire", typeof(BuildStructure), "Point light" } },
 		{ "farmDesignation", new object[] { "Untagged", typeof(FarmDesignation), typeof(MeshRenderer) } },
 		{ "hallDesignation", new object[] { "Untagged", typeof(HallDesignation), typeof(MeshRenderer) } },
 		{ "livestockDesignation", new object[] { "Untagged", typeof(LivestockDesignation), typeof(MeshRenderer) } },
@@ -77,8 +77,10 @@ public static class Scene
 		pickPlane.GetComponent<BoxCollider>().size = new Vector3(12.8f, 0f, 12.8f);
 		prefabs["controllerObj"] = controller.transform;
 		prefabs["RTScamera"] = Camera("RTS Camera", controller, "MainCamera");
-		prefabs["fullCamera"] = Camera("Full Camera", controller, "Untagged");
-		prefabs["adventurerCam"] = Camera("Adventurer Camera", controller, "Untagged");
+		// Each of the three is a main camera; ControlPlayer enables one at a time
+		prefabs["fullCamera"] = Camera("Full Camera", controller, "MainCamera");
+		prefabs["adventurerCam"] = Camera("Adventurer Camera", controller, "MainCamera");
+		prefabs["fullCamera"].camera.enabled = prefabs["adventurerCam"].camera.enabled = false;
 		prefabs["cameraMain"] = prefabs["RTScamera"]; prefabs["cameraFC"] = prefabs["fullCamera"]; prefabs["cameraFP"] = prefabs["adventurerCam"];
 		foreach (var name in new[] { "cameraMain", "cameraFC", "cameraFP" }) prefabs[name].gameObject.AddComponent<SSAOEffectDepthCutoff>();
 		foreach (var camera in new[] { prefabs["RTScamera"], prefabs["fullCamera"] })
@@ -279,6 +281,10 @@ public static class Scene
 			Prefab(name).GetComponent<BoxCollider>().isTrigger = true;
 		}
 		Prefab("arrowObj").GetComponent<Arrow>().fireObj = Prefab("humanArrow").GetComponent<Arrow>().fireObj = null;
+		// The goblins' camp fire: built as it is made, burning down from a full light to nothing
+		Prefab("goblinFireObj").GetComponent<BuildStructure>().isBuilt = true;
+		Prefab("goblinFireObj").GetComponent<BuildStructure>().fire = 1f;
+		Prefab("goblinFireObj").FindChild("Point light").gameObject.AddComponent<Light>();
 		foreach (var name in new[] { "fireObj", "treeFireObj" })
 		{
 			Prefab(name).GetComponent<Fire>().fireDuration = 20f;
