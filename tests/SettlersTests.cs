@@ -77,51 +77,52 @@ public class SettlersTests
 	}
 
 	[Fact]
-	public void AdventurerInFirstPersonOpensTheEquipmentWindowAtTheWeaponRackHitsWithTheClubAndRemovesIt()
+	public void AdventurerInFirstPersonOpensTheEquipmentWindowAtTheWeaponRackHitsWithASpathaFromTheStoresAndRemovesIt()
 	{
-		Directory.CreateDirectory("saves");
-		File.Delete(Path.Combine("saves", "Oakvale.tass.gz"));
 		var game = new InProcessGame();
 		game.Play("new-game.txt", "settlers-equip.txt");
 		dynamic adventurer = null, rack = null;
 		foreach (var unit in game.Manager("UnitManager").playerUnits)
 			if ((string)unit.getProfession().getProfessionName() == "Adventurer") adventurer = unit;
 		var stores = game.Manager("ResourceManager").materials;
-		// The Weapon Rack placed three blocks before her; the builder builds it and the carpenter crafts the Club
+		// A Spatha in the stores, as a blacksmith would forge it; the Weapon Rack placed three blocks before her, which the builder builds
+		game.Manager("ResourceManager").AddResource(92, 1);
 		var p = adventurer.transform.position + adventurer.transform.forward * 0.6f;
 		var place = string.Format(CultureInfo.InvariantCulture, "@ {0} {1} {2}", (float)p.x, (float)p.y - 0.01f, (float)p.z);
 		game.Play("mouse " + place, "frames 3", "click " + place, "frames 3", "click 976 20", "frames 2");
-		for (int i = 0; i < 20 && (rack == null || !rack.isBuilt || stores[109] < 1); i++)
+		for (int i = 0; i < 60 && (rack == null || !rack.isBuilt); i++)
 		{
 			game.Play("frames 150");
 			foreach (var structure in game.Manager("CraftingManager").builtStructures)
 				if ((string)structure.structureName == "Weapon Rack") rack = structure;
 		}
-		Assert.Equal(1, (int)stores[109]);
-		// Take Control, walk up to the rack and a block back; a right click on it opens her equipment window, Main Hand lists the Club
+		Assert.True((bool)rack.isBuilt, "the rack is built");
+		// Take Control, walk up to the rack and a block back; a right click on it opens her equipment window, Main Hand lists the Spatha
 		game.Play("click 320 20", "frames 3", "mouse 1000 306", "click 1000 306", "frames 3", "mouse 1025 605", "click 1025 605", "frames 3",
 			"hold W", "frames 60", "release W", "frames 10", "key S", "frames 30");
 		var camera = adventurer.faction.adventurerCam;
 		var onRack = At(camera.camera, rack.transform.position + rack.transform.up * 0.2f);
 		var screen = game.Play("mouse " + onRack, "click " + onRack + " right", "frames 3", "mouse 780 200", "click 780 200", "frames 3", "screen");
 		Assert.Contains("Label 406,146,468,32 " + adventurer.unitName + " (Adventurer) Equipment", screen);
-		Assert.Contains("Label 850,343,194,26 Club\n", screen + "\n");
-		Assert.Contains("Label 850,343,248,26 1\n", screen + "\n");
+		Assert.Contains("Label 850,295,194,26 Spatha\n", screen + "\n");
+		Assert.Contains("Label 850,295,248,26 1\n", screen + "\n");
 		// She takes it: the window and the settler window's equipment tab show it in her hand, the stores have one fewer
-		screen = game.Play("mouse 970 350", "click 970 350", "frames 3", "mouse 1054 692", "click 1054 692", "frames 60", "screen");
-		Assert.Contains("Label 622,196,240,26 Club", screen);
-		Assert.Contains("Label 198,149,240,26 Club", screen);
-		Assert.Equal(0, (int)stores[109]);
-		// A boar before her: the Club's blow takes more than the bare hand's 10 of its 40
+		screen = game.Play("mouse 970 302", "click 970 302", "frames 3", "mouse 1054 692", "click 1054 692", "frames 60", "screen");
+		Assert.Contains("Label 622,196,240,26 Spatha", screen);
+		Assert.Contains("Label 198,149,240,26 Spatha", screen);
+		Assert.Equal(0, (int)stores[92]);
+		// A boar before her: the Spatha's blow takes more than the bare hand's 10 of its 40, its damage shown over the boar (Options, "Display battle damage.")
+		game.Manager("Options").toggleOptions[2] = true;
 		dynamic boar = game.Manager("UnitManager").AddAnimal("boar", adventurer.transform.position + camera.forward, false);
 		var onBoar = At(camera.camera, boar.position + boar.up * 0.1f);
 		game.Play("mouse " + onBoar, "click " + onBoar, "frames 60");
 		Assert.InRange((float)boar.GetComponent(((object)adventurer).GetType().Assembly.GetType("WildFauna")).hitpoints, 0f, 29f);
 		// "- Remove -" puts it back in the stores
 		screen = game.Play("mouse 780 200", "click 780 200", "frames 3", "mouse 970 232", "click 970 232", "frames 3", "screen");
-		Assert.DoesNotContain("Label 622,196,240,26 Club", screen);
+		Assert.DoesNotContain("Label 622,196,240,26 Spatha", screen);
 		Assert.Null(adventurer.weaponR);
-		Assert.Equal(1, (int)stores[109]);
+		Assert.Equal(1, (int)stores[92]);
+		Assert.DoesNotContain("Exception", game.log.ToString());
 		game.Unload();
 	}
 

@@ -1585,7 +1585,6 @@ public class GUIManager : AManager<GUIManager>
 		if(inventorySlot == 1 && unitI.getProfession() is Adventurer) {
 			List<int> weapons = new List<int>();
 			weapons.AddRange(AManager<ResourceManager>.getInstance().listIndexSword);
-			weapons.Add(109);
 			weapons.AddRange(AManager<ResourceManager>.getInstance().listIndexPolearm);
 			weapons.AddRange(AManager<ResourceManager>.getInstance().listIndexArrowFire);
 			weapons.AddRange(AManager<ResourceManager>.getInstance().listIndexArrowWorst);
