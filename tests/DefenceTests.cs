@@ -75,6 +75,38 @@ public class DefenceTests
 	}
 
 	[Fact]
+	public void AWolfThatKillsASettlerFeastsOnTheBodyAndGoesOnToTheNext()
+	{
+		var game = new InProcessGame();
+		game.Play("new-game.txt");
+		var units = game.Manager("UnitManager");
+		var type = ((object)units).GetType().Assembly.GetType("Enemy");
+		dynamic ada = units.playerUnits[0], wolf = null, body = null;
+		// Wounded settlers, the forager told to leave the dead alone, and a pack of wolves beside Ada
+		foreach (dynamic unit in units.playerUnits)
+			unit.hitpoints = 10f;
+		units.playerUnits[4].preferences["preference.loot"] = false;
+		for (int i = 0; i < 5; i++)
+			units.AddEnemy("wolf", Near(ada, 0.4f, 0.1f * i), false, -1);
+		for (int i = 0; i < 100 && body == null; i++)
+		{
+			game.Play("frames 10");
+			foreach (dynamic unit in units.enemyUnits)
+				if (unit.GetComponent(type).action == "feasting" && unit.GetComponent(type).target != null && unit.GetComponent(type).target.tag == "ControllableUnit")
+					body = (wolf = unit.GetComponent(type)).target;
+		}
+		Assert.True(body != null, "a wolf kills a settler and feasts on her");
+		for (int i = 0; i < 100 && body != null; i++)
+			game.Play("frames 10");
+		Assert.True(body == null, "the body is gone");
+		for (int i = 0; i < 100 && (wolf.target == null || wolf.action != "walking" && wolf.action != "attacking"); i++)
+			game.Play("frames 10");
+		Assert.Equal("ControllableUnit", (string)wolf.target.tag);
+		Assert.DoesNotContain("Exception", game.log.ToString());
+		game.Unload();
+	}
+
+	[Fact]
 	public void AForagerLootsADeadSettlerAndTakesHerGoodsToTheStores()
 	{
 		var game = new InProcessGame();

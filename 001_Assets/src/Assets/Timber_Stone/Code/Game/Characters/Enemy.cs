@@ -2465,7 +2465,7 @@ public class Enemy : MonoBehaviour, IGUIWindow, IDamageable {
 		this.animation.CrossFade("feast", 0.1f);
 			
 		if (this.animation["feast"].normalizedTime > 5) {
-			if (target.tag == "Merchant") { 
+			if (target.tag == "ControllableUnit" || target.tag == "Merchant") { 
 				AManager<UnitManager>.getInstance().RemovePlayerUnit(target.GetComponent<APlayableEntity>()); 
 			}
 			else { 
