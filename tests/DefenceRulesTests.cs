@@ -94,8 +94,14 @@ public class DefenceRulesTests
 		var units = game.Manager("UnitManager");
 		// A skeleton in the near end of its target zone, on the ground level with the ballista's (the zone's far end is up a hill)
 		dynamic skeleton = units.AddEnemy("skeleton", ballista.transform.position + (ballista.trigger.position - ballista.transform.position) * 0.3f, false, 0);
-		game.Play("frames 150");
-		Assert.False((bool)ballista.loaded, "it fired");
+		// Its operator comes back to it between her waits, and may load it again once it has fired
+		bool fired = false;
+		for (int i = 0; i < 300 && !(fired && !units.enemyUnits.Contains(skeleton)); i++)
+		{
+			game.Play("frames 5");
+			fired |= !ballista.loaded;
+		}
+		Assert.True(fired, "it fired");
 		Assert.False(units.enemyUnits.Contains(skeleton), "the bolt took the skeleton");
 		game.Unload();
 	}

@@ -1,15 +1,13 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using Xunit;
 
 [Collection("Game")]
 public class MigrantsTests
 {
-	// A new game (no save of it left from an earlier run) with a road from the settlement down the slope to the east edge, a hall beside it, at double speed.
+	// A new game with a road from the settlement down the slope to the east edge, a hall beside it, at double speed.
 	static InProcessGame Settled(params string[] scripts)
 	{
-		File.Delete(Path.Combine("saves", "Oakvale.tass.gz"));
 		var game = new InProcessGame();
 		game.Play("new-game.txt", "migrants-road.txt");
 		game.Play(scripts);
@@ -39,12 +37,6 @@ public class MigrantsTests
 		throw new Exception("no " + tag + " came");
 	}
 
-	static void Until(InProcessGame game, Func<bool> done)
-	{
-		for (int seconds = 0; seconds < 200 && !done(); seconds++)
-			game.Play("frames 30");
-	}
-
 	static Type GameType(InProcessGame game, string name)
 	{
 		return ((object)game.Manager("UnitManager")).GetType().Assembly.GetType(name);
@@ -59,7 +51,7 @@ public class MigrantsTests
 		for (int migrants = 0; migrants < 4 && !denied; migrants++)
 		{
 			dynamic migrant = Visitor(game, "ControllableUnit", true);
-			Until(game, () => gui.migrant != null || migrant == null);
+			game.Until(() => gui.migrant != null || migrant == null, 200);
 			if (gui.migrant == null)
 				continue;
 			string name = gui.migrant.unitName;
@@ -74,14 +66,13 @@ public class MigrantsTests
 			}
 			Assert.Contains(name + " was denied migration to Oakvale.", game.Play("mouse 770 454", "click 770 454", "frames 2", "screen"));
 			float x = 0;
-			Until(game, () => { if (migrant == null) return true; x = migrant.position.x; return false; });
+			game.Until(() => { if (migrant == null) return true; x = migrant.position.x; return false; }, 200);
 			Assert.False(units.visitors.Contains(migrant), name + " has left");
 			Assert.True(x > 24.5f, name + " walked to the map's edge before leaving");
 			Assert.Equal(7, (int)units.LiveUnitCount());
 			denied = true;
 		}
 		Assert.True(denied, "one migrant accepted, one denied");
-		File.Delete(Path.Combine("saves", "Oakvale.tass.gz"));
 		game.Unload();
 	}
 
@@ -99,7 +90,7 @@ public class MigrantsTests
 			dynamic entity = merchant.GetComponent(GameType(game, "HumanEntity"));
 			Assert.True(merchant.position.x > 24.5f, "the merchant comes at the road's edge");
 			Func<bool> trading = () => gui.merchantTrade != null || merchant == null || ((string)entity.getWhatImDoing()).Contains("Leaving");
-			for (Until(game, trading); gui.merchantTrade != null; Until(game, trading))
+			for (game.Until(trading, 200); gui.merchantTrade != null; game.Until(trading, 200))
 			{
 				Assert.True(hall.Contains(entity.coordinate + down), "the merchant trades in the hall");
 				dynamic trade = gui.merchantTrade;
@@ -113,7 +104,6 @@ public class MigrantsTests
 			}
 		}
 		Assert.True(sold && bought, "the Trader sold one item and bought another");
-		File.Delete(Path.Combine("saves", "Oakvale.tass.gz"));
 		game.Unload();
 	}
 }

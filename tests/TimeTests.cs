@@ -45,6 +45,14 @@ class InProcessGame : AssemblyLoadContext
 		return string.Join("\n", (List<string>)runner.GetField("screen").GetValue(null));
 	}
 
+	// Plays on, a second of game time at a time, until the game's state is what the test waits for or the cap (in seconds) is reached:
+	// how many frames a walk or a fight takes varies with the machine's load, as the path finding runs on threads.
+	public void Until(Func<bool> done, int seconds)
+	{
+		for (int i = 0; i < seconds && !done(); i++)
+			Play("frames 30");
+	}
+
 	public bool Quit
 	{
 		get { return (bool)Type("UnityEngine", "UnityEngine.Runner").GetField("quit", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null); }
