@@ -1,3 +1,4 @@
+using System;
 using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
@@ -73,6 +74,33 @@ public class LivestockTests
 		for (int i = 0; i < 60 && (int)edith.inventory.Quantity(6) > 0; i++)
 			game.Play("frames 30");
 		Assert.True((int)stores[6] > stored, "the bones are in the stores");
+		game.Unload();
+	}
+
+	[Fact]
+	public void TwoHerdersKeepOneTroughFilledOneAtATime()
+	{
+		var game = new InProcessGame();
+		// A Feeding Trough beside the wagon; the third and fifth settlers become Herders; wheat in the stores, as a farmer would harvest it
+		game.Play("new-game.txt", "livestock-trough.txt", "click 320 20", "frames 3", "mouse 667 279", "click 667 279", "frames 3", "mouse 667 343", "click 667 343", "frames 3", "click 1083 54", "frames 2");
+		game.Manager("ResourceManager").AddResource(13, 40);
+		dynamic units = game.Manager("UnitManager"), troughs = game.Manager("CraftingManager").troughStructures, trough = null;
+		game.Until(() => troughs.Count > 0, 200);
+		foreach (dynamic structure in troughs)
+			trough = structure;
+		Assert.True(trough != null, "the trough is built");
+		int filling = 0;
+		game.Until(() =>
+		{
+			int now = 0;
+			foreach (dynamic unit in units.playerUnits)
+				if (((string)unit.getWhatImDoing()).Contains("Filling trough")) now++;
+			filling = Math.Max(filling, now);
+			return trough.fuelLevel >= 0.9f;
+		}, 300);
+		Assert.True((bool)(trough.fuelLevel >= 0.9f), "the trough is filled");
+		Assert.Equal(1, filling);
+		Assert.DoesNotContain("Exception", game.log.ToString());
 		game.Unload();
 	}
 

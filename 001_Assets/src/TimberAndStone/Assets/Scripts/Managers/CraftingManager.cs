@@ -1026,6 +1026,7 @@ public class CraftingManager : AManager<CraftingManager>
 					}
 				}
 				if (!pair.Key.isBuilt) continue;
+				if (pair.Value.isBeingWorked()) continue;
 				float priority = pair.Value.getPriority(entity);
 				if (priority >= metric) continue;
 
