@@ -8,20 +8,38 @@ public class DesignateTests
 	[Fact]
 	public void DesignMenuChopsMinesAndBuildsNearTheWagon()
 	{
-		var printed = Game.Run("new-game.txt", "designate-work.txt");
+		var game = new InProcessGame();
+		game.Play("new-game.txt", "designate-work.txt");
+		// The second settler chops the tree and holds its wood, the third digs the ground and holds the dirt, the builder builds the row of stone blocks
+		var units = game.Manager("UnitManager");
+		dynamic ivo = units.playerUnits[1], isolde = units.playerUnits[2], design = game.Manager("DesignManager");
+		Func<bool> done = () => ivo.inventory.Quantity(3) > 0 && isolde.inventory.Quantity(1) > 0 && design.getBuildPoolBlocks().Length == 0;
+		game.Until(done, 200);
+		Assert.True(done(), "the tree is chopped, the ground dug and the stone blocks built");
+		game.Play("designate-work-look.txt");
+		var printed = game.log.ToString();
 		Assert.Contains("Clear Cut", printed);
 		Assert.Contains("Timber_and_Stone.Blocks.BlockStone", printed);
 		Assert.Matches(@"Label [0-9.,]+ Raw Wood x[0-9]+", printed);
 		Assert.Matches(@"Label [0-9.,]+ Dirt x[0-9]+", printed);
 		Assert.Matches(@"Raw Stone\r?\n(Label [^\n]*Raw Stone\r?\n)*Label [0-9.,]+ 32\r?\n", printed);
+		game.Unload();
 	}
 
 	[Fact]
 	public void ForagerGathersBerriesOnceWildWheatIsTurnedOff()
 	{
-		var printed = Game.Run("new-game.txt", "designate-forage.txt");
+		var game = new InProcessGame();
+		game.Play("new-game.txt", "designate-forage.txt");
+		// The fifth settler, the forager, gathers berries; then her inventory shows the food
+		dynamic edith = game.Manager("UnitManager").playerUnits[4];
+		game.Until(() => edith.inventory.Quantity(4) > 0, 120);
+		Assert.True((bool)(edith.inventory.Quantity(4) > 0), "the forager holds food");
+		game.Play("mouse 320 20", "click 320 20", "frames 2", "mouse 1000 339", "click 1000 339", "frames 2", "mouse 1036 692", "click 1036 692", "frames 2", "screen");
+		var printed = game.log.ToString();
 		Assert.Contains("Toggle:off 382,138,350,24", printed);
 		Assert.Matches(@"Label [0-9.,]+ Food x[0-9]+", printed);
+		game.Unload();
 	}
 
 	static string At(dynamic point, float x, float y, float z)

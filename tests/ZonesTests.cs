@@ -8,7 +8,21 @@ public class ZonesTests
 	[Fact]
 	public void WorkbenchIsBuiltByTheBuilderAndTheFarmerSowsTheWheatPlot()
 	{
-		var printed = Game.Run("new-game.txt", "zones-build-farm.txt");
+		var game = new InProcessGame();
+		game.Play("new-game.txt", "zones-build-farm.txt");
+		// The builder builds the workbench; the farmer hoes the plot and sows a block of it with seeds from the stores
+		dynamic workbench = null, farm = game.Manager("DesignManager").farmZones[0].GetComponent(((object)game.Manager("UnitManager")).GetType().Assembly.GetType("FarmDesignation"));
+		game.Until(() =>
+		{
+			foreach (dynamic structure in game.Manager("CraftingManager").builtStructures)
+				if (structure.structureName == "Workbench") workbench = structure;
+			return workbench != null && workbench.isBuilt && farm.farmState.Contains(2);
+		}, 120);
+		Assert.True(workbench != null && (bool)workbench.isBuilt, "the workbench is built");
+		Assert.True((bool)farm.farmState.Contains(2), "a block of the plot is sown");
+		// Its window shows what a built workbench offers; then the stores' seeds
+		game.Play("mouse @ 0.9 1.1 -1.5", "click @ 0.9 1.1 -1.5", "frames 2", "screen", "mouse 812 20", "click 812 20", "mouse 800 52", "click 800 52", "frames 2", "screen");
+		var printed = game.log.ToString();
 		Assert.DoesNotContain("Exception", printed);
 		var inGame = printed.Substring(printed.IndexOf("has been settled."));
 		var placed = inGame.IndexOf("Cancel Construction");
@@ -17,6 +31,7 @@ public class ZonesTests
 		Assert.True(built > 0 && inGame.IndexOf("Deconstruct", built) > 0);
 		var seeds = Regex.Matches(inGame, @"Wheat Seed\r?\nLabel [\d,]+ (\d+)\r?$", RegexOptions.Multiline).Last();
 		Assert.InRange(int.Parse(seeds.Groups[1].Value), 0, 19);
+		game.Unload();
 	}
 
 	[Fact]
