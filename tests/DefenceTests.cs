@@ -11,11 +11,21 @@ public class DefenceTests
 	[Fact]
 	public void InfantryStandsAtAGuardPosition()
 	{
-		var printed = Game.Run("new-game.txt", "defence-guard.txt");
+		var game = new InProcessGame();
+		game.Play("new-game.txt", "defence-guard.txt");
+		dynamic joan = null;
+		foreach (var unit in game.Manager("UnitManager").playerUnits)
+			if ((string)unit.unitName == "Joan") joan = unit;
+		// She takes up the guard position once her work in hand is done, walks to a spot within its radius and stands there
+		game.Until(() => ((string)joan.getWhatImDoing()).StartsWith(" > Guarding point > Waiting"), 120);
+		Assert.StartsWith(" > Guarding point > Waiting", (string)joan.getWhatImDoing());
+		game.Play("screen");
+		var printed = game.log.ToString();
 		Assert.DoesNotContain("Exception", printed);
 		var status = printed.Substring(printed.LastIndexOf("Settler - Joan"));
 		Assert.Contains("Lv. 1 Infantry", status);
 		Assert.Contains("> Guarding point", status);
+		game.Unload();
 	}
 
 	// The screen point where the main camera shows the unit's feet, as the run script writes it.
@@ -160,7 +170,8 @@ public class DefenceTests
 					runners[unit] = Distance(unit, centre);
 		}
 		Assert.NotEmpty(runners);
-		game.Play("frames 300");
+		// They run a few blocks from the horde (how long the walk takes varies with the path finding)
+		game.Until(() => runners.All(r => Distance(r.Key, centre) > r.Value) && runners.Any(r => Distance(r.Key, centre) > r.Value + 1f), 60);
 		Assert.All(runners, r => Assert.True(Distance(r.Key, centre) > r.Value, "she ran away from the horde"));
 		Assert.Contains(runners, r => Distance(r.Key, centre) > r.Value + 1f);
 		game.Unload();

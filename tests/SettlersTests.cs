@@ -24,12 +24,22 @@ public class SettlersTests
 	[Fact]
 	public void UnitListJumpsToTheWoodChopperWhoHoldsHisAxeThenBecomesAFarmerAndIsRenamed()
 	{
-		var printed = Game.Run("new-game.txt", "settlers-window.txt");
+		var game = new InProcessGame();
+		game.Play("new-game.txt", "settlers-window.txt");
+		dynamic ivo = null;
+		foreach (var unit in game.Manager("UnitManager").playerUnits)
+			if ((string)unit.unitName == "Ivo") ivo = unit;
+		// He walks to the stores for an axe: he holds it once he is there
+		game.Until(() => ivo.weaponR != null, 120);
+		Assert.True(ivo.weaponR != null, "he holds an axe");
+		game.Play("settlers-window-look.txt");
+		var printed = game.log.ToString();
 		Assert.DoesNotContain("Exception", printed);
 		InOrder(printed,
 			@"^Label 2,46,704,32 Settler - Ivo\r?$", @"^Label 16,149,122,30 Main Hand", @"^Label 19\d,14\d,240,\d+ Stone Axe",
 			@"^Label 44,108,500,30 Lv\. \d+ Farmer", @"^Label 2,46,704,32 Settler - Ivor\r?$", @"^Label 26,423,462,50  > Chopping Tree");
 		Assert.DoesNotContain("Take Control", printed);
+		game.Unload();
 	}
 
 	[Fact]
@@ -61,12 +71,22 @@ public class SettlersTests
 	[Fact]
 	public void AdventurerTakenInFirstPersonWalksStaysAdventuringAttacksAndIsHandedBack()
 	{
-		var printed = Game.Run("new-game.txt", "settlers-adventurer.txt");
+		var game = new InProcessGame();
+		game.Play("new-game.txt", "settlers-adventurer.txt");
+		dynamic adventurer = null;
+		foreach (var unit in game.Manager("UnitManager").playerUnits)
+			if ((string)unit.getProfession().getProfessionName() == "Adventurer") adventurer = unit;
+		// Handed back, she waits half a second, then wanders: a walk to a spot nearby and a short wait, again and again
+		// (for a frame between two walks she does nothing, and how long a walk takes varies with the path finding)
+		game.Until(() => ((string)adventurer.getWhatImDoing()).StartsWith(" > Wandering"), 60);
+		game.Play("screen");
+		var printed = game.log.ToString();
 		Assert.DoesNotContain("Exception", printed);
 		InOrder(printed, @"^Label 944,597,162,30 Take Control", @"^Label 44,108,500,30 Lv\. \d+ Adventurer",
 			@"^Label 26,423,462,50  > First Person Walk\r?$", @"^Label 944,597,162,30 Back to Game",
 			@"^Label 26,423,462,50  > First Person Attack\r?$",
 			@"^Label 944,597,162,30 Take Control", @"^Label 26,423,462,50  > Wandering");
+		game.Unload();
 	}
 
 	// The screen point (GUI coordinates) where a camera shows a world point.

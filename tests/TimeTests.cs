@@ -76,7 +76,16 @@ public class TimeTests
 	[Fact]
 	public void SpeedButtonsAndPauseKeyChangeTheSpeedAndAScheduledSettlerSleepsAndWakes()
 	{
-		var printed = Game.Run("new-game.txt", "time-speeds.txt");
+		var game = new InProcessGame();
+		game.Play("new-game.txt", "time-speeds.txt");
+		dynamic ada = null;
+		foreach (var unit in game.Manager("UnitManager").playerUnits)
+			if ((string)unit.unitName == "Ada") ada = unit;
+		// She walks to where she sleeps (a bed, or the hall, once her hands are empty), then sleeps
+		game.Until(() => (string)ada.getWhatImDoing() == " > Sleeping", 60);
+		Assert.Equal(" > Sleeping", (string)ada.getWhatImDoing());
+		game.Play("time-speeds-look.txt");
+		var printed = game.log.ToString();
 		Assert.Equal(new[] { "Game Paused.", "Game Speed: Double.", "Game Speed: Normal.", "Game Paused.", "Game Speed: Normal." }, Notifications(printed).TakeLast(5));
 		Assert.Contains("Texture 1152,45,32,32", printed);
 		Assert.Contains("Texture 1217,45,32,32", printed);
@@ -85,6 +94,7 @@ public class TimeTests
 		Assert.Equal(new[] { " > Sleeping", " > Sleeping" }, tasks.Take(2));
 		Assert.DoesNotContain("Sleeping", tasks[2]);
 		Assert.True(fatigue[1] < fatigue[0], "asleep, she rests: her fatigue bar shrinks");
+		game.Unload();
 	}
 
 	[Fact]
@@ -134,14 +144,17 @@ public class TimeTests
 		ada.hunger = 0.3f;
 		game.Play("frames 30");
 		Assert.Contains("Eating", (string)ada.getWhatImDoing());
-		game.Play("frames 900");
+		// She walks to the stores for the food (and to a chair, if there is one), then eats it bite by bite
+		game.Until(() => !((string)ada.getWhatImDoing()).Contains("Eating"), 180);
+		Assert.DoesNotContain("Eating", (string)ada.getWhatImDoing());
 		Assert.True((bool)(ada.hunger < 0.05f), "she ate her fill");
 		Assert.True((bool)(food[4] < stored), "from the stores");
 
 		// Sleeping on fatigue (the default preferences): asleep when fatigued, awake once well rested
 		dynamic ivo = units[1];
 		ivo.fatigue = 0.1f;
-		game.Play("frames 150");
+		// He walks to where he sleeps first
+		game.Until(() => (string)ivo.getWhatImDoing() == " > Sleeping", 60);
 		Assert.Equal(" > Sleeping", (string)ivo.getWhatImDoing());
 		ivo.fatigue = 0.9f;
 		game.Play("frames 30");
