@@ -84,7 +84,8 @@ public class MigrantsTests
 		dynamic hall = game.Manager("DesignManager").hallZone.GetComponent(GameType(game, "HallDesignation"));
 		dynamic down = GameType(game, "Timber_and_Stone.Vector3i").GetField("down").GetValue(null);
 		bool sold = false, bought = false;
-		for (int merchants = 0; merchants < 3 && !(sold && bought); merchants++)
+		// What a merchant offers rests on the game's random rolls, and he buys from the Trader before she can pay for his goods: merchants come until she has done both
+		for (int merchants = 0; merchants < 10 && !(sold && bought); merchants++)
 		{
 			dynamic merchant = Visitor(game, "Merchant", false);
 			dynamic entity = merchant.GetComponent(GameType(game, "HumanEntity"));
