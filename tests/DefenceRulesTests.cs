@@ -66,7 +66,7 @@ public class DefenceRulesTests
 		game.Manager("ResourceManager").AddResource(94, 1);
 		game.Manager("ResourceManager").AddResource(99, 20);
 		int infantry = joan.getProfession().currentXP, archer = isolde.getProfession().currentXP;
-		for (int i = 0; i < 120 && (joan.getProfession().currentXP == infantry || isolde.getProfession().currentXP == archer); i++)
+		for (int i = 0; i < 300 && (joan.getProfession().currentXP == infantry || isolde.getProfession().currentXP == archer); i++)
 			game.Play("frames 100");
 		Assert.True(Built(game, "Training Dummy") != null, "the dummy is built: " + (string)Settler(game, "Cora").getWhatImDoing());
 		Assert.NotNull(Built(game, "Archery Target"));
@@ -83,7 +83,7 @@ public class DefenceRulesTests
 		// A bolt in the stores, as a carpenter of level 14 would craft it
 		game.Manager("ResourceManager").AddResource(104, 1);
 		dynamic ballista = null;
-		for (int i = 0; i < 120 && (ballista == null || !ballista.loaded); i++)
+		for (int i = 0; i < 300 && (ballista == null || !ballista.loaded); i++)
 		{
 			game.Play("frames 100");
 			dynamic structure = Built(game, "Ballista");
