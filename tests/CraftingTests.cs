@@ -28,7 +28,14 @@ public class CraftingTests
 	[Fact]
 	public void QueueRemovesOnlyTheSelectedGroupKeepsTheStockAndWaitsForTheWorkshop()
 	{
-		var printed = Game.Run("new-game.txt", "crafting-queue.txt");
+		var game = new InProcessGame();
+		game.Play("new-game.txt", "crafting-queue.txt");
+		// The Timber waits for its workshop, while a carpenter crafts a Club to keep one in storage and takes it there
+		var stores = game.Manager("ResourceManager").materials;
+		game.Until(() => stores[109] >= 1, 200);
+		Assert.True((int)stores[109] >= 1, "a Club is in storage");
+		game.Play("screen");
+		var printed = game.log.ToString();
 		Assert.Contains("Label 578,40,144,26 Club x2", printed);
 		Assert.Contains("Label 900,268,328,26 No Workshop", printed);
 		Assert.Contains("Label 900,268,328,26 Timbering Bench", printed);
@@ -38,14 +45,28 @@ public class CraftingTests
 		Assert.DoesNotContain("Empty", printed.Substring(removed));
 		Assert.DoesNotContain("Club x", printed.Substring(removed));
 		Assert.Equal("1", Watched(printed));
+		game.Unload();
 	}
 
 	[Fact]
 	public void WorkshopCraftsTimberAndTheWoodPileIsUpgraded()
 	{
-		var printed = Game.Run("new-game.txt", "crafting-workshop.txt");
+		var game = new InProcessGame();
+		game.Play("new-game.txt", "crafting-workshop.txt");
+		// The builder builds the bench and the pile (the wagon and the pile hold 300 wood), the carpenter crafts the timber at the bench and takes it to the stores
+		var stores = game.Manager("ResourceManager");
+		game.Until(() => stores.GetStorageCap(2) >= 300f && stores.materials[40] >= 4, 300);
+		Assert.True((bool)(stores.GetStorageCap(2) >= 300f), "the wood pile is built");
+		Assert.True((bool)(stores.materials[40] >= 4), "the timber is in the stores");
+		game.Play("crafting-workshop-upgrade.txt");
+		// The builder upgrades the pile to a wood shed: 400 wood
+		game.Until(() => stores.GetStorageCap(2) >= 400f, 150);
+		Assert.True((bool)(stores.GetStorageCap(2) >= 400f), "the wood pile is upgraded");
+		game.Play("screen");
+		var printed = game.log.ToString();
 		Assert.Matches(@"Current Storage: \d+ / 300", printed);
 		Assert.Equal("4", Watched(printed));
 		Assert.Matches(@"Label 412,184,144,26 \d+/400", printed);
+		game.Unload();
 	}
 }

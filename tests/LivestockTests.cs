@@ -42,8 +42,12 @@ public class LivestockTests
 		for (int i = 0; i < 60 && edith.inventory.Quantity(13) < 19; i++)
 			game.Play("frames 300");
 		game.Play("livestock-herder.txt");
-		foreach (dynamic structure in game.Manager("CraftingManager").troughStructures)
+		// The builder has built the trough (it is listed once built)
+		var troughs = game.Manager("CraftingManager").troughStructures;
+		game.Until(() => troughs.Count > 0, 200);
+		foreach (dynamic structure in troughs)
 			trough = structure;
+		Assert.True((object)trough != null, "the trough is built");
 		for (int i = 0; i < 40 && trough.fuelLevel < 0.9f; i++)
 			game.Play("frames 300");
 		// In the pen, it eats from the trough hour by hour until it has goods to give
@@ -79,10 +83,22 @@ public class LivestockTests
 	[Fact]
 	public void ACarpenterBelowLevelThreeTrainsAtTheWorkbenchAndKeepsThePreferenceThroughASave()
 	{
-		var folder = Directory.CreateTempSubdirectory("game").FullName;
-		var played = Game.RunIn(folder, "new-game.txt", "livestock-train.txt", "saves-save.txt");
+		var game = new InProcessGame();
+		game.Play("new-game.txt", "livestock-train.txt");
+		// The builder builds the workbench; the fourth settler, Cora, trains at it until she is a level 3 carpenter
+		dynamic cora = game.Manager("UnitManager").playerUnits[3];
+		game.Until(() => cora.getProfession().getLevel() >= 3, 300);
+		Assert.True((bool)(cora.getProfession().getLevel() >= 3), "she reaches level 3");
+		// The log with the mouse over it; the escape menu saves the game
+		game.Play("mouse 200 600", "frames 1", "screen", "saves-save.txt");
+		var played = game.log.ToString();
+		game.Unload();
 		Assert.Contains("Toggle:on 382,114,350,24 \nLabel 406,116,326,26 Train under level 3.", played);
 		Assert.Contains("Level Up! Cora is now a Lv. 3 Carpenter.", played);
+		// The save loaded in a game of its own
+		var folder = Directory.CreateTempSubdirectory("game").FullName;
+		Directory.CreateDirectory(Path.Combine(folder, "saves"));
+		File.Move(Path.Combine("saves", "Oakvale.tass.gz"), Path.Combine(folder, "saves", "Oakvale.tass.gz"));
 		var loaded = Game.RunIn(folder, "livestock-train-load.txt");
 		Assert.Contains("Settler - Cora", loaded);
 		Assert.Contains("Toggle:on 382,114,350,24 \nLabel 406,116,326,26 Train under level 3.", loaded);
