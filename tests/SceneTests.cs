@@ -53,10 +53,15 @@ public class SceneTests
 		var game = new InProcessGame();
 		game.Play("new-game.txt", "mouse 1231 61", "click 1231 61");
 		var world = game.Manager("WorldManager");
-		object at = game.Manager("UnitManager").playerUnits[0].transform.position;
-		game.Manager("UnitManager").AddEnemy("goblin", (dynamic)at + (dynamic)Activator.CreateInstance(at.GetType(), 10f, 0f, 10f), false, 0);
-		for (int i = 0; i < 300 && world.goblinFireObj == null; i++)
+		var units = game.Manager("UnitManager");
+		object at = units.playerUnits[0].transform.position;
+		// A goblin every minute, away from the settlement, until one makes camp (one may meet the settlers first and fall, or take to chopping)
+		for (int i = 0; i < 600 && world.goblinFireObj == null; i++)
+		{
+			if (i % 60 == 0)
+				units.AddEnemy("goblin", (dynamic)at + (dynamic)Activator.CreateInstance(at.GetType(), 10f, 0f, 10f), false, 0);
 			game.Play("frames 30");
+		}
 		dynamic fire = world.goblinFireObj;
 		Assert.True(fire != null, "the goblin makes camp");
 		var light = fire.FindChild("Point light").light;
