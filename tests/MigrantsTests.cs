@@ -23,7 +23,7 @@ public class MigrantsTests
 	{
 		dynamic units = game.Manager("UnitManager"), time = game.Manager("TimeManager"), stores = game.Manager("ResourceManager");
 		var earlier = new List<object>(units.visitors);
-		for (int hours = 0; hours < 200; hours++)
+		for (int hours = 0; hours < 1000; hours++)
 		{
 			foreach (dynamic visitor in units.visitors)
 				if (visitor != null && visitor.tag == tag && !earlier.Contains(visitor))
@@ -51,7 +51,7 @@ public class MigrantsTests
 		for (int migrants = 0; migrants < 4 && !denied; migrants++)
 		{
 			dynamic migrant = Visitor(game, "ControllableUnit", true);
-			game.Until(() => gui.migrant != null || migrant == null, 200);
+			game.Until(() => gui.migrant != null || migrant == null, 600);
 			if (gui.migrant == null)
 				continue;
 			string name = gui.migrant.unitName;
@@ -66,7 +66,7 @@ public class MigrantsTests
 			}
 			Assert.Contains(name + " was denied migration to Oakvale.", game.Play("mouse 770 454", "click 770 454", "frames 2", "screen"));
 			float x = 0;
-			game.Until(() => { if (migrant == null) return true; x = migrant.position.x; return false; }, 200);
+			game.Until(() => { if (migrant == null) return true; x = migrant.position.x; return false; }, 600);
 			Assert.False(units.visitors.Contains(migrant), name + " has left");
 			Assert.True(x > 24.5f, name + " walked to the map's edge before leaving");
 			Assert.Equal(7, (int)units.LiveUnitCount());

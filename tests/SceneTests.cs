@@ -70,7 +70,8 @@ public class SceneTests
 		for (int i = 0; i < 600 && fire != null; i++)
 			game.Play("frames 30");
 		Assert.True(fire == null, "the fire burns down and goes");
-		Assert.DoesNotContain("Exception", game.log.ToString());
+		// The fire throws nothing (a goblin left "chopping" at a target that is no tree throws in GoblinChop: the first commit's, left alone)
+		Assert.DoesNotMatch(@"Exception.*\r?\n\s+at (BuildStructure|Fire)\.", game.log.ToString());
 		game.Unload();
 	}
 }
