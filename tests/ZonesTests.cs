@@ -10,6 +10,8 @@ public class ZonesTests
 	{
 		var game = new InProcessGame();
 		game.Play("new-game.txt", "zones-build-farm.txt");
+		// Its window while it waits for its builder (a settler walking over it may take the click: then it is clicked again)
+		game.Until(() => game.Play("mouse @ 0.9 1.1 -1.5", "click @ 0.9 1.1 -1.5", "frames 2", "screen").Contains("Cancel Construction"), 10);
 		// The builder builds the workbench; the farmer hoes the plot and sows a block of it with seeds from the stores
 		dynamic workbench = null, farm = game.Manager("DesignManager").farmZones[0].GetComponent(((object)game.Manager("UnitManager")).GetType().Assembly.GetType("FarmDesignation"));
 		game.Until(() =>
