@@ -10,7 +10,7 @@ public class ZonesTests
 	{
 		var game = new InProcessGame();
 		game.Play("new-game.txt", "zones-build-farm.txt");
-		// Its window while it waits for its builder (a settler walking over it may take the click: then it is clicked again)
+		// Its window while it waits for its builder (a settler walking over it may take the click, as the builder beside it may later: then it is clicked again)
 		game.Until(() => game.Play("mouse @ 0.9 1.1 -1.5", "click @ 0.9 1.1 -1.5", "frames 2", "screen").Contains("Cancel Construction"), 10);
 		// The builder builds the workbench; the farmer hoes the plot and sows a block of it with seeds from the stores
 		dynamic workbench = null, farm = game.Manager("DesignManager").farmZones[0].GetComponent(((object)game.Manager("UnitManager")).GetType().Assembly.GetType("FarmDesignation"));
@@ -23,7 +23,8 @@ public class ZonesTests
 		Assert.True(workbench != null && (bool)workbench.isBuilt, "the workbench is built");
 		Assert.True((bool)farm.farmState.Contains(2), "a block of the plot is sown");
 		// Its window shows what a built workbench offers; then the stores' seeds
-		game.Play("mouse @ 0.9 1.1 -1.5", "click @ 0.9 1.1 -1.5", "frames 2", "screen", "mouse 812 20", "click 812 20", "mouse 800 52", "click 800 52", "frames 2", "screen");
+		game.Until(() => game.Play("mouse @ 0.9 1.1 -1.5", "click @ 0.9 1.1 -1.5", "frames 2", "screen").Contains("Required Tool:"), 10);
+		game.Play("mouse 812 20", "click 812 20", "mouse 800 52", "click 800 52", "frames 2", "screen");
 		var printed = game.log.ToString();
 		Assert.DoesNotContain("Exception", printed);
 		var inGame = printed.Substring(printed.IndexOf("has been settled."));
