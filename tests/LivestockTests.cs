@@ -1,6 +1,8 @@
 using System;
+using System.Collections;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -18,6 +20,21 @@ public class LivestockTests
 		Assert.True(button.Success, order);
 		var click = (int)double.Parse(button.Groups[1].Value, CultureInfo.InvariantCulture) + 120 + " " + ((int)double.Parse(button.Groups[2].Value, CultureInfo.InvariantCulture) + 14);
 		game.Play("mouse " + click, "frames 1", "click " + click, "frames 2", "key Space", "frames 1");
+	}
+
+	// The herder is a miner again; the trough placed beside the workbench, again while an animal standing on its block refuses it (BuildStructure.canBuild)
+	static void PlaceTrough(InProcessGame game)
+	{
+		game.Play("click 320 20", "frames 3", "mouse 757 279", "click 757 279", "frames 3", "click 1083 54", "frames 2");
+		dynamic wagon = ((IEnumerable)game.Manager("CraftingManager").builtStructures).Cast<dynamic>().First();
+		var find = ((object)wagon.transform).GetType().Assembly.GetType("UnityEngine.Object").GetMethod("FindObjectsOfType", new[] { typeof(Type) });
+		game.Until(() =>
+		{
+			if (((Array)find.Invoke(null, new object[] { ((object)wagon).GetType() })).Cast<dynamic>().Any(s => s.structureName == "Feeding Trough" && !s.choosing))
+				return true;
+			game.Play("livestock-trough.txt");
+			return false;
+		}, 20);
 	}
 
 	[Fact]
@@ -38,7 +55,7 @@ public class LivestockTests
 		for (int i = 0; i < 40 && !chicken.domesticated; i++)
 			game.Play("frames 300");
 		Assert.True((bool)chicken.domesticated);
-		game.Play("livestock-trough.txt");
+		PlaceTrough(game);
 		// The forager harvests wild wheat until she carries enough to fill the trough; then she becomes the herder and fills it
 		for (int i = 0; i < 60 && edith.inventory.Quantity(13) < 19; i++)
 			game.Play("frames 300");
@@ -86,7 +103,9 @@ public class LivestockTests
 	{
 		var game = new InProcessGame();
 		// A Feeding Trough beside the wagon; the third and fifth settlers become Herders; wheat in the stores, as a farmer would harvest it
-		game.Play("new-game.txt", "livestock-trough.txt", "click 320 20", "frames 3", "mouse 667 279", "click 667 279", "frames 3", "mouse 667 343", "click 667 343", "frames 3", "click 1083 54", "frames 2");
+		game.Play("new-game.txt");
+		PlaceTrough(game);
+		game.Play("click 320 20", "frames 3", "mouse 667 279", "click 667 279", "frames 3", "mouse 667 343", "click 667 343", "frames 3", "click 1083 54", "frames 2");
 		game.Manager("ResourceManager").AddResource(13, 40);
 		dynamic units = game.Manager("UnitManager"), troughs = game.Manager("CraftingManager").troughStructures, trough = null;
 		game.Until(() => troughs.Count > 0, 200);
