@@ -52,14 +52,22 @@ public class CraftingTests
 	public void WorkshopCraftsTimberAndTheWoodPileIsUpgraded()
 	{
 		var game = new InProcessGame();
-		game.Play("new-game.txt", "crafting-workshop.txt");
+		game.Play("new-game.txt");
+		game.Place("Timbering Bench", "crafting-bench.txt");
+		game.Place("Wood Pile", "crafting-pile.txt");
+		game.Play("crafting-workshop.txt");
 		// The builder builds the bench and the pile (the wagon and the pile hold 300 wood), the carpenter crafts the timber at the bench and takes it to the stores
 		var stores = game.Manager("ResourceManager");
 		game.Until(() => stores.GetStorageCap(2) >= 300f && stores.materials[40] >= 4, 300);
 		Assert.True((bool)(stores.GetStorageCap(2) >= 300f), "the wood pile is built");
 		Assert.True((bool)(stores.materials[40] >= 4), "the timber is in the stores");
-		game.Play("crafting-workshop-upgrade.txt");
-		// The builder upgrades the pile to a wood shed: 400 wood
+		// A Stone Hammer in the stores, as a blacksmith would forge it: the upgrade takes one from there, and of the settlers' two one may have broken in the building and the other be in the builder's hand
+		stores.AddResource(67, 1);
+		// Storage open; the wood pile selected (a settler walking over it may take the click: then it is clicked again), "Upgrade storage." ticked
+		game.Play("click 484 20", "frames 2");
+		game.Until(() => game.Play("mouse 700 248", "frames 2", "click 700 248", "frames 3", "screen").Contains("Upgrade storage."), 10);
+		game.Play("mouse 870 396", "frames 2", "click 870 396", "frames 3");
+		// A settler upgrades the pile to a wood shed: 400 wood
 		game.Until(() => stores.GetStorageCap(2) >= 400f, 150);
 		Assert.True((bool)(stores.GetStorageCap(2) >= 400f), "the wood pile is upgraded");
 		game.Play("screen");

@@ -58,7 +58,10 @@ public class DefenceRulesTests
 	public void AnInfantrySettlerTrainsAtATrainingDummyAndAnArcherAtAnArcheryTarget()
 	{
 		var game = new InProcessGame();
-		game.Play("new-game.txt", "defence-train.txt");
+		game.Play("new-game.txt");
+		game.Place("Training Dummy", "defence-dummy.txt");
+		game.Place("Archery Target", "defence-target.txt");
+		game.Play("defence-train.txt");
 		dynamic joan = Settler(game, "Joan"), isolde = Settler(game, "Isolde");
 		// The archer keeps a bow and arrows (what the "+" of the settler window's Maintain panel calls); the stores get them as a carpenter of level 5 would craft them
 		game.Manager("GUIManager").AddSpare(isolde, 3);
@@ -79,7 +82,9 @@ public class DefenceRulesTests
 	public void AnOperatorLoadsTheBallistaWithABoltAndItShootsAnEnemyInItsTargetZone()
 	{
 		var game = new InProcessGame();
-		game.Play("new-game.txt", "defence-ballista.txt");
+		game.Play("new-game.txt");
+		game.Place("Ballista", "defence-ballista.txt");
+		game.Play("defence-ballista-operator.txt");
 		// A bolt in the stores, as a carpenter of level 14 would craft it
 		game.Manager("ResourceManager").AddResource(104, 1);
 		dynamic ballista = null;

@@ -1,8 +1,6 @@
 using System;
-using System.Collections;
 using System.Globalization;
 using System.IO;
-using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -22,26 +20,13 @@ public class LivestockTests
 		game.Play("mouse " + click, "frames 1", "click " + click, "frames 2", "key Space", "frames 1");
 	}
 
-	// The herder is a miner again; the trough placed beside the workbench, again while an animal standing on its block refuses it (BuildStructure.canBuild)
-	static void PlaceTrough(InProcessGame game)
-	{
-		game.Play("click 320 20", "frames 3", "mouse 757 279", "click 757 279", "frames 3", "click 1083 54", "frames 2");
-		dynamic wagon = ((IEnumerable)game.Manager("CraftingManager").builtStructures).Cast<dynamic>().First();
-		var find = ((object)wagon.transform).GetType().Assembly.GetType("UnityEngine.Object").GetMethod("FindObjectsOfType", new[] { typeof(Type) });
-		game.Until(() =>
-		{
-			if (((Array)find.Invoke(null, new object[] { ((object)wagon).GetType() })).Cast<dynamic>().Any(s => s.structureName == "Feeding Trough" && !s.choosing))
-				return true;
-			game.Play("livestock-trough.txt");
-			return false;
-		}, 20);
-	}
-
 	[Fact]
 	public void AHerderPensFeedsGathersAndSlaughtersADomesticatedChicken()
 	{
 		var game = new InProcessGame();
-		game.Play("new-game.txt", "livestock-pen.txt");
+		game.Play("new-game.txt");
+		game.Place("Workbench", "workbench.txt");
+		game.Play("livestock-pen.txt");
 		var time = game.Manager("TimeManager");
 		var units = game.Manager("UnitManager");
 		dynamic chicken = null, edith = units.playerUnits[4], trough = null;
@@ -55,7 +40,9 @@ public class LivestockTests
 		for (int i = 0; i < 40 && !chicken.domesticated; i++)
 			game.Play("frames 300");
 		Assert.True((bool)chicken.domesticated);
-		PlaceTrough(game);
+		// The herder is a miner again; a trough is placed beside the workbench
+		game.Play("click 320 20", "frames 3", "mouse 757 279", "click 757 279", "frames 3", "click 1083 54", "frames 2");
+		game.Place("Feeding Trough", "livestock-trough.txt");
 		// The forager harvests wild wheat until she carries enough to fill the trough; then she becomes the herder and fills it
 		for (int i = 0; i < 60 && edith.inventory.Quantity(13) < 19; i++)
 			game.Play("frames 300");
@@ -104,7 +91,7 @@ public class LivestockTests
 		var game = new InProcessGame();
 		// A Feeding Trough beside the wagon; the third and fifth settlers become Herders; wheat in the stores, as a farmer would harvest it
 		game.Play("new-game.txt");
-		PlaceTrough(game);
+		game.Place("Feeding Trough", "livestock-trough.txt");
 		game.Play("click 320 20", "frames 3", "mouse 667 279", "click 667 279", "frames 3", "mouse 667 343", "click 667 343", "frames 3", "click 1083 54", "frames 2");
 		game.Manager("ResourceManager").AddResource(13, 40);
 		dynamic units = game.Manager("UnitManager"), troughs = game.Manager("CraftingManager").troughStructures, trough = null;
@@ -132,6 +119,7 @@ public class LivestockTests
 	{
 		var game = new InProcessGame();
 		game.Play("new-game.txt", "livestock-train.txt");
+		game.Place("Workbench", "workbench.txt");
 		// The builder builds the workbench; the fourth settler, Cora, trains at it until she is a level 3 carpenter
 		dynamic cora = game.Manager("UnitManager").playerUnits[3];
 		game.Until(() => cora.getProfession().getLevel() >= 3, 300);

@@ -109,7 +109,7 @@ public class SettlersTests
 		game.Manager("ResourceManager").AddResource(92, 1);
 		var p = adventurer.transform.position + adventurer.transform.forward * 0.6f;
 		var place = string.Format(CultureInfo.InvariantCulture, "@ {0} {1} {2}", (float)p.x, (float)p.y - 0.01f, (float)p.z);
-		game.Play("mouse " + place, "frames 3", "click " + place, "frames 3", "click 976 20", "frames 2");
+		game.Place("Weapon Rack", "settlers-rack.txt", "mouse " + place, "frames 3", "click " + place, "frames 3", "click 976 20", "frames 2");
 		for (int i = 0; i < 60 && (rack == null || !rack.isBuilt); i++)
 		{
 			game.Play("frames 150");

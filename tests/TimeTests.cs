@@ -53,6 +53,21 @@ class InProcessGame : AssemblyLoadContext
 			Play("frames 30");
 	}
 
+	// Plays the lines that place a structure (the design menu opened, the structure chosen and clicked into place, the menu closed) again until one
+	// of that name stands: the game refuses the click at times, as while an animal stands on its blocks (BuildStructure.canBuild).
+	public void Place(string structure, params string[] lines)
+	{
+		var find = Type("UnityEngine", "UnityEngine.Object").GetMethod("FindObjectsOfType", new[] { typeof(Type) });
+		var type = Type("Assembly-CSharp", "BuildStructure");
+		Until(() =>
+		{
+			if (((Array)find.Invoke(null, new object[] { type })).Cast<dynamic>().Any(s => s.structureName == structure && !s.choosing))
+				return true;
+			Play(lines);
+			return false;
+		}, 20);
+	}
+
 	public bool Quit
 	{
 		get { return (bool)Type("UnityEngine", "UnityEngine.Runner").GetField("quit", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null); }

@@ -9,7 +9,9 @@ public class ZonesTests
 	public void WorkbenchIsBuiltByTheBuilderAndTheFarmerSowsTheWheatPlot()
 	{
 		var game = new InProcessGame();
-		game.Play("new-game.txt", "zones-build-farm.txt");
+		game.Play("new-game.txt");
+		game.Place("Workbench", "workbench.txt");
+		game.Play("zones-build-farm.txt");
 		// Its window while it waits for its builder (a settler walking over it may take the click, as the builder beside it may later: then it is clicked again)
 		game.Until(() => game.Play("mouse @ 0.9 1.1 -1.5", "click @ 0.9 1.1 -1.5", "frames 2", "screen").Contains("Cancel Construction"), 10);
 		// The builder builds the workbench; the farmer hoes the plot and sows a block of it with seeds from the stores
