@@ -69,9 +69,14 @@ public class DefenceRulesTests
 		game.Manager("ResourceManager").AddResource(94, 1);
 		game.Manager("ResourceManager").AddResource(99, 20);
 		int infantry = joan.getProfession().currentXP, archer = isolde.getProfession().currentXP;
+		// The dummy is looked for as they train: Joan may wear it out ("Training Dummy has deteriorated.") before the archer has trained
+		bool dummy = false;
 		for (int i = 0; i < 300 && (joan.getProfession().currentXP == infantry || isolde.getProfession().currentXP == archer); i++)
+		{
 			game.Play("frames 100");
-		Assert.True(Built(game, "Training Dummy") != null, "the dummy is built: " + (string)Settler(game, "Cora").getWhatImDoing());
+			dummy |= Built(game, "Training Dummy") != null;
+		}
+		Assert.True(dummy, "the dummy is built: " + (string)Settler(game, "Cora").getWhatImDoing());
 		Assert.NotNull(Built(game, "Archery Target"));
 		Assert.True(joan.getProfession().currentXP > infantry, "the infantry settler gains experience at the dummy");
 		Assert.True(isolde.getProfession().currentXP > archer, "the archer gains experience at the archery target");
