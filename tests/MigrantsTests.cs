@@ -19,6 +19,7 @@ public class MigrantsTests
 
 	// Brings the clock to each next hour until TimeManager's own hourly checks bring a new visitor with the tag;
 	// with food, the Food to the migrants' rule first, (settlers + 1) x 30 after the hour's spoilage.
+	// The invasions' clock stands still meanwhile: the days of hours brought in seconds would pile up an invasion a day that kills settlers and visitors.
 	static dynamic Visitor(InProcessGame game, string tag, bool food)
 	{
 		dynamic units = game.Manager("UnitManager"), time = game.Manager("TimeManager"), stores = game.Manager("ResourceManager");
@@ -31,6 +32,7 @@ public class MigrantsTests
 			int rule = (units.LiveUnitCount() + 1) * 31;
 			if (food && stores.materials[4] < rule)
 				stores.AddResource(4, rule - stores.materials[4]);
+			time.nextAttackHour++;
 			time.time = time.hour + 0.9999f;
 			game.Play("frames 2");
 		}
