@@ -243,6 +243,7 @@ namespace Timber_and_Stone.Tasks
 					}
 				}
 
+				float previousPercent = percent;
 				if (unit.preferences["trait.hardworker"])
 				{
 					percent += (0.075f + 0.0125f * unit.getProfession().getLevel()) * Time.deltaTime * (unit.fatigue + 0.75f) * 1.25f;
@@ -254,7 +255,7 @@ namespace Timber_and_Stone.Tasks
 
 				if (newBlock == BlockProperties.BlockScaffoldingTop)
 				{
-					percent *= 2;
+					percent += percent - previousPercent;
 				}
 
 				unit.workPercent = percent;
