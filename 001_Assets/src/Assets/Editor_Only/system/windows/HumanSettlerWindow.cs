@@ -48,6 +48,7 @@ public class HumanSettlerWindow : MonoBehaviour {
 	public void Update () {
 		if (entity==null && guiMgr.controllerObj.GetComponent<ControlPlayer>().firstPersonUnit==null) {
 			inventorySlot = 0;
+			rename = false;
 		}
 		else if (entity==null) {
 			rename = false;
@@ -1027,9 +1028,9 @@ public class HumanSettlerWindow : MonoBehaviour {
 					counter++;
 				}
 				else {
-					if (entity.inventory.requested.ContainsKey(itemID)) {
+					if (unit.inventory.requested.ContainsKey(itemID)) {
 						guiMgr.DrawTextLeftWhite(new Rect(2, 2+counter*24, 140, 24), item);
-						guiMgr.DrawTextCenteredWhite(new Rect(buttonOffset.x+12, 4+counter*24, 30, 24), string.Empty+entity.inventory.requested[itemID]);
+						guiMgr.DrawTextCenteredWhite(new Rect(buttonOffset.x+12, 4+counter*24, 30, 24), string.Empty+unit.inventory.requested[itemID]);
 					}
 					else {
 						guiMgr.DrawTextLeftBlack(new Rect(2, 2+counter*24, 140, 24), item);
@@ -1037,10 +1038,10 @@ public class HumanSettlerWindow : MonoBehaviour {
 					}
 					
 					if (GUI.Button(new Rect(buttonOffset.x-10, 2+counter*24, 20, 20), string.Empty, guiMgr.minusButtonStyle)) {
-						guiMgr.RemoveSpare(entity, itemID);
+						guiMgr.RemoveSpare(unit, itemID);
 					}
 					if (GUI.Button(new Rect(buttonOffset.x+42, 2+counter*24, 20, 20), string.Empty, guiMgr.plusButtonStyle)) {
-						guiMgr.AddSpare(entity, itemID);
+						guiMgr.AddSpare(unit, itemID);
 					}
 					
 					counter++;
