@@ -160,7 +160,7 @@ namespace Timber_and_Stone.Tasks {
 
                             if(struc.GetWorkingPositions(unit) != null || struc.shape == "1X1") {
                                 var pos = struc.GetWorkingPositions(unit);
-                                positions[Coordinate.FromChunkBlock(pos[0], pos[1])] = struc;
+                                if (pos != null) positions[Coordinate.FromChunkBlock(pos[0], pos[1])] = struc;
                             }
                         }
                     }
