@@ -291,12 +291,10 @@ public class BuildStructure : MonoBehaviour, IGUIWindow, IDamageable {
                     AManager<GUIManager>.getInstance().AddTextLine("Archery Target has deteriorated.", null, false);
                 }
                 DeConstruct(stonemason, false, false);
-            }
-            if (damager != null && damager.GetComponent<Fire>() != null) {
+            } else if (damager != null && damager.GetComponent<Fire>() != null) {
                 AManager<GUIManager>.getInstance().AddTextLine(structureName+" has burned down.", null, false);
                 DeConstruct(false, false, true);
-            }
-            if (damager != null) {
+            } else if (damager != null) {
                 AManager<GUIManager>.getInstance().AddTextLine(structureName+" has been destroyed.", null, false);
                 DeConstruct(false, false, true);
             }
@@ -720,7 +718,7 @@ public class BuildStructure : MonoBehaviour, IGUIWindow, IDamageable {
                 transform.Find("FIRE").particleSystem.Play();
                 break;
             case ("Forge"):
-                var list2 = blocksUnwalkable;
+                var list2 = new List<Vector3>(blocksUnwalkable);
                 for (int i = 0; i < list2.Count; i++) {
                     float xCorrect = 0;
                     float zCorrect = 0;
