@@ -103,6 +103,11 @@ public class GuardPoint : MonoBehaviour, IGUIWindow {
 	{
 		placed = true;
 		int max = maxGuards;
+		foreach (WorkGuardPosition wgp in work)
+		{
+			if (wgp.unit != null)
+				wgp.unit.interruptTask();
+		}
 		work.Clear();
 		for(int i = 0; i < max; i++)
 		{
