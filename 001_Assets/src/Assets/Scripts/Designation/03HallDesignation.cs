@@ -25,6 +25,7 @@ public class HallDesignation : ADesignation
                             .blocks[coordinates[i].block.x, coordinates[i].block.y, coordinates[i].block.z]
                                 .isHall = false;
             }
+            if (!AManager<DesignManager>.getInstance().roadCoords.Contains(coordinates[i]))
             AManager<ChunkManager>
                 .getInstance()
                     .chunkArray[coordinates[i].chunk.x, coordinates[i].chunk.y, coordinates[i].chunk.z]
