@@ -65,8 +65,8 @@ public class CraftingTests
 		stores.AddResource(67, 1);
 		// Storage open; the wood pile selected (a settler walking over it may take the click: then it is clicked again), "Upgrade storage." ticked
 		game.Play("click 484 20", "frames 2");
-		game.Until(() => game.Play("mouse 700 248", "frames 2", "click 700 248", "frames 3", "screen").Contains("Upgrade storage."), 10);
-		game.Play("mouse 870 396", "frames 2", "click 870 396", "frames 3");
+		game.Until(() => game.Play("mouse @ -1.9 0.7 -0.1", "frames 2", "click @ -1.9 0.7 -0.1", "frames 3", "screen").Contains("Upgrade storage."), 10);
+		game.Play("mouse 568 416", "frames 2", "click 568 416", "frames 3");
 		// A settler upgrades the pile to a wood shed: 400 wood
 		game.Until(() => stores.GetStorageCap(2) >= 400f, 150);
 		Assert.True((bool)(stores.GetStorageCap(2) >= 400f), "the wood pile is upgraded");

@@ -34,7 +34,7 @@ public class DefenceRulesTests
 	{
 		var game = new InProcessGame();
 		game.Play("new-game.txt", "defence-patrol.txt");
-		dynamic joan = Settler(game, "Joan");
+		dynamic edwin = Settler(game, "Edwin");
 		var points = new List<string>();
 		foreach (dynamic route in game.Manager("DesignManager").patrolRoutes)
 			foreach (dynamic point in route.patrolPoints)
@@ -46,10 +46,10 @@ public class DefenceRulesTests
 		for (int i = 0; i < 1200 && !visited.IsSupersetOf(points); i++)
 		{
 			game.Play("frames 5");
-			visited.Add(At(joan.coordinate));
+			visited.Add(At(edwin.coordinate));
 		}
 		Assert.Equal(2, points.Count);
-		Assert.Contains("Patrolling", (string)joan.getWhatImDoing());
+		Assert.Contains("Patrolling", (string)edwin.getWhatImDoing());
 		Assert.Subset(visited, new HashSet<string>(points));
 		game.Unload();
 	}
@@ -62,24 +62,24 @@ public class DefenceRulesTests
 		game.Place("Training Dummy", "defence-dummy.txt");
 		game.Place("Archery Target", "defence-target.txt");
 		game.Play("defence-train.txt");
-		dynamic joan = Settler(game, "Joan"), isolde = Settler(game, "Isolde");
+		dynamic edwin = Settler(game, "Edwin"), cora = Settler(game, "Cora");
 		// The archer keeps a bow and arrows (what the "+" of the settler window's Maintain panel calls); the stores get them as a carpenter of level 5 would craft them
-		game.Manager("GUIManager").AddSpare(isolde, 3);
-		game.Manager("GUIManager").AddSpare(isolde, 5);
+		game.Manager("GUIManager").AddSpare(cora, 3);
+		game.Manager("GUIManager").AddSpare(cora, 5);
 		game.Manager("ResourceManager").AddResource(94, 1);
 		game.Manager("ResourceManager").AddResource(99, 20);
-		int infantry = joan.getProfession().currentXP, archer = isolde.getProfession().currentXP;
-		// The dummy is looked for as they train: Joan may wear it out ("Training Dummy has deteriorated.") before the archer has trained
+		int infantry = edwin.getProfession().currentXP, archer = cora.getProfession().currentXP;
+		// The dummy is looked for as they train: Edwin may wear it out ("Training Dummy has deteriorated.") before the archer has trained
 		bool dummy = false;
-		for (int i = 0; i < 300 && (joan.getProfession().currentXP == infantry || isolde.getProfession().currentXP == archer); i++)
+		for (int i = 0; i < 300 && (edwin.getProfession().currentXP == infantry || cora.getProfession().currentXP == archer); i++)
 		{
 			game.Play("frames 100");
 			dummy |= Built(game, "Training Dummy") != null;
 		}
-		Assert.True(dummy, "the dummy is built: " + (string)Settler(game, "Cora").getWhatImDoing());
+		Assert.True(dummy, "the dummy is built: " + (string)Settler(game, "Joan").getWhatImDoing());
 		Assert.NotNull(Built(game, "Archery Target"));
-		Assert.True(joan.getProfession().currentXP > infantry, "the infantry settler gains experience at the dummy");
-		Assert.True(isolde.getProfession().currentXP > archer, "the archer gains experience at the archery target");
+		Assert.True(edwin.getProfession().currentXP > infantry, "the infantry settler gains experience at the dummy");
+		Assert.True(cora.getProfession().currentXP > archer, "the archer gains experience at the archery target");
 		game.Unload();
 	}
 

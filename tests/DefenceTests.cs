@@ -13,17 +13,17 @@ public class DefenceTests
 	{
 		var game = new InProcessGame();
 		game.Play("new-game.txt", "defence-guard.txt");
-		dynamic joan = null;
+		dynamic edwin = null;
 		foreach (var unit in game.Manager("UnitManager").playerUnits)
-			if ((string)unit.unitName == "Joan") joan = unit;
-		// She takes up the guard position once her work in hand is done, walks to a spot within its radius and stands there
-		game.Until(() => ((string)joan.getWhatImDoing()).StartsWith(" > Guarding point > Waiting"), 120);
-		Assert.StartsWith(" > Guarding point > Waiting", (string)joan.getWhatImDoing());
+			if ((string)unit.unitName == "Edwin") edwin = unit;
+		// He takes up the guard position once his work in hand is done, walks to a spot within its radius and stands there
+		game.Until(() => ((string)edwin.getWhatImDoing()).StartsWith(" > Guarding point > Waiting"), 120);
+		Assert.StartsWith(" > Guarding point > Waiting", (string)edwin.getWhatImDoing());
 		game.Play("screen");
 		var printed = game.log.ToString();
 		Assert.DoesNotContain("Exception", printed);
-		var status = printed.Substring(printed.LastIndexOf("Settler - Joan"));
-		Assert.Contains("Lv. 1 Infantry", status);
+		var status = printed.Substring(printed.LastIndexOf("Settler - Edwin"));
+		Assert.Contains("Lv. 3 Infantry", status);
 		Assert.Contains("> Guarding point", status);
 		game.Unload();
 	}
@@ -52,9 +52,9 @@ public class DefenceTests
 		var game = new InProcessGame();
 		game.Play("new-game.txt");
 		var units = game.Manager("UnitManager");
-		dynamic ada = units.playerUnits[0], forager = units.playerUnits[4];
-		dynamic wolf = units.AddEnemy("wolf", Near(ada, 0.4f, 0.4f), false, -1).GetComponent(((object)units).GetType().Assembly.GetType("Enemy"));
-		units.AddEnemy("wolf", Near(ada, 0.6f, 0.4f), false, -1);
+		dynamic jory = units.playerUnits[0], forager = units.playerUnits[4];
+		dynamic wolf = units.AddEnemy("wolf", Near(jory, 0.4f, 0.4f), false, -1).GetComponent(((object)units).GetType().Assembly.GetType("Enemy"));
+		units.AddEnemy("wolf", Near(jory, 0.6f, 0.4f), false, -1);
 		float lowest = 100f;
 		for (int i = 0; i < 60 && (bool)units.CheckForEnemies(); i++)
 		{
@@ -91,13 +91,13 @@ public class DefenceTests
 		game.Play("new-game.txt");
 		var units = game.Manager("UnitManager");
 		var type = ((object)units).GetType().Assembly.GetType("Enemy");
-		dynamic ada = units.playerUnits[0], wolf = null, body = null;
-		// Wounded settlers, the forager told to leave the dead alone, and a pack of wolves beside Ada
+		dynamic jory = units.playerUnits[0], wolf = null, body = null;
+		// Wounded settlers, the forager told to leave the dead alone, and a pack of wolves beside Jory
 		foreach (dynamic unit in units.playerUnits)
 			unit.hitpoints = 10f;
 		units.playerUnits[4].preferences["preference.loot"] = false;
 		for (int i = 0; i < 5; i++)
-			units.AddEnemy("wolf", Near(ada, 0.4f, 0.1f * i), false, -1);
+			units.AddEnemy("wolf", Near(jory, 0.4f, 0.1f * i), false, -1);
 		for (int i = 0; i < 100 && body == null; i++)
 		{
 			game.Play("frames 10");
@@ -117,37 +117,36 @@ public class DefenceTests
 	}
 
 	[Fact]
-	public void AForagerLootsADeadSettlerAndTakesHerGoodsToTheStores()
+	public void AForagerLootsADeadSettlerAndTakesHisGoodsToTheStores()
 	{
 		var game = new InProcessGame();
 		game.Play("new-game.txt");
 		var units = game.Manager("UnitManager");
 		var stores = game.Manager("ResourceManager").materials;
-		dynamic edith = units.playerUnits[4], joan = units.playerUnits[5];
-		for (int i = 0; i < 100 && (int)edith.inventory.Quantity(13) == 0; i++)
-			game.Play("frames 30");
-		// Edith, the forager, starves with the wheat she foraged in her hands
-		int wheat = edith.inventory.Quantity(13);
-		Assert.True(wheat > 0, "Edith forages wheat");
-		edith.hunger = 0.9999f;
+		dynamic aldric = units.playerUnits[4], edwin = units.playerUnits[5];
+		game.Until(() => (int)aldric.inventory.Quantity(13) > 0, 600);
+		// Aldric, the forager, starves with the wheat he foraged in his hands
+		int wheat = aldric.inventory.Quantity(13);
+		Assert.True(wheat > 0, "Aldric forages wheat");
+		aldric.hunger = 0.9999f;
 		game.Play("frames 30");
-		Assert.False((bool)edith.isAlive());
-		// The unit list makes Joan (now its fifth row) the forager; with no knife, her preferences leave her only the looting.
-		// She takes the wheat from Edith's body, which then goes
+		Assert.False((bool)aldric.isAlive());
+		// The unit list makes Edwin (now its fifth row) the forager; with no knife, his preferences leave him only the looting.
+		// He takes the wheat from Aldric's body, which then goes
 		game.Play("click 320 20", "frames 3", "mouse 622 343", "click 622 343", "frames 3", "click 1083 54", "frames 3");
-		Assert.Equal("Forager", (string)joan.getProfession().getProfessionName());
+		Assert.Equal("Forager", (string)edwin.getProfession().getProfessionName());
 		foreach (var work in new[] { "berries", "grass", "chicken", "boar", "sheep" })
-			joan.preferences["preference.hunt." + work] = false;
+			edwin.preferences["preference.hunt." + work] = false;
 		for (int i = 0; i < 100 && (int)units.playerUnits.Count == 6; i++)
 			game.Play("frames 30");
 		Assert.Equal(5, (int)units.playerUnits.Count);
-		Assert.True((int)joan.inventory.Quantity(13) >= wheat, "Joan holds Edith's wheat");
-		// Tired, she empties her hands into the stores before she sleeps
+		Assert.True((int)edwin.inventory.Quantity(13) >= wheat, "Edwin holds Aldric's wheat");
+		// Tired, he empties his hands into the stores before he sleeps
 		int stored = stores[13];
-		joan.fatigue = 0.1f;
-		for (int i = 0; i < 60 && (int)joan.inventory.Quantity(13) > 0; i++)
+		edwin.fatigue = 0.1f;
+		for (int i = 0; i < 60 && (int)edwin.inventory.Quantity(13) > 0; i++)
 			game.Play("frames 30");
-		Assert.True((int)stores[13] >= stored + wheat, "Edith's wheat is in the stores");
+		Assert.True((int)stores[13] >= stored + wheat, "Aldric's wheat is in the stores");
 		game.Unload();
 	}
 
@@ -157,10 +156,10 @@ public class DefenceTests
 		var game = new InProcessGame();
 		game.Play("new-game.txt");
 		var units = game.Manager("UnitManager");
-		dynamic ada = units.playerUnits[0];
-		object centre = Near(ada, 1f, 1f);
+		dynamic jory = units.playerUnits[0];
+		object centre = Near(jory, 1f, 1f);
 		for (int i = 0; i < 9; i++)
-			units.AddEnemy("skeleton", Near(ada, 0.8f + 0.2f * (i % 3), 0.8f + 0.2f * (i / 3)), false, -1);
+			units.AddEnemy("skeleton", Near(jory, 0.8f + 0.2f * (i % 3), 0.8f + 0.2f * (i / 3)), false, -1);
 		var runners = new Dictionary<dynamic, float>();
 		for (int i = 0; i < 20 && runners.Count == 0; i++)
 		{

@@ -13,7 +13,7 @@ public class HerdTests
 		var game = new InProcessGame();
 		game.Play("new-game.txt", "herd-hunt.txt");
 		var forager = Regex.Match(game.log.ToString(), @"Settler - (\w+)").Groups[1].Value;
-		// She kills an animal and loots it: the log has what she gathered
+		// He kills an animal and loots it: the log has what he gathered
 		dynamic gui = game.Manager("GUIManager");
 		var lines = gui.GetComponent(((object)gui).GetType().Assembly.GetType("NotificationWindow")).textLines;
 		Func<string, bool> gathered = what => ((IEnumerable<string>)lines).Any(l => Regex.IsMatch(l, forager + @" gathered \d+ " + what + @"\."));

@@ -7,17 +7,20 @@ using Xunit;
 [Collection("Game")]
 public class LivestockTests
 {
-	// Paused, the view scrolled to the animal: a click on it opens its window, whose button gives the order.
+	// Paused, the view scrolled to the animal: a click on it opens its window, whose button gives the order; then the view goes back where it was.
 	static void Order(InProcessGame game, dynamic animal, string order)
 	{
 		var at = animal.transform.position;
 		var point = string.Format(CultureInfo.InvariantCulture, "@ {0} {1} {2}", at.x, at.y, at.z);
 		game.Play("key Space", "frames 1");
-		game.Manager("WorldManager").controllerObj.transform.position = at;
+		var view = game.Manager("WorldManager").controllerObj.transform;
+		var was = view.position;
+		view.position = at;
 		var button = Regex.Match(game.Play("mouse " + point, "frames 1", "click " + point, "frames 2", "screen"), @"Button ([\d.]+),([\d.]+),240,28 \r?\n.* " + order + @"\r?\n");
 		Assert.True(button.Success, order);
 		var click = (int)double.Parse(button.Groups[1].Value, CultureInfo.InvariantCulture) + 120 + " " + ((int)double.Parse(button.Groups[2].Value, CultureInfo.InvariantCulture) + 14);
 		game.Play("mouse " + click, "frames 1", "click " + click, "frames 2", "key Space", "frames 1");
+		view.position = was;
 	}
 
 	[Fact]
@@ -29,7 +32,7 @@ public class LivestockTests
 		game.Play("livestock-pen.txt");
 		var time = game.Manager("TimeManager");
 		var units = game.Manager("UnitManager");
-		dynamic chicken = null, edith = units.playerUnits[4], trough = null;
+		dynamic chicken = null, aldric = units.playerUnits[4], trough = null;
 		foreach (dynamic animal in units.wildFaunaUnits)
 			if (animal.tag == "Chicken" && (chicken == null || animal.position.magnitude < chicken.transform.position.magnitude))
 				chicken = animal.GetComponent(((object)units).GetType().Assembly.GetType("WildFauna"));
@@ -43,8 +46,8 @@ public class LivestockTests
 		// The herder is a miner again; a trough is placed beside the workbench
 		game.Play("click 320 20", "frames 3", "mouse 757 279", "click 757 279", "frames 3", "click 1083 54", "frames 2");
 		game.Place("Feeding Trough", "livestock-trough.txt");
-		// The forager harvests wild wheat until she carries enough to fill the trough; then she becomes the herder and fills it
-		for (int i = 0; i < 60 && edith.inventory.Quantity(13) < 19; i++)
+		// The forager harvests wild wheat until he carries enough to fill the trough; then he becomes the herder and fills it
+		for (int i = 0; i < 60 && aldric.inventory.Quantity(13) < 19; i++)
 			game.Play("frames 300");
 		game.Play("livestock-herder.txt");
 		// The builder has built the trough (it is listed once built)
@@ -66,8 +69,8 @@ public class LivestockTests
 		Assert.True((bool)(trough.fuelLevel < filled), "it ate");
 		for (int i = 0; i < 20 && chicken.resourceCounter2 > 1f; i++)
 			game.Play("frames 300");
-		Assert.InRange((float)chicken.transform.position.x, 0.6f, 1.2f);
-		Assert.InRange((float)chicken.transform.position.z, -0.8f, -0.2f);
+		Assert.InRange((float)chicken.transform.position.x, -1.0f, -0.4f);
+		Assert.InRange((float)chicken.transform.position.z, -0.4f, 0.2f);
 		var stores = game.Manager("ResourceManager").materials;
 		int stored = stores[6];
 		Order(game, chicken, "Slaughter");
@@ -75,11 +78,11 @@ public class LivestockTests
 			game.Play("frames 300");
 		Assert.False((bool)units.wildFaunaUnits.Contains(body), "slaughtered");
 		var log = game.Play("mouse 200 600", "frames 1", "screen");
-		Assert.Matches((string)edith.unitName + @" gathered \d+ \w+ from Chicken", log);
-		Assert.Matches((string)edith.unitName + @" gathered \d+ Bones\.", log);
-		// Tired, she empties her hands: the bones reach the stores
-		edith.fatigue = 0.1f;
-		for (int i = 0; i < 60 && (int)edith.inventory.Quantity(6) > 0; i++)
+		Assert.Matches((string)aldric.unitName + @" gathered \d+ \w+ from Chicken", log);
+		Assert.Matches((string)aldric.unitName + @" gathered \d+ Bones\.", log);
+		// Tired, he empties his hands: the bones reach the stores
+		aldric.fatigue = 0.1f;
+		for (int i = 0; i < 60 && (int)aldric.inventory.Quantity(6) > 0; i++)
 			game.Play("frames 30");
 		Assert.True((int)stores[6] > stored, "the bones are in the stores");
 		game.Unload();
@@ -120,22 +123,22 @@ public class LivestockTests
 		var game = new InProcessGame();
 		game.Play("new-game.txt", "livestock-train.txt");
 		game.Place("Workbench", "workbench.txt");
-		// The builder builds the workbench; the fourth settler, Cora, trains at it until she is a level 3 carpenter
-		dynamic cora = game.Manager("UnitManager").playerUnits[3];
-		game.Until(() => cora.getProfession().getLevel() >= 3, 300);
-		Assert.True((bool)(cora.getProfession().getLevel() >= 3), "she reaches level 3");
+		// The builder builds the workbench; the fourth settler, Joan, trains at it until she is a level 3 carpenter
+		dynamic joan = game.Manager("UnitManager").playerUnits[3];
+		game.Until(() => joan.getProfession().getLevel() >= 3, 300);
+		Assert.True((bool)(joan.getProfession().getLevel() >= 3), "she reaches level 3");
 		// The log with the mouse over it; the escape menu saves the game
 		game.Play("mouse 200 600", "frames 1", "screen", "saves-save.txt");
 		var played = game.log.ToString();
 		game.Unload();
 		Assert.Contains("Toggle:on 382,114,350,24 \nLabel 406,116,326,26 Train under level 3.", played);
-		Assert.Contains("Level Up! Cora is now a Lv. 3 Carpenter.", played);
+		Assert.Contains("Level Up! Joan is now a Lv. 3 Carpenter.", played);
 		// The save loaded in a game of its own
 		var folder = Directory.CreateTempSubdirectory("game").FullName;
 		Directory.CreateDirectory(Path.Combine(folder, "saves"));
 		File.Move(Path.Combine("saves", "Oakvale.tass.gz"), Path.Combine(folder, "saves", "Oakvale.tass.gz"));
 		var loaded = Game.RunIn(folder, "livestock-train-load.txt");
-		Assert.Contains("Settler - Cora", loaded);
+		Assert.Contains("Settler - Joan", loaded);
 		Assert.Contains("Toggle:on 382,114,350,24 \nLabel 406,116,326,26 Train under level 3.", loaded);
 	}
 }

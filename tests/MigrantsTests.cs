@@ -5,7 +5,7 @@ using Xunit;
 [Collection("Game")]
 public class MigrantsTests
 {
-	// A new game with a road from the settlement down the slope to the east edge, a hall beside it, at double speed.
+	// A new game with a road from the settlement over the hill to the east edge, a hall beside it, at double speed.
 	static InProcessGame Settled(params string[] scripts)
 	{
 		var game = new InProcessGame();
@@ -86,7 +86,7 @@ public class MigrantsTests
 		dynamic hall = game.Manager("DesignManager").hallZone.GetComponent(GameType(game, "HallDesignation"));
 		dynamic down = GameType(game, "Timber_and_Stone.Vector3i").GetField("down").GetValue(null);
 		bool sold = false, bought = false;
-		// What a merchant offers rests on the game's random rolls, and he buys from the Trader before she can pay for his goods: merchants come until she has done both
+		// What a merchant offers rests on the game's random rolls, and he buys from the Trader before he can pay for his goods: merchants come until he has done both
 		for (int merchants = 0; merchants < 10 && !(sold && bought); merchants++)
 		{
 			dynamic merchant = Visitor(game, "Merchant", false);

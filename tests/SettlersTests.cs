@@ -26,18 +26,18 @@ public class SettlersTests
 	{
 		var game = new InProcessGame();
 		game.Play("new-game.txt", "settlers-window.txt");
-		dynamic ivo = null;
+		dynamic gareth = null;
 		foreach (var unit in game.Manager("UnitManager").playerUnits)
-			if ((string)unit.unitName == "Ivo") ivo = unit;
+			if ((string)unit.unitName == "Gareth") gareth = unit;
 		// He walks to the stores for an axe: he holds it once he is there
-		game.Until(() => ivo.weaponR != null, 120);
-		Assert.True(ivo.weaponR != null, "he holds an axe");
+		game.Until(() => gareth.weaponR != null, 120);
+		Assert.True(gareth.weaponR != null, "he holds an axe");
 		game.Play("settlers-window-look.txt");
 		var printed = game.log.ToString();
 		Assert.DoesNotContain("Exception", printed);
 		InOrder(printed,
-			@"^Label 2,46,704,32 Settler - Ivo\r?$", @"^Label 16,149,122,30 Main Hand", @"^Label 19\d,14\d,240,\d+ Stone Axe",
-			@"^Label 44,108,500,30 Lv\. \d+ Farmer", @"^Label 2,46,704,32 Settler - Ivor\r?$", @"^Label 26,423,462,50  > Chopping Tree");
+			@"^Label 2,46,704,32 Settler - Gareth\r?$", @"^Label 16,149,122,30 Main Hand", @"^Label 19\d,14\d,240,\d+ Stone Axe",
+			@"^Label 44,108,500,30 Lv\. \d+ Farmer", @"^Label 2,46,704,32 Settler - Garth\r?$", @"^Label 26,423,462,50  > Chopping Tree");
 		Assert.DoesNotContain("Take Control", printed);
 		game.Unload();
 	}
@@ -53,7 +53,7 @@ public class SettlersTests
 		var first = ascending.Last();
 		InOrder(printed, @"^Label 2,46,704,32 Settler - " + first + @"\r?$", @"^Label 44,108,500,30 Lv\. \d+ Farmer",
 			@"^TextField 495,192,288,24 " + first + @"/x\r?$", @"^Label 2,46,704,32 Settler - " + first + @"\r?$",
-			@"^TextField 495,192,288,24 Ada\r?$", @"^Label 2,46,704,32 Settler - " + first + @"\r?$");
+			@"^TextField 495,192,288,24 Jory\r?$", @"^Label 2,46,704,32 Settler - " + first + @"\r?$");
 	}
 
 	[Fact]
@@ -76,8 +76,8 @@ public class SettlersTests
 		dynamic adventurer = null;
 		foreach (var unit in game.Manager("UnitManager").playerUnits)
 			if ((string)unit.getProfession().getProfessionName() == "Adventurer") adventurer = unit;
-		// Handed back, she waits half a second, then wanders: a walk to a spot nearby and a short wait, again and again
-		// (for a frame between two walks she does nothing, and how long a walk takes varies with the path finding)
+		// Handed back, he waits half a second, then wanders: a walk to a spot nearby and a short wait, again and again
+		// (for a frame between two walks he does nothing, and how long a walk takes varies with the path finding)
 		game.Until(() => ((string)adventurer.getWhatImDoing()).StartsWith(" > Wandering"), 60);
 		game.Play("screen");
 		var printed = game.log.ToString();

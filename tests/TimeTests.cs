@@ -93,12 +93,12 @@ public class TimeTests
 	{
 		var game = new InProcessGame();
 		game.Play("new-game.txt", "time-speeds.txt");
-		dynamic ada = null;
+		dynamic jory = null;
 		foreach (var unit in game.Manager("UnitManager").playerUnits)
-			if ((string)unit.unitName == "Ada") ada = unit;
-		// She walks to where she sleeps (a bed, or the hall, once her hands are empty), then sleeps
-		game.Until(() => (string)ada.getWhatImDoing() == " > Sleeping", 60);
-		Assert.Equal(" > Sleeping", (string)ada.getWhatImDoing());
+			if ((string)unit.unitName == "Jory") jory = unit;
+		// He walks to where he sleeps (a bed, or the hall, once his hands are empty), then sleeps
+		game.Until(() => (string)jory.getWhatImDoing() == " > Sleeping", 60);
+		Assert.Equal(" > Sleeping", (string)jory.getWhatImDoing());
 		game.Play("time-speeds-look.txt");
 		var printed = game.log.ToString();
 		Assert.Equal(new[] { "Game Paused.", "Game Speed: Double.", "Game Speed: Normal.", "Game Paused.", "Game Speed: Normal." }, Notifications(printed).TakeLast(5));
@@ -108,7 +108,7 @@ public class TimeTests
 		var fatigue = Regex.Matches(printed, @"^Texture 108,196,([\d.]+),16", RegexOptions.Multiline).Select(m => float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture)).ToArray();
 		Assert.Equal(new[] { " > Sleeping", " > Sleeping" }, tasks.Take(2));
 		Assert.DoesNotContain("Sleeping", tasks[2]);
-		Assert.True(fatigue[1] < fatigue[0], "asleep, she rests: her fatigue bar shrinks");
+		Assert.True(fatigue[1] < fatigue[0], "asleep, he rests: his fatigue bar shrinks");
 		game.Unload();
 	}
 
@@ -147,33 +147,33 @@ public class TimeTests
 		// A settler eats from the stores only at her meal hour and when hungry enough
 		var units = game.Manager("UnitManager").playerUnits;
 		var food = game.Manager("ResourceManager").materials;
-		dynamic ada = units[0];
+		dynamic jory = units[0];
 		int stored = food[4];
-		ada.hunger = 0.3f;
-		ada.timeToEat = time.hour + 1;
+		jory.hunger = 0.3f;
+		jory.timeToEat = time.hour + 1;
 		game.Play("frames 30");
-		ada.hunger = 0.2f;
-		ada.timeToEat = time.hour;
+		jory.hunger = 0.2f;
+		jory.timeToEat = time.hour;
 		game.Play("frames 30");
-		Assert.DoesNotContain("Eating", (string)ada.getWhatImDoing());
-		ada.hunger = 0.3f;
+		Assert.DoesNotContain("Eating", (string)jory.getWhatImDoing());
+		jory.hunger = 0.3f;
 		game.Play("frames 30");
-		Assert.Contains("Eating", (string)ada.getWhatImDoing());
-		// She walks to the stores for the food (and to a chair, if there is one), then eats it bite by bite
-		game.Until(() => !((string)ada.getWhatImDoing()).Contains("Eating"), 180);
-		Assert.DoesNotContain("Eating", (string)ada.getWhatImDoing());
-		Assert.True((bool)(ada.hunger < 0.05f), "she ate her fill");
+		Assert.Contains("Eating", (string)jory.getWhatImDoing());
+		// He walks to the stores for the food (and to a chair, if there is one), then eats it bite by bite
+		game.Until(() => !((string)jory.getWhatImDoing()).Contains("Eating"), 180);
+		Assert.DoesNotContain("Eating", (string)jory.getWhatImDoing());
+		Assert.True((bool)(jory.hunger < 0.05f), "he ate his fill");
 		Assert.True((bool)(food[4] < stored), "from the stores");
 
 		// Sleeping on fatigue (the default preferences): asleep when fatigued, awake once well rested
-		dynamic ivo = units[1];
-		ivo.fatigue = 0.1f;
+		dynamic gareth = units[1];
+		gareth.fatigue = 0.1f;
 		// He walks to where he sleeps first
-		game.Until(() => (string)ivo.getWhatImDoing() == " > Sleeping", 60);
-		Assert.Equal(" > Sleeping", (string)ivo.getWhatImDoing());
-		ivo.fatigue = 0.9f;
+		game.Until(() => (string)gareth.getWhatImDoing() == " > Sleeping", 60);
+		Assert.Equal(" > Sleeping", (string)gareth.getWhatImDoing());
+		gareth.fatigue = 0.9f;
 		game.Play("frames 30");
-		Assert.DoesNotContain("Sleeping", (string)ivo.getWhatImDoing());
+		Assert.DoesNotContain("Sleeping", (string)gareth.getWhatImDoing());
 
 		// Starving settlers die; the game is over only when the last one has
 		for (int i = 1; i < units.Count; i++)
@@ -182,7 +182,7 @@ public class TimeTests
 		for (int i = 1; i < units.Count; i++)
 			Assert.Contains((string)units[i].unitName + " has died due to starvation. Your settlement needs more food.", screen);
 		Assert.DoesNotContain("Game Over", screen);
-		ada.hunger = 0.9999f;
+		jory.hunger = 0.9999f;
 		screen = game.Play("frames 30", "screen");
 		Assert.Contains("Label 490,20,300,32 Game Over", screen);
 		Assert.Contains("All settlers have perished.", screen);

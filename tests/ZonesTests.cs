@@ -13,7 +13,7 @@ public class ZonesTests
 		game.Place("Workbench", "workbench.txt");
 		game.Play("zones-build-farm.txt");
 		// Its window while it waits for its builder (a settler walking over it may take the click, as the builder beside it may later: then it is clicked again)
-		game.Until(() => game.Play("mouse @ 0.9 1.1 -1.5", "click @ 0.9 1.1 -1.5", "frames 2", "screen").Contains("Cancel Construction"), 10);
+		game.Until(() => game.Play("mouse @ -0.7 0.7 -1.1", "click @ -0.7 0.7 -1.1", "frames 2", "screen").Contains("Cancel Construction"), 10);
 		// The builder builds the workbench; the farmer hoes the plot and sows a block of it with seeds from the stores
 		dynamic workbench = null, farm = game.Manager("DesignManager").farmZones[0].GetComponent(((object)game.Manager("UnitManager")).GetType().Assembly.GetType("FarmDesignation"));
 		game.Until(() =>
@@ -25,7 +25,7 @@ public class ZonesTests
 		Assert.True(workbench != null && (bool)workbench.isBuilt, "the workbench is built");
 		Assert.True((bool)farm.farmState.Contains(2), "a block of the plot is sown");
 		// Its window shows what a built workbench offers; then the stores' seeds
-		game.Until(() => game.Play("mouse @ 0.9 1.1 -1.5", "click @ 0.9 1.1 -1.5", "frames 2", "screen").Contains("Required Tool:"), 10);
+		game.Until(() => game.Play("mouse @ -0.7 0.7 -1.1", "click @ -0.7 0.7 -1.1", "frames 2", "screen").Contains("Required Tool:"), 10);
 		game.Play("mouse 812 20", "click 812 20", "mouse 800 52", "click 800 52", "frames 2", "screen");
 		var printed = game.log.ToString();
 		Assert.DoesNotContain("Exception", printed);

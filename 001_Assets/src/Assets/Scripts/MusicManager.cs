@@ -10,6 +10,7 @@ public class MusicManager : AManager<MusicManager> {
 	public AudioClip[] nightStings;
 	public AudioClip[] introMusic;
 	public float counter=0;
+	private bool introPending=false;
 
 	// Use this for initialization
 	void Start () {
@@ -18,7 +19,8 @@ public class MusicManager : AManager<MusicManager> {
 	
 	// Update is called once per frame
 	void Update () {
-		if (!AManager<GUIManager>.getInstance().inGame&&!audio.isPlaying) {
+		if (!AManager<GUIManager>.getInstance().inGame&&!audio.isPlaying&&!introPending) {
+			introPending = true;
 			StartCoroutine(PlayIntroTrack());
 		}
 		if (AManager<GUIManager>.getInstance().inGame&&counter<0) {
@@ -51,6 +53,7 @@ public class MusicManager : AManager<MusicManager> {
 		audio.volume = AManager<Options>.getInstance().musicVolume;
 		audio.clip = introMusic[Random.Range(0,introMusic.Length)];
 		audio.Play();
+		introPending = false;
 	}
 	
 	public void PlayWealthyTrack() {
