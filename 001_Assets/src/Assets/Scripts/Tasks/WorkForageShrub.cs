@@ -82,7 +82,7 @@ namespace Timber_and_Stone.Tasks {
 		
 		public override void cleanup() {
 			unit.fatigueRate = 0;
-			workCompleted = unit.workPercent;
+			workCompleted = unit.workPercent ?? workCompleted;
 			unit.workPercent = null;
 			this.shrub.beingGathered = false;
 			
