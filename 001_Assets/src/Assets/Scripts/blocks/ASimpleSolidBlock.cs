@@ -270,25 +270,25 @@ namespace Timber_and_Stone.Blocks
                 var uvRect = uvCords[5];
                 vertices[0] = new BlockRenderCords.Vertex{
                     position = new Vector3(0,0,1),
-                    normal = new Vector3(0,0,1),
+                    normal = new Vector3(0,-1,0),
                     tangent = new Vector4(0.7f,0,0.7f,-1),
                     uv0 = new Vector2(uvRect.xMax, uvRect.yMin)
                 };
                 vertices[1] = new BlockRenderCords.Vertex{
                     position = new Vector3(0,0,0),
-                    normal = new Vector3(0,0,1),
+                    normal = new Vector3(0,-1,0),
                     tangent = new Vector4(0.7f,0,0.7f,-1),
                     uv0 = new Vector2(uvRect.xMin, uvRect.yMin)
                 };
                 vertices[2] = new BlockRenderCords.Vertex{
                     position = new Vector3(1,0,0),
-                    normal = new Vector3(0,0,1),
+                    normal = new Vector3(0,-1,0),
                     tangent = new Vector4(0.7f,0,0.7f,-1),
                     uv0 = new Vector2(uvRect.xMin, uvRect.yMax)
                 };
                 vertices[3] = new BlockRenderCords.Vertex{
                     position = new Vector3(1,0,1),
-                    normal = new Vector3(0,0,1),
+                    normal = new Vector3(0,-1,0),
                     tangent = new Vector4(0.7f,0,0.7f,-1),
                     uv0 = new Vector2(uvRect.xMax, uvRect.yMax)
                 };
@@ -345,25 +345,25 @@ namespace Timber_and_Stone.Blocks
                 var uvRect = uvCords[4];
                 vertices[0] = new BlockRenderCords.Vertex{
                     position = new Vector3(0,0,0),
-                    normal = new Vector3(0,0,1),
+                    normal = new Vector3(-1,0,0),
                     tangent = new Vector4(0.7f,0,0.7f,-1),
                     uv0 = new Vector2(uvRect.xMax, uvRect.yMin)
                 };
                 vertices[1] = new BlockRenderCords.Vertex{
                     position = new Vector3(0,0,1),
-                    normal = new Vector3(0,0,1),
+                    normal = new Vector3(-1,0,0),
                     tangent = new Vector4(0.7f,0,0.7f,-1),
                     uv0 = new Vector2(uvRect.xMin, uvRect.yMin)
                 };
                 vertices[2] = new BlockRenderCords.Vertex{
                     position = new Vector3(0,1,1),
-                    normal = new Vector3(0,0,1),
+                    normal = new Vector3(-1,0,0),
                     tangent = new Vector4(0.7f,0,0.7f,-1),
                     uv0 = new Vector2(uvRect.xMin, uvRect.yMax)
                 };
                 vertices[3] = new BlockRenderCords.Vertex{
                     position = new Vector3(0,1,0),
-                    normal = new Vector3(0,0,1),
+                    normal = new Vector3(-1,0,0),
                     tangent = new Vector4(0.7f,0,0.7f,-1),
                     uv0 = new Vector2(uvRect.xMax, uvRect.yMax)
                 };
@@ -420,25 +420,25 @@ namespace Timber_and_Stone.Blocks
                 var uvRect = uvCords[3];
                 vertices[0] = new BlockRenderCords.Vertex{
                     position = new Vector3(1,0,0),
-                    normal = new Vector3(0,0,1),
+                    normal = new Vector3(0,0,-1),
                     tangent = new Vector4(0.7f,0,0.7f,-1),
                     uv0 = new Vector2(uvRect.xMax, uvRect.yMin)
                 };
                 vertices[1] = new BlockRenderCords.Vertex{
                     position = new Vector3(0,0,0),
-                    normal = new Vector3(0,0,1),
+                    normal = new Vector3(0,0,-1),
                     tangent = new Vector4(0.7f,0,0.7f,-1),
                     uv0 = new Vector2(uvRect.xMin, uvRect.yMin)
                 };
                 vertices[2] = new BlockRenderCords.Vertex{
                     position = new Vector3(0,1,0),
-                    normal = new Vector3(0,0,1),
+                    normal = new Vector3(0,0,-1),
                     tangent = new Vector4(0.7f,0,0.7f,-1),
                     uv0 = new Vector2(uvRect.xMin, uvRect.yMax)
                 };
                 vertices[3] = new BlockRenderCords.Vertex{
                     position = new Vector3(1,1,0),
-                    normal = new Vector3(0,0,1),
+                    normal = new Vector3(0,0,-1),
                     tangent = new Vector4(0.7f,0,0.7f,-1),
                     uv0 = new Vector2(uvRect.xMax, uvRect.yMax)
                 };
