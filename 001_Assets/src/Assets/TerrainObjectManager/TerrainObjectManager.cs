@@ -300,6 +300,8 @@ public class TerrainObjectManager : AManager<TerrainObjectManager> {
             Destroy(tree.gameObject);
         }
         treeObjects.Clear();
+        chopQue.trees.Clear();
+        deBushQue.shrubs.Clear();
 
 
         wildGrassPool.wildGrass.Clear();
@@ -485,7 +487,7 @@ public class TerrainObjectManager : AManager<TerrainObjectManager> {
             {
                 if (pair.Key.beingChopped)
                 {
-                    if (!pair.Value.unit.taskStackContains(pair.Value))
+                    if (pair.Value.unit != null && !pair.Value.unit.taskStackContains(pair.Value))
                     {
                         pair.Key.beingChopped = false;
                     }
