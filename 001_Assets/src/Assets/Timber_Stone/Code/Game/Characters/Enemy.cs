@@ -1147,6 +1147,7 @@ public class Enemy : MonoBehaviour, IGUIWindow, IDamageable {
 				smashDoor = false;
 				
 				Wait(0.1f); // Try Again Later
+				return;
 			}
 			
 			
@@ -2140,7 +2141,7 @@ public class Enemy : MonoBehaviour, IGUIWindow, IDamageable {
 					return a.fValue.CompareTo(b.fValue);
 				});
 				
-				Node backNode = openNodes[openNodes.Count - 1];
+				Node backNode = openNodes[0];
 				while (backNode.parent != null) {
 					Node oldNode = backNode;
 					backNode = oldNode.parent;
