@@ -31,6 +31,7 @@ public class Shrub : MonoBehaviour, IGUIWindow {
 			if(berryCounter > 2 * 60 * 60)
 			{
 				berryCount = 8;
+				berryCounter = 0;
 				HideShrub ();
 				ShowShrub();
 			}
