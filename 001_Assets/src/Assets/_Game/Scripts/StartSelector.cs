@@ -46,6 +46,12 @@ public class StartSelector : MonoBehaviour {
 				Vector3 inVec = hit.point - Camera.mainCamera.transform.position;
 				inVec = inVec.normalized;
 				c = AManager<ChunkManager>.getInstance().Pick(hit.point, inVec, true);
+				if(c == null)
+				{
+					RenderBad();
+					goodPosition = false;
+					return;
+				}
 			}
 			else
 			{
