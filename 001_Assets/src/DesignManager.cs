@@ -334,7 +334,7 @@ public class DesignManager : AManager<DesignManager>, IEventListener {
 	public void CreateVoxelMesh(Vector3 position, bool top, bool front, bool back, bool left, bool right) {
 		ControlPlayer player = AManager<WorldManager>.getInstance().controllerObj.GetComponent<ControlPlayer>();
 		if (player.buildingMaterial is Timber_and_Stone.Blocks.ASlopeBlock) {
-			BlockData.BlockDataVariant dataVariant = player.buildingVariations[player.buildingVariationIndex].First(data => data is BlockData.BlockDataVariant) as BlockData.BlockDataVariant;
+			BlockData.BlockDataVariant dataVariant = player.buildingVariations[player.buildingVariationIndex].FirstOrDefault(data => data is BlockData.BlockDataVariant) as BlockData.BlockDataVariant;
 			uint variant = dataVariant != null ? dataVariant.variant : 15U;
 			
 			Vector3 v1 = new Vector3(-0.01F, ((variant & 1) > 0 ? 1 : 0) * 0.21F, -0.01F) + position;
@@ -1522,6 +1522,7 @@ public class DesignManager : AManager<DesignManager>, IEventListener {
 					case "PatrolRoute": {
 						string loadObjType = SaveHelper.GetString(data);
 						PatrolRoute route = new PatrolRoute();
+						DesignManager.getInstance().patrolRoutes.Add(route);
 						route.maxWorkers = SaveHelper.GetInt32(data);
 						int routeBuffer = data.ReadByte();
 						route.allowArchers = (routeBuffer & 1) > 0;
