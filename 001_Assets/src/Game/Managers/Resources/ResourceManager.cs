@@ -182,8 +182,8 @@ public class ResourceManager : AManager<ResourceManager>, ISaveSection {
             for(int i = 0;i < build.resourceTypes.Length;i++){
                 BuildStructure ab = build;
                 while (true) {
-                    if (ab.resourceTypes[i] == 55) {
-                        value += build.resourceAmounts[i];
+                    if (i < ab.resourceTypes.Length && ab.resourceTypes[i] == 55) {
+                        value += ab.resourceAmounts[i];
                     }
 
                     Transform down = ab.downgradeObj;
@@ -1078,9 +1078,9 @@ public class ResourceManager : AManager<ResourceManager>, ISaveSection {
             recipe.resultingResource = tool25;
         }
 
-        Tool tool26 = new Tool(85){storageIndex = 6, name = "Solid Handsaw", uid = "vanilla.tool.handsaw.solid", mass = 2.5f, description = string.Empty, hand = EToolHand.RIGHT, model = AManager<AssetManager>.getInstance().modelAxe[1], damageType = EDamageType.SLASHING, damageAdd = 8, craftingRecipies = new[]{
+        Tool tool26 = new Tool(85){storageIndex = 6, name = "Solid Handsaw", uid = "vanilla.tool.handsaw.standard", mass = 2.5f, description = string.Empty, hand = EToolHand.RIGHT, model = AManager<AssetManager>.getInstance().modelAxe[1], damageType = EDamageType.SLASHING, damageAdd = 8, craftingRecipies = new[]{
             new CraftingRecipe{
-                uid = "vanilla.tool.handsaw.solid.1",
+                uid = "vanilla.tool.handsaw.standard.1",
                 craftingTime = 1f,
                 requiredCrafter = "Blacksmith",
                 requiredWorkshops = new[]{"Forge", "Anvil"},
