@@ -55,6 +55,9 @@ namespace Timber_and_Stone.Tasks
 				}
 				taskWalk.onMoveBlock += onWalkBlock;
 				yield return taskWalk;
+				if (target == null) {
+					yield break;
+				}
 				if (taskWalk.completedSuccessfully && 
 				    (breakSmartwalk || Vector3.Distance (unit.coordinate.absolute, Coordinate.FromWorld (target.position).absolute) <= radius)) {
 					completedSuccessfully = true;
@@ -70,7 +73,7 @@ namespace Timber_and_Stone.Tasks
 
 		bool onWalkBlock ()
 		{
-			if (Vector3.Distance (position.world, target.position) > 0.4f) {
+			if (target == null || Vector3.Distance (position.world, target.position) > 0.4f) {
 				return true;
 			}
 			if (Vector3.Distance (unit.coordinate.absolute, Coordinate.FromWorld (target.position).absolute) <= radius) {
