@@ -2463,7 +2463,7 @@ public class GUIManager : AManager<GUIManager>
 			}
 			
 			Application.runInBackground = Options.getInstance().toggleOptions[(int) Option.RUN_IN_BG];
-			Options.getInstance().resolution = new Vector2i(resolutions[selectedRes].width, resolutions[selectedRes].height);
+			Options.getInstance().resolution = selectedRes == -1 ? new Vector2i(Screen.width, Screen.height) : new Vector2i(resolutions[selectedRes].width, resolutions[selectedRes].height);
 			Screen.SetResolution(Options.getInstance().resolution.x, Options.getInstance().resolution.z, Options.getInstance().fullScreen);
 			Options.getInstance().SaveConfig();
 		}
