@@ -133,6 +133,8 @@ public class Noise : MonoBehaviour {
 				rivers.SetPixel(i,j, new Color(value2,value2,value2,1));
 				if (river) {
 					riverSand.SetPixel(i,j, new Color(value4,value4,value4,1));
+				} else {
+					riverSand.SetPixel(i,j, Color.black);
 				}
 				if (coast) {
 					riverSand.SetPixel(i,j, riverSand.GetPixel(i,j)+new Color(coastal,coastal,coastal,1));
