@@ -801,7 +801,7 @@ public class UnitManager : AManager<UnitManager> {
 
 		for (int i = 0; i < playerUnits.Count; i++) {
 			float dist = Vector3.Distance (pos, playerUnits [i].coordinate.world);
-			if (dist < distClosest && !playerUnits [i].isAlive()) {
+			if (dist < distClosest && playerUnits [i].isAlive()) {
 				target = i;
 				distClosest = dist;
 			}
@@ -1575,6 +1575,7 @@ public class UnitManager : AManager<UnitManager> {
 				APlayableEntity te = vis.GetComponent<APlayableEntity> ();
 				HumanEntity e = te as HumanEntity;
 				playerUnits.Remove (te);
+				visitors.Add (vis);
 				e.loadSaveLine (ref s);
 				te.faction = AManager<WorldManager>.getInstance().controllerObj.GetComponent<MigrantFactionController>();
 				te.interruptTaskIgnoreAlive (new TaskMigrate (te));
