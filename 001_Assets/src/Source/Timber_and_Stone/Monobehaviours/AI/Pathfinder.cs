@@ -66,9 +66,10 @@ namespace Timber_and_Stone
         {
             while (true)
             {
+                Pathfind pathfind = null;
                 try
                 {
-                    Pathfind pathfind = pathfinderQueueFirst.Dequeue();
+                    pathfind = pathfinderQueueFirst.Dequeue();
                     sw.Reset();
                     sw.Start();
                     PathfinderAStar(pathfind, 5000);
@@ -82,6 +83,10 @@ namespace Timber_and_Stone
                 }
                 catch (Exception ex)
                 {
+                    openNodes.Clear();
+                    closedNodes.Clear();
+                    if (pathfind != null)
+                        pathfind.isDone = true;
                     AManager<GUIManager>.getInstance().AddTextLine("EX: " + ex.Message);
                 }
             }
@@ -91,9 +96,10 @@ namespace Timber_and_Stone
         {
             while (true)
             {
+                Pathfind pathfind = null;
                 try
                 {
-                    Pathfind pathfind = pathfinderQueueSecond.Dequeue();
+                    pathfind = pathfinderQueueSecond.Dequeue();
                     sw.Reset();
                     sw.Start();
                     PathfinderAStar(pathfind, 100000);
@@ -104,6 +110,10 @@ namespace Timber_and_Stone
                 }
                 catch (Exception ex)
                 {
+                    openNodes.Clear();
+                    closedNodes.Clear();
+                    if (pathfind != null)
+                        pathfind.isDone = true;
                     AManager<GUIManager>.getInstance().AddTextLine("EX: " + ex.Message);
                 }
             }
