@@ -88,7 +88,7 @@ namespace Timber_and_Stone.Tasks
                 if (targetEnemy != null)
                     yield return new TaskAttackTarget(unit, targetEnemy);
                 else
-                    index += dir;
+                    index = Mathf.Clamp(index + dir, 0, route.patrolPoints.Count - 1);
             }
         }
 
