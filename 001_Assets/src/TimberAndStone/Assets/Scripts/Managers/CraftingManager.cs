@@ -1633,11 +1633,13 @@ public class CraftingManager : AManager<CraftingManager>
 
 						switch (structureTest.tag)
 						{
+							case "Masonry Bench":
 							case "Forge":
 							case "Loom":
 							case "Water Barrel":
 							case "Anvil":
 							case "Workbench":
+							case "Carpentry Bench":
 							case "Timbering Bench":
 							case "Tanning Rack":
 								parent.AddWorkshop(structureTest);
