@@ -36,6 +36,8 @@ namespace Timber_and_Stone.Tasks
                         var p = new TaskGetPathToBlock(start, target, unit.collider);
                         return p;
                     });
+
+                    yield return path;
                 }
 
                 int attempts = 0;
