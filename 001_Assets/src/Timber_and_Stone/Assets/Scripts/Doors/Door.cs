@@ -69,7 +69,7 @@ public class Door : MonoBehaviour
 
     public void OnTriggerExit(Collider other)
     {
-        if (other.transform.tag == "ControllableUnit" || other.transform.tag == "Merchant"|| other.transform.tag == "Mule")
+        if (other.transform.tag == "ControllableUnit" || other.transform.tag == "Merchant"|| other.transform.tag == "Mule" || other.transform.tag == "Chicken" || other.transform.tag == "Boar" || other.transform.tag == "Sheep")
         {
             occupied = false;
         }
