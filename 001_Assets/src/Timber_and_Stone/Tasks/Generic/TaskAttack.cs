@@ -201,6 +201,14 @@ namespace Timber_and_Stone.Tasks
 
             if (archerLOS == null) yield break;
 
+            TaskWalk.DOnMoveBlock checkLOS = archerLOS;
+            archerLOS = () =>
+            {
+                coordU = APE.coordinate;
+                coordT = Coordinate.FromWorld(target.position);
+                return checkLOS();
+            };
+
             if (!archerLOS())
             {
                 TaskSmartWalkMovingTarget path = new TaskSmartWalkMovingTarget(unit, target.transform, range / 0.20f, 1, 1);
