@@ -1794,17 +1794,11 @@ public partial class ChunkManager : AManager<ChunkManager> {
             return 0;
         }
         #endregion
-        chunk_x = (int) cPos.x;
-        chunk_y = (int) cPos.y;
-        chunk_z = (int) cPos.z;
-        cx = (int) bPos.x;
-        cy = (int) bPos.y;
-        cz = (int) bPos.z;
 
         int giveBlock = 0;
         
         if(this.chunkArray[chunk_x, chunk_y, chunk_z].fullStone) {
-            this.BreakFullStone(cPos);
+            this.BreakFullStone(new UnityEngine.Vector3(chunk_x, chunk_y, chunk_z));
         }
         
         int targetBlock = this.chunkArray[chunk_x, chunk_y, chunk_z].blocks[cx, cy, cz].blockType;
@@ -2383,13 +2377,14 @@ public partial class ChunkManager : AManager<ChunkManager> {
     				}
 
     				openList.Sort((lhs, rhs) => lhs.gValue.CompareTo(rhs.gValue));
-    				Node toNode = openList[openList.Count - 1];
+    				Node partialTarget = openList[openList.Count - 1];
+    				Node toNode = partialTarget;
     				while(toNode.parent != null) {
     					Node fromNode = toNode;
     					toNode = fromNode.parent;
     					path.Add(fromNode.position - toNode.position);
     				}
-    				UnityEngine.Vector3 absolutePosition = currentNode.position + UnityEngine.Vector3.Scale(startChunk, worldSize);
+    				UnityEngine.Vector3 absolutePosition = partialTarget.position + UnityEngine.Vector3.Scale(startChunk, worldSize);
     				int chunkX, chunkY, chunkZ, blockX, blockY, blockZ;
     				this.normalizeCoordinates(UnityEngine.Vector3.zero, absolutePosition, out chunkX, out chunkY, out chunkZ, out blockX, out blockY, out blockZ);
     				returnPath.target = Coordinate.FromChunkBlock(chunkX, chunkY, chunkZ, blockX, blockY, blockZ);
