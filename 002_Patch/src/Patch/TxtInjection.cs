@@ -43,7 +43,7 @@ namespace UintyEngineGUIPatch
                 for(int i=0;i<methods.Length;i++)
                 {
                     MethodInfo method=methods[i];
-                    if(method.Name== "FindObjectsOfTypeAll")
+                    if(method.Name== "FindObjectsOfTypeAll" && !method.IsGenericMethodDefinition)
                     {
                         object mlst = method.Invoke(null, new object[] { propertyInfo.PropertyType });
                         foreach (object i2 in (mlst as System.Collections.IEnumerable))
@@ -143,7 +143,7 @@ namespace UintyEngineGUIPatch
                     }
                     Match match = reg.Match(txt);
                     string str = match.Groups["key"].Value;
-                    if (match.Success && str != null)
+                    if (match.Success && !string.IsNullOrEmpty(str))
                     {
                         if (kv.Value == "pass")
                         {
