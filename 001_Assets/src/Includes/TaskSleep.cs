@@ -38,7 +38,8 @@ namespace Timber_and_Stone.Tasks
 						if (!struc.isOccupied ()) {
 							if (struc.GetWorkingPositions (unit) != null || struc.shape == "1X1") {
 								Vector3[] pos = struc.GetWorkingPositions (unit);
-								positions [Coordinate.FromChunkBlock (pos [0], pos [1])] = struc;
+								if (pos != null)
+									positions [Coordinate.FromChunkBlock (pos [0], pos [1])] = struc;
 							}
 						}
 					}
