@@ -12,7 +12,7 @@ public class PatchFixture
     {
         TxtInjection.path = Path.Combine(AppContext.BaseDirectory, "strmap.txt");
         File.WriteAllLines(TxtInjection.path, new string[] { "NEW", "DOREGEX", "Gold|金币", "Wood|木材",
-            @"^(?<key>[A-Za-z]+): (?<value1>\w+)$|key：value1", @"^(?<key>[A-Z]{2}\d+)$|pass", @"^(?<key>Cost) \d+$|费用" });
+            @"^(?<key>[A-Za-z]+): (?<value1>\w+)$|key：value1", @"^(?<key>[A-Z]{2}\d+)$|pass", @"^(?<key>Cost) \d+$|费用", @"^Day (?<value1>\d+)$|第value1天" });
         string app = Environment.CurrentDirectory + @"\TranslateApp.exe";
         File.WriteAllText(app, "#!/bin/sh\nexec dotnet \"" + Path.Combine(AppContext.BaseDirectory, "TranslateApp.dll") + "\" \"$@\"\n");
         File.SetUnixFileMode(app, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
@@ -49,6 +49,7 @@ public class PatchTests
     {
         Assert.Equal("木材：金币", Map("Wood: Gold"));
         Assert.Equal("金币：12", Map("Gold: 12"));
+        Assert.Equal("Day 3", Map("Day 3"));
     }
 
     [Fact]
