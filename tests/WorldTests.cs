@@ -9,6 +9,7 @@ public class WorldTests
 	{
 		var menu = Game.Run("world-music-menu.txt").Split('\n').Where(l => l.StartsWith("Sound Managers ")).Select(l => l.Trim()).ToList();
 		Assert.All(menu, l => Assert.Matches(@"^Sound Managers introMusic\d 0\.5$", l));
+		Assert.Equal(menu[0], menu[1]);
 		Assert.True(menu.Where((l, i) => i > 0 && l != menu[i - 1]).Any(), "another intro clip follows the first: " + string.Join("\n", menu));
 		var game = new InProcessGame();
 		game.Play("new-game.txt", "world-music.txt");
