@@ -212,11 +212,11 @@ public abstract class ALivingEntity : MonoBehaviour, IDamageable
 
 	private void EnemyCheck()
 	{
-		float num = 0f;
+		float threat = 0f;
 		timerLOS += Time.deltaTime;
 		if (timerLOS > 1f)
 		{
-			float num2 = CalculateCourage();
+			float courage = CalculateCourage();
 			timerLOS -= UnityEngine.Random.Range(0.9f, 1.1f);
 			Collider[] array = Physics.OverlapSphere(transform.position, sightRange);
 			foreach (Collider collider in array)
@@ -240,35 +240,35 @@ public abstract class ALivingEntity : MonoBehaviour, IDamageable
 						AManager<GUIManager>.getInstance().AddTextLine("A " + enemy.unitName + " has been spotted by " + unitName + ".", enemy.transform, true);
 						AManager<UnitManager>.getInstance().EnemySpotted(enemy.transform);
 					}
-					num += Mathf.Max(enemy.GetThreat());
+					threat += Mathf.Max(enemy.GetThreat());
 				}
 				ALivingEntity alivingEntity;
 				if (collider.OutComponent(out alivingEntity) && alivingEntity.faction == faction && alivingEntity.isAlive())
 				{
-					num2 += Mathf.Max(alivingEntity.CalculateCourage() / 2f, 0f);
+					courage += Mathf.Max(alivingEntity.CalculateCourage() / 2f, 0f);
 				}
 			}
-			morale = (float)Math.Tanh((double)((num2 - num + (morale < 0f ? (-8) : 2)) / 20f));
-			Enemy enemy2 = null;
-			float num3 = float.PositiveInfinity;
+			morale = (float)Math.Tanh((double)((courage - threat + (morale < 0f ? (-8) : 2)) / 20f));
+			Enemy closestEnemy = null;
+			float closestDistance = float.PositiveInfinity;
 			foreach (Collider collider2 in array)
 			{
-				Enemy enemy3;
-				if (collider2.OutComponent(out enemy3) && enemy3.isAlive() && enemy3.spotted)
+				Enemy enemy;
+				if (collider2.OutComponent(out enemy) && enemy.isAlive() && enemy.spotted)
 				{
-					float num4 = Vector3.Distance(enemy3.transform.position, transform.position);
-					if (num4 < num3)
+					float distance = Vector3.Distance(enemy.transform.position, transform.position);
+					if (distance < closestDistance)
 					{
-						num3 = num4;
-						enemy2 = enemy3;
+						closestDistance = distance;
+						closestEnemy = enemy;
 					}
 				}
 			}
-			if (enemy2 != null && !taskStackContains(typeof(TaskForcedMove)))
+			if (closestEnemy != null && !taskStackContains(typeof(TaskForcedMove)))
 			{
 				if (morale > 0f)
 				{
-					if (num3 < sightRange * 0.5f)
+					if (closestDistance < sightRange * 0.5f)
 					{
 						TaskAttackTarget taskAttackTarget = getTaskStackTask<TaskAttackTarget>();
 						if (taskAttackTarget != null && (taskAttackTarget.target == null || (taskAttackTarget.target.GetComponent<Enemy>() != null && taskAttackTarget.target.GetComponent<Enemy>().health <= 0f)))
@@ -276,15 +276,15 @@ public abstract class ALivingEntity : MonoBehaviour, IDamageable
 							interruptTask(new TaskWait(0.1f));
 							return;
 						}
-						if (taskAttackTarget == null || taskAttackTarget.target.GetComponent<Enemy>() != enemy2)
+						if (taskAttackTarget == null || taskAttackTarget.target.GetComponent<Enemy>() != closestEnemy)
 						{
-							interruptTask(new TaskAttackTarget(this, enemy2.transform));
+							interruptTask(new TaskAttackTarget(this, closestEnemy.transform));
 						}
 					}
 				}
 				else if (!taskStackContains(typeof(TaskFlee)))
 				{
-					interruptTask(new TaskFlee(this, enemy2.transform.position));
+					interruptTask(new TaskFlee(this, closestEnemy.transform.position));
 				}
 			}
 		}
