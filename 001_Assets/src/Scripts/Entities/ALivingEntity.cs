@@ -248,7 +248,7 @@ public abstract class ALivingEntity : MonoBehaviour, IDamageable
 					courage += Mathf.Max(alivingEntity.CalculateCourage() / 2f, 0f);
 				}
 			}
-			morale = (float)Math.Tanh((double)((courage - threat + (morale < 0f ? (-8) : 2)) / 20f));
+			morale = (float)Math.Tanh((courage - threat + (morale < 0f ? (-8) : 2)) / 20f);
 			Enemy closestEnemy = null;
 			float closestDistance = float.PositiveInfinity;
 			foreach (Collider collider2 in array)
