@@ -75,14 +75,14 @@ public class StartSelector : MonoBehaviour {
 			}
 		}
 		
-		Vector3 yo = new Vector3(c[1].x, c[1].y, c[1].z);
-		Vector3 yo2 = yo + c[2];
-		Vector3 yo3 = AManager<ChunkManager>.getInstance().GetWorldPosition(c[0], yo2);
+		Vector3 pickedBlock = new Vector3(c[1].x, c[1].y, c[1].z);
+		Vector3 startBlock = pickedBlock + c[2];
+		Vector3 wagonPosition = AManager<ChunkManager>.getInstance().GetWorldPosition(c[0], startBlock);
 		
-		yo3 -= new Vector3(0, voxelSize/2, 0);
-		wagon.position = yo3;
+		wagonPosition -= new Vector3(0, voxelSize/2, 0);
+		wagon.position = wagonPosition;
 		
-		wagon.GetComponent<BuildStructure>().SetStartPositions(c[0], yo2);
+		wagon.GetComponent<BuildStructure>().SetStartPositions(c[0], startBlock);
 		goodPosition = wagon.GetComponent<BuildStructure>().canBuild;
 	}
 	
