@@ -9,10 +9,10 @@ namespace Timber_and_Stone.GUI {
 	public class SingleBlockRender {
 		class Block : Timber_and_Stone.API.IBlock {
 			Blocks.BlockProperties blockProperties;
-			SingleBlockRender parrent;
+			SingleBlockRender parent;
 			Vector3i vec;
-			public Block (SingleBlockRender parrent, Vector3i pos, Blocks.BlockProperties blockProperties) {
-				this.parrent = parrent;
+			public Block (SingleBlockRender parent, Vector3i pos, Blocks.BlockProperties blockProperties) {
+				this.parent = parent;
 				this.vec = pos;
 				this.blockProperties = blockProperties;
 			}
@@ -40,7 +40,7 @@ namespace Timber_and_Stone.GUI {
 			
 			public float HP {
 				get {
-					return vec == Vector3i.zero ? (parrent.block.getDurability()) : 0;
+					return vec == Vector3i.zero ? (parent.block.getDurability()) : 0;
 				}
 				set {
 				}
@@ -48,15 +48,15 @@ namespace Timber_and_Stone.GUI {
 			
 			
 			public API.IBlock relative (int x, int y, int z) {
-				return parrent.getBlock(vec + new Vector3i(x, y, z));
+				return parent.getBlock(vec + new Vector3i(x, y, z));
 			}
 			
 			public T getMeta<T> () where T : API.IBlockData {
-				return parrent.getBlockData<T>(vec);
+				return parent.getBlockData<T>(vec);
 			}
 			
 			public bool setMeta (API.IBlockData meta, bool overwrite) {
-				return parrent.setBlockData(meta, overwrite);
+				return parent.setBlockData(meta, overwrite);
 			}
 			
 			public void removeMeta<T> () where T : API.IBlockData {
