@@ -1,3 +1,4 @@
+using System;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -75,6 +76,36 @@ public class CraftingTests
 		Assert.Matches(@"Current Storage: \d+ / 300", printed);
 		Assert.Equal("4", Watched(printed));
 		Assert.Matches(@"Label 412,184,144,26 \d+/400", printed);
+		game.Unload();
+	}
+
+	[Fact]
+	public void ASettlerTakesEachGoodToTheNearestStoreThatHoldsIt()
+	{
+		var game = new InProcessGame();
+		game.Play("new-game.txt");
+		game.Place("Wood Pile", "crafting-pile.txt");
+		var stores = game.Manager("ResourceManager");
+		game.Until(() => stores.GetStorageCap(2) >= 300f, 200);
+		Assert.True((bool)(stores.GetStorageCap(2) >= 300f), "the wood pile is built");
+		dynamic pile = null, wagon = null;
+		foreach (var store in game.Manager("CraftingManager").storageStructures)
+			if ((string)store.tag == "Wagon") wagon = store; else pile = store;
+		// Jory, the builder, stands by the pile he built, with wood and wheat in his hands: only the wagon holds wheat
+		dynamic jory = game.Manager("UnitManager").playerUnits[0];
+		Func<dynamic, float> distance = store => (float)(jory.transform.position - store.transform.position).magnitude;
+		Assert.True(distance(pile) < distance(wagon), "the pile is nearer");
+		jory.inventory.Add(3, 4);
+		jory.inventory.Add(13, 4);
+		// Tired, he empties his hands before he sleeps: the wood into the pile, then the wheat into the wagon
+		jory.fatigue = 0.1f;
+		for (int i = 0; i < 600 && (int)jory.inventory.Quantity(3) > 0; i++)
+			game.Play("frames 3");
+		Assert.Equal(0, (int)jory.inventory.Quantity(3));
+		Assert.True(distance(pile) < distance(wagon), "he left the wood at the pile");
+		Assert.Equal(4, (int)jory.inventory.Quantity(13));
+		game.Until(() => (int)jory.inventory.Quantity(13) == 0, 60);
+		Assert.Equal(0, (int)jory.inventory.Quantity(13));
 		game.Unload();
 	}
 }

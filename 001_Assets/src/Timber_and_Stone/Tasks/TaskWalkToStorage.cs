@@ -33,13 +33,13 @@ namespace Timber_and_Stone.Tasks
 			Dictionary<Coordinate, BuildStructure> structures = new Dictionary<Coordinate, BuildStructure> ();
 			TaskSmartWalk<TaskGetPathToBlock> pathTask;
 			while (true) {
+				targets = new List<Coordinate> ();
+				structures = new Dictionary<Coordinate, BuildStructure> ();
 				foreach (int storageType in storageTypes) {
 					List<Transform> storages = AManager<CraftingManager>.getInstance ().FindStorage (storageType, unit);
 					if (storages == null || storages.Count == 0) {
 						continue;
 					} else {
-						targets = new List<Coordinate> ();
-						structures = new Dictionary<Coordinate, BuildStructure> ();
 						for (int i = 0; i < storages.Count; i++) {
 							BuildStructure structure = storages [i].GetComponent<BuildStructure> ();
 							Coordinate[] standArray = structure.GetAllWorkingPositions(unit);
