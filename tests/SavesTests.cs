@@ -46,10 +46,10 @@ public class SavesTests
 	{
 		var folder = Directory.CreateTempSubdirectory("game").FullName;
 		var file = Path.Combine(folder, "saves", "Oakvale.tass.gz");
-		var played = Game.RunIn(folder, "new-game.txt", "saves-save.txt");
+		var played = Game.RunIn(folder, "new-game.txt", "saves-save.txt", "saves-tree.txt");
 		Assert.Contains("Resume Game", played);
 		var saved = Sections(file);
-		var loaded = Game.RunIn(folder, "saves-load.txt");
+		var loaded = Game.RunIn(folder, "saves-load.txt", "saves-tree.txt");
 		Assert.Contains("Choose a Game to Load:", loaded);
 		Assert.Contains(" Oakvale\n", loaded);
 		Assert.Contains("Day 1.    6 Units.", loaded);
@@ -58,6 +58,9 @@ public class SavesTests
 		Assert.Equal(UnitNames(played), UnitNames(loaded));
 		Assert.Matches(@"Raw Stone\r?\nLabel [0-9,]+ 40\r?\n", loaded);
 		Assert.Matches(@"Raw Wood\r?\nLabel [0-9,]+ 60\r?\n", loaded);
+		// A tree keeps its kind
+		Assert.Contains("Mature Fir Tree", played);
+		Assert.Contains("Mature Fir Tree", loaded);
 		// Saved again once loaded, the world is the same
 		var resaved = Sections(file);
 		foreach (var section in new[] { "vanilla.chunkdata", "vanilla.blockmeta", "vanilla.worlddata", "vanilla.designdata" })

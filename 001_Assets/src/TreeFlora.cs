@@ -373,7 +373,7 @@ public class TreeFlora : MonoBehaviour, IGUIWindow {
 
     public void Save(Stream ms) { //Save method
         ms.WriteBytes(GetType().ToString().GetBytes());
-        ms.WriteBytes(((ushort)1).GetBytes()); //save version
+        ms.WriteBytes(((ushort)2).GetBytes()); //save version
 
         ms.WriteBytes(chunkPos.x.GetBytes());
         ms.WriteBytes(chunkPos.y.GetBytes());
@@ -387,6 +387,8 @@ public class TreeFlora : MonoBehaviour, IGUIWindow {
         if (onFire) b |= 2;
         if (destump) b |= 4;
         ms.WriteByte(b);
+        ms.WriteByte((byte)type);
+        ms.WriteByte((byte)variant);
     }
 
     public void Load(Stream stream) { //Load method
@@ -395,6 +397,13 @@ public class TreeFlora : MonoBehaviour, IGUIWindow {
         switch (version) {
             case 1:
                 LoadVersion1(stream);
+                break;
+            case 2:
+                LoadVersion1(stream);
+                type = stream.ReadByte();
+                variant = stream.ReadByte();
+                HideTree();
+                ShowTree();
                 break;
         }
     }
