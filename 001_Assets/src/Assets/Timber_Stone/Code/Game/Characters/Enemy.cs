@@ -1942,9 +1942,9 @@ public class Enemy : MonoBehaviour, IGUIWindow, IDamageable {
 		
 		destination = AManager<ChunkManager>.getInstance().GetWorldPosition(targetChunk, targetBlock);
 		
-		if (targetBlock.x > 32) { targetBlock.x -= 32; targetChunk.x ++; }
+		if (targetBlock.x > 31) { targetBlock.x -= 32; targetChunk.x ++; }
 		if (targetBlock.x < 0) { targetBlock.x += 32; targetChunk.x --; }
-		if (targetBlock.z > 32) { targetBlock.z -= 32; targetChunk.z ++; }
+		if (targetBlock.z > 31) { targetBlock.z -= 32; targetChunk.z ++; }
 		if (targetBlock.z < 0) { targetBlock.z += 32; targetChunk.z --; }
 		
 		if (AManager<ChunkManager>.getInstance().WalkableBlock(targetChunk, targetBlock, 
