@@ -69,7 +69,8 @@ public class DefenceTests
 		Assert.Matches(@"Wolf is slain by \w+\.", screen);
 
 		// The player opens the dead wolf's window and has its resources gathered: the forager loots the body, which then goes
-		int fur = wolf.inventory.Quantity(11), held = forager.inventory.Quantity(11);
+		var stores = game.Manager("ResourceManager").materials;
+		int fur = wolf.inventory.Quantity(11), held = forager.inventory.Quantity(11), stored = stores[11];
 		for (int i = 0; i < 20 && !screen.Contains("Gather Resources"); i++)
 			screen = game.Play("mouse " + At(wolf), "click " + At(wolf), "frames 10", "screen");
 		Assert.Contains("Gather Resources", screen);
@@ -80,7 +81,8 @@ public class DefenceTests
 		for (int i = 0; i < 60 && (int)units.enemyUnits.Count == 2; i++)
 			game.Play("frames 30");
 		Assert.Equal(1, (int)units.enemyUnits.Count);
-		Assert.True(fur > 0 && (int)forager.inventory.Quantity(11) >= held + fur, "the wolf's fur is in the forager's hands");
+		// He may have left it in the stores already, on his way to his next work
+		Assert.True(fur > 0 && (int)forager.inventory.Quantity(11) + (int)stores[11] >= held + stored + fur, "the wolf's fur is in the forager's hands or the stores");
 		game.Unload();
 	}
 
