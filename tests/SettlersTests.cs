@@ -132,6 +132,8 @@ public class SettlersTests
 		Assert.Contains("Label 198,149,240,26 Spatha", screen);
 		Assert.Equal(0, (int)stores[92]);
 		// A boar before her: the Spatha's blow takes more than the bare hand's 10 of its 40, its damage shown over the boar (Options, "Display battle damage.")
+		// Her settler window is closed first: on the screen it may cover the boar, and a click there falls on the window
+		game.Play("mouse 692 54", "click 692 54", "frames 3");
 		game.Manager("Options").toggleOptions[2] = true;
 		dynamic boar = game.Manager("UnitManager").AddAnimal("boar", adventurer.transform.position + camera.forward, false);
 		var onBoar = At(camera.camera, boar.position + boar.up * 0.1f);
